@@ -5,8 +5,9 @@ using System.Web;
 using Asi.Atom;
 using Asi.BusinessRules;
 using Asi.Business.ContentManagement;
+using ContentType = Asi.Business.ContentManagement.ContentType;
 using Asi.WebCSF;
-using GalsaTec.Library;
+using McGladrey.Library;
 using Telerik.Web.UI;
 using System.Data.SqlClient;
 
@@ -23,13 +24,13 @@ namespace IXREMEX.wvActivity
         // Default Constructor
         public CommonClass() : base()
         {
-            GalsaTec.Library.Log.WriteLog(Category.Instantiate, "Instantiating new wvActivity with default constructor.");
+            McGladrey.Library.Log.WriteLog(Category.Instantiate, "Instantiating new wvActivity with default constructor.");
         }
 
         // Constructor taking a content key to initialize this iPart from database
         public CommonClass(Guid contentKey) : base(contentKey)
         {
-            GalsaTec.Library.Log.WriteLog(Category.Instantiate, "Instantiating new wvActivity for ContentKey {0}", contentKey);
+            McGladrey.Library.Log.WriteLog(Category.Instantiate, "Instantiating new wvActivity for ContentKey {0}", contentKey);
         }
 
         // This is the key of our content type.

@@ -12,7 +12,7 @@ namespace IXREMEX.wvHeader
 	using Asi.Business.ContentManagement;
 	using Asi.Web.UI.WebControls;
 	using IXREMEX.wvSuite.Models;
-	using GalsaTec.Library;
+	using McGladrey.Library;
 	using AntiXss = System.Web.Security.AntiXss.AntiXssEncoder;
 
 /// <summary>

@@ -4,7 +4,7 @@ namespace IXREMEX.wvMultiInstance_Grid
 	using System.Runtime.Serialization;
 
 	using Asi.Business.ContentManagement;
-	using GalsaTec.Library;
+	using McGladrey.Library;
 
 /// <summary>
 /// The wvMultiInstance_Grid CommonPart

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using Asi.Business.ContentManagement;
 using Asi.Business.ContentManagement.ContentType;
 using Asi.Atom;
-using GalsaTec.Library;
+using McGladrey.Library;
 
 namespace IXREMEX.wvRelationship
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Web.UI.WebControls;
 using Asi.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 using IXREMEX.wvSuite.Models;
 
 namespace IXREMEX.wvRelationship

@@ -6,6 +6,7 @@ using Asi.Web.UI;
 using Asi.Web.UI.WebControls;
 using Asi.Business.Common;
 using Asi.Business.ContentManagement;
+using ContentType = Asi.Business.ContentManagement.ContentType;
 using McGladrey.Library;
 using IXREMEX.wvSuite.Models;
 

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Text;
 using Asi;
-using mLib = GalsaTec.Library;
-using GalsaTec.Library;
+using mLib = McGladrey.Library;
+using McGladrey.Library;
 using System.Data;
 using System.Data.SqlClient;
 

@@ -1,5 +1,5 @@
-using GalsaTec.Library;
-using mLib = GalsaTec.Library;
+using McGladrey.Library;
+using mLib = McGladrey.Library;
 using System;
 using System.Collections.Generic;
 using System.Data;

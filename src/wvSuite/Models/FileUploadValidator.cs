@@ -1,5 +1,5 @@
 using System.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 using Telerik.Web.UI;
 
 namespace IXREMEX.wvSuite.Models

@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.UI.WebControls;
 using Asi;
-using GalsaTec.Library;
+using McGladrey.Library;
 
 namespace IXREMEX.wvSuite.Models
 {

@@ -2,7 +2,7 @@ using System;
 using System.Web.Security.AntiXss;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 
 namespace IXREMEX.wvSuite.Models
 {
@@ -69,7 +69,7 @@ namespace IXREMEX.wvSuite.Models
                 {
                     // Only fields configured to allow markup skip ASP.NET request validation for
                     // this box; all others keep it.
-                    txtBox.ValidateRequestMode = ValidateRequestMode.Disabled;
+                    typeof(Control).GetProperty("ValidateRequestMode")?.SetValue(txtBox, ValidateRequestMode.Disabled); // absent from Mono's System.Web
                 }
 
                 if (FieldConfiguration.IsRequired)

@@ -1,6 +1,6 @@
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 
 namespace IXREMEX.wvSuite.Models
 {

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Web.Security.AntiXss;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 using Telerik.Web.UI;
 
 namespace IXREMEX.wvSuite.Models

@@ -1,7 +1,7 @@
 using System.Web.Security.AntiXss;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 
 namespace IXREMEX.wvSuite.Models
 {
@@ -68,7 +68,7 @@ namespace IXREMEX.wvSuite.Models
             using (var imageButton = new ImageButton
             {
                 ID = FieldConfiguration.FieldName + "_wvSuiteIDLookup",
-                ImageUrl = "~/iParts/GalsaTec/wvSuite/find_id.png",
+                ImageUrl = "~/iParts/McGladrey/wvSuite/find_id.png",
                 ImageAlign = ImageAlign.Middle,
                 ToolTip = "Click to Search",
                 AlternateText = "Search",

@@ -3,7 +3,7 @@ using System.Text;
 using System.Web.Security.AntiXss;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 
 namespace IXREMEX.wvSuite.Models
 {

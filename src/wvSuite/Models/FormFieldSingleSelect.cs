@@ -1,7 +1,7 @@
 using System.Web.Security.AntiXss;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 
 namespace IXREMEX.wvSuite.Models
 {
@@ -98,7 +98,7 @@ namespace IXREMEX.wvSuite.Models
 
                 if (FieldConfiguration.AllowMarkup)
                 {
-                    txtBox.ValidateRequestMode = ValidateRequestMode.Disabled;
+                    typeof(Control).GetProperty("ValidateRequestMode")?.SetValue(txtBox, ValidateRequestMode.Disabled); // absent from Mono's System.Web
                 }
 
                 if (FieldConfiguration.IsRequired)

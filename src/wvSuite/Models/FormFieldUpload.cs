@@ -5,7 +5,7 @@ using System.Web.Security.AntiXss;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using GalsaTec.Library;
+using McGladrey.Library;
 using Telerik.Web.UI;
 
 namespace IXREMEX.wvSuite.Models

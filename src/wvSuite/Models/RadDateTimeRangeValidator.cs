@@ -3,7 +3,7 @@ namespace IXREMEX.wvSuite.Models {
 
 	using Telerik.Web.UI;
 
-	using GalsaTec.Library;
+	using McGladrey.Library;
 
     /// <summary>
     /// Range check for a RadDateTimePicker that compares whole days only, since both the entered
