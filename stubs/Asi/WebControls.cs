@@ -20,7 +20,7 @@ namespace Asi.Web.UI
 namespace Asi.Web.UI.WebControls
 {
     /// <summary>A part's display control; the host sets its settings and design mode.</summary>
-    public abstract class iPartDisplayBase : UserControl
+    public abstract partial class iPartDisplayBase : UserControl
     {
         public Guid ContentItemKey { get; set; }
         public bool IsContentDesignMode { get; set; }
@@ -30,7 +30,7 @@ namespace Asi.Web.UI.WebControls
     }
 
     /// <summary>A part's settings editor; the host hands it the content item and stores it after Save.</summary>
-    public abstract class iPartEditBase : UserControl
+    public abstract partial class iPartEditBase : UserControl
     {
         public ContentItem ContentItem { get; set; }
         public abstract string AtomComponentName { get; }

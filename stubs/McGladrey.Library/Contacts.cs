@@ -14,7 +14,7 @@ using Asi.iBO;
 
 namespace McGladrey.Library
 {
-    public class ContactDetails
+    public partial class ContactDetails
     {
         public enum UserClasses { None, Member, Staff, Supervisor, Admin }
 
@@ -68,7 +68,7 @@ namespace McGladrey.Library
         }
     }
 
-    public static class AccessControl
+    public static partial class AccessControl
     {
         public enum Level { None = 0, NoAccess = 0, View = 1, ReadOnly = 1, Edit = 2, Editable = 2, RW = 2, ReadWrite = 2 }
 
@@ -95,7 +95,7 @@ namespace McGladrey.Library
         public static bool ImisLicenseContains(string module) => false;
     }
 
-    public static class IMIS
+    public static partial class IMIS
     {
         /// <summary>The ID the host's sign-in set on the request, or empty.</summary>
         public static string GetLoggedInID()
@@ -131,7 +131,7 @@ namespace McGladrey.Library
             Asi.Business.Common.DocumentController.Document(documentKey)?.Path ?? "";
     }
 
-    public static class GeneralCache
+    public static partial class GeneralCache
     {
         public static object CacheGet(string name) => HttpRuntime.Cache.Get(name);
         public static void CacheInsert(string name, object value) =>
@@ -139,7 +139,7 @@ namespace McGladrey.Library
         public static void CacheRemove(string name) => HttpRuntime.Cache.Remove(name);
     }
 
-    public static class Common
+    public static partial class Common
     {
         public static string CommonAssemblyFileVersion() =>
             typeof(Common).Assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version ?? "";
@@ -156,7 +156,7 @@ namespace McGladrey.Library
         public string UnlicensedMessage() => $"{_product} is not licensed for this site. Please contact your administrator.";
     }
 
-    public static class MFile
+    public static partial class MFile
     {
         /// <summary>Creates the folder and its parents when missing.</summary>
         public static void EnsurePath(string path) { Directory.CreateDirectory(path); }

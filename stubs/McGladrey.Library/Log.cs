@@ -11,7 +11,7 @@ namespace McGladrey.Library
     public enum LoggingCategory { Error = 1, Info = 3, Debug = 5 }
     public enum Category { Error = 1, Info = 3, Instantiate = 5 }
 
-    public static class Log
+    public static partial class Log
     {
         public enum Level { Error = 1, Warn = 2, Info = 3, Trace = 4, Debug = 5 }
 

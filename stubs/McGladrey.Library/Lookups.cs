@@ -18,7 +18,7 @@ namespace McGladrey.Library
         public bool ContainsCode(string code) => code != null && Items.ContainsKey(code);
     }
 
-    public static class Lookups
+    public static partial class Lookups
     {
         public static GenTable Lookup(string tableName)
         {

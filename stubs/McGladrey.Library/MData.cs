@@ -10,7 +10,7 @@ using MySqlConnector;
 
 namespace McGladrey.Library
 {
-    public static class MData
+    public static partial class MData
     {
         public static string GetConnectionString() { return Asi.HostDatabase.ConnectionString; }
 

@@ -9,7 +9,7 @@ using System.Web.UI.WebControls;
 
 namespace McGladrey.Library
 {
-    public static class MWeb
+    public static partial class MWeb
     {
         /// <summary>True when the URL has the parameter, with or without a value ("?new").</summary>
         public static bool GetUrlParam(HttpRequest request, string name)

@@ -13,7 +13,7 @@ using System.Web.UI.HtmlControls;
 
 namespace McGladrey.Library
 {
-    public static class Transform
+    public static partial class Transform
     {
         /// <summary>Converts a value to T; null, DBNull, empty text or an unconvertible value gives the fallback.</summary>
         public static T ToType<T>(object value, T fallback)
@@ -72,7 +72,7 @@ namespace McGladrey.Library
             ToType(row != null && row.Table.Columns.Contains(column) ? row[column] : null, fallback, maxLength);
     }
 
-    public static class Extensions
+    public static partial class Extensions
     {
         public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
