@@ -113,3 +113,32 @@ create table DocumentMain (
     QuerySql text null,
     ParameterNames varchar(400) not null default ''
 );
+
+-- Activity types and the prompts that label (and turn on) each activity field.
+create table Product_Type (
+    PROD_TYPE varchar(10) not null primary key,
+    DESCRIPTION varchar(50) not null default '',
+    USER_EDIT bit not null default 1,
+    ACCESS_KEYWORDS varchar(255) not null default '',
+    SUBTYPE_PROMPT varchar(40) not null default '',
+    DESCRIPTION_PROMPT varchar(40) not null default '',
+    EFF_DATE_PROMPT varchar(40) not null default '',
+    THRU_DATE_PROMPT varchar(40) not null default '',
+    SOURCE_PROMPT varchar(40) not null default '',
+    AMOUNT_PROMPT varchar(40) not null default '',
+    TICKLER_PROMPT varchar(40) not null default '',
+    ACTION_PROMPT varchar(40) not null default '',
+    CEU_TYPE_PROMPT varchar(40) not null default '',
+    UNITS_PROMPT varchar(40) not null default '',
+    FOLLOW_UP_PROMPT varchar(40) not null default '',
+    NOTE_PROMPT varchar(40) not null default '',
+    UF_1_PROMPT varchar(40) not null default '',
+    UF_2_PROMPT varchar(40) not null default '',
+    UF_3_PROMPT varchar(40) not null default '',
+    UF_4_PROMPT varchar(40) not null default '',
+    UF_5_PROMPT varchar(40) not null default '',
+    UF_6_PROMPT varchar(40) not null default '',
+    UF_7_PROMPT varchar(40) not null default '',
+    CO_ID_PROMPT varchar(40) not null default '',
+    OTHER_CODE_PROMPT varchar(40) not null default ''
+);
