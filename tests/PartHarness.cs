@@ -37,8 +37,7 @@ namespace wvSuite.Tests
         public PartHarness(string signedInId, string url = "http://localhost/Part.aspx", bool postBack = false)
         {
             var uri = new Uri(url);
-            var request = new HttpRequest("Part.aspx", uri.GetLeftPart(UriPartial.Path), uri.Query.TrimStart('?'));
-            Context = new HttpContext(request, new HttpResponse(new StringWriter()));
+            Context = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest(uri.AbsolutePath.TrimStart('/'), uri.Query.TrimStart('?'), new StringWriter()));
             if (!string.IsNullOrEmpty(signedInId))
                 Context.User = new GenericPrincipal(new GenericIdentity(signedInId), new string[0]);
             HttpContext.Current = Context;

@@ -55,9 +55,9 @@ delimiter //
 create procedure pr_wv_SampleSubmitCase(pageKey int, iMISID varchar(10))
 begin
     if pageKey = 0 then
-        select -1 'RETURN_VALUE', 'No case is selected.' 'RETURN_MESSAGE';
+        select -1 as RETURN_VALUE, 'No case is selected.' as RETURN_MESSAGE;
     else
-        select 1 'RETURN_VALUE', concat('Case ', pageKey, ' submitted by ', iMISID, '.') 'RETURN_MESSAGE';
+        select 1 as RETURN_VALUE, concat('Case ', pageKey, ' submitted by ', iMISID, '.') as RETURN_MESSAGE;
     end if;
 end //
 delimiter ;
