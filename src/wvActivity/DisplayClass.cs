@@ -11,6 +11,7 @@ using System.Web.UI.WebControls;
 
 using McGladrey.Library;
 
+using Asi.Business.ContentManagement;
 using Asi.iBO;
 using Asi.iBO.ContactManagement;
 using Asi.iBO.Errors;
