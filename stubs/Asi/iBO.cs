@@ -107,12 +107,12 @@ namespace Asi.iBO.ContactManagement
         public decimal Amount { get; set; }
         public decimal Units { get; set; }
         public string ActionCodes { get; set; }
-        public string PayMethod { get; set; }
+        public string PayMethod { get; set; } = "";
         public string Note { get; set; }
         public string Note2 { get; set; }
-        public string InstituteContactId { get; set; }
+        public string InstituteContactId { get; set; } = "";
         public string OtherContactId { get; set; }
-        public string CustomerTypeCode { get; set; }
+        public string CustomerTypeCode { get; set; } = "";
         public string UserField1 { get; set; }
         public string UserField2 { get; set; }
         public string UserField3 { get; set; }
