@@ -141,7 +141,7 @@ namespace Asi.iBO.ContactManagement
             UserField4 = M(v[23]); UserField5 = M(v[24]); UserField6 = D(v[25]); UserField7 = D(v[26]);
         }
 
-        private static object Date(DateTime d) => d == DateTime.MinValue ? null : (object)d;
+        private static object Date(DateTime d) => d == DateTime.MinValue ? DBNull.Value : (object)d;
         private static string S(object o) => o == null ? "" : Convert.ToString(o);
         private static DateTime D(object o) => o == null ? DateTime.MinValue : Convert.ToDateTime(o);
         private static decimal M(object o) => o == null ? 0M : Convert.ToDecimal(o);
@@ -165,7 +165,7 @@ namespace Asi.iBO.ContactManagement
             using (var cn = HostDatabase.Open())
             using (var cmd = cn.CreateCommand())
             {
-                for (int i = 0; i < Columns.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+                for (int i = 0; i < Columns.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i] ?? "");
                 if (SequenceNumber == 0)
                 {
                     var names = new List<string>();

@@ -143,7 +143,7 @@ select SUBSTITUTE 'REGULAR', DESCRIPTION 'PRIVILEGED'
          var roles = new List<StringPair>();
 
          foreach (var item in Lookups.Lookup(":RoleMain").Items)
-            roles.Add(new StringPair(item.Key, item.Value));
+            roles.Add(new StringPair(item.Value, item.Key));
 
          return roles.ToArray();
       }
