@@ -151,7 +151,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                     // logged and rethrown so the editor does not open with an incomplete list.
                     try
                     {
-                        ap.ValueList = ConfigurationCache.KnownPageParts(true);
+                        ap.ValueList = ConfigurationCache.KnownPageParts(true, false, false);
                     }
                     catch (Exception ex)
                     {

@@ -296,7 +296,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
 
         private void AddBookmark()
         {
-            var bMark = new Hyperlink();
+            var bMark = new HyperLink();
             bMark.Attributes.Add("name", PagePart);
             // The anchor named after PagePart lets the after-save redirect fragment jump to this
             // section.
@@ -689,7 +689,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             };
 
             FormField formField;
-            if (fieldConfig.FieldType == FieldType.Unknown)
+            if (fieldConfig.FieldType == FieldType.Undefined)
             {
                 // unknown field types are shown read-only as text
                 formField = new FormFieldChar {FieldConfiguration = fieldConfig};
