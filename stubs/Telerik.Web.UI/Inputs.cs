@@ -245,7 +245,8 @@ namespace Telerik.Web.UI
 
         public int SelectedIndex
         {
-            get { return Items.FindIndex(i => i.Selected); }
+            // with no item chosen, the first item is the one shown (and posted) as selected
+            get { return Items.Count == 0 ? -1 : Math.Max(Items.FindIndex(i => i.Selected), 0); }
             set { for (int i = 0; i < Items.Count; i++) Items[i].Selected = i == value; }
         }
 
