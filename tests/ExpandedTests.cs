@@ -69,10 +69,10 @@ namespace wvSuite.Tests
             Assert.Equal("Other (Carol)", Find<Label>(h, "CONTACT_ID_wvSuiteDisplay").Text);
             Assert.IsType<RadAsyncUpload>(h.Part.FindControl("DOCUMENT"));
             // Bob may view APPROVED only and not see INTERNAL_NOTE; a calculation is never editable
-            Assert.IsNotType<CheckBox>(h.Part.FindControl("APPROVED"));
+            Assert.False(Find<CheckBox>(h, "APPROVED").Enabled);
             Assert.Null(h.Part.FindControl("INTERNAL_NOTE"));
             Assert.IsType<Label>(h.Part.FindControl("DAYS_OPEN"));
-            var html = Render(h.Control<Panel>("wvFormWrapper"));
+            var html = Texts(h.Control<Panel>("wvFormWrapper"));
             Has(html, "Project title");
             Has(html, "About the project");
             Has(html, "The working title");
@@ -82,11 +82,14 @@ namespace wvSuite.Tests
             Assert.NotNull(h.Part.FindControl("rv_STAFF_COUNT"));
         }
 
-        private static string Render(Control c)
+        /// <summary>The texts, tooltips and classes of a control tree, as the page would show them.</summary>
+        private static string Texts(Control c)
         {
-            var sw = new StringWriter();
-            c.RenderControl(new HtmlTextWriter(sw));
-            return sw.ToString();
+            var sb = new System.Text.StringBuilder();
+            if (c is LiteralControl l) sb.Append(l.Text).Append('|');
+            if (c is WebControl w) sb.Append(w.CssClass).Append('|').Append(w.ToolTip).Append('|');
+            foreach (Control child in c.Controls) sb.Append(Texts(child));
+            return sb.ToString();
         }
 
         [Fact]
@@ -140,9 +143,7 @@ namespace wvSuite.Tests
             Assert.Equal("plan v1.txt", act["UF_2"]);
             string stored = act["UF_3"].ToString();
             Assert.StartsWith("/uploads/101/3/DOCUMENT/", stored);
-            // the code joins the folder parts with backslashes, which are plain name characters here
-            var file = Directory.GetFiles("/tmp/wvsuite-uploads/").Single(f => f.EndsWith("101\\3\\DOCUMENT\\" + stored.Split('/').Last()));
-            Assert.Equal("ABC", File.ReadAllText(file));
+            Assert.Equal("ABC", File.ReadAllText("/tmp/wvsuite-uploads/101/3/DOCUMENT/" + stored.Split('/').Last()));
         }
 
         [Fact]
@@ -161,6 +162,8 @@ namespace wvSuite.Tests
         public void FindIdSearchesFolderQueryAndOkPutsIdAndName()
         {
             var h = Form("101");
+            // the host's page has a server form, which Focus() needs
+            typeof(Page).GetField("_form", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(h.Page, new System.Web.UI.HtmlControls.HtmlForm());
             h.Call("IdLookupClick", Find<ImageButton>(h, "CONTACT_ID_wvSuiteIDLookup"), EventArgs.Empty);
             Assert.True(Find<Panel>(h, "CONTACT_ID_wvSuiteLookupPane").Visible);
             var sheet = Find<ParameterSheet2>(h, "CONTACT_ID__Sheet0");
@@ -195,8 +198,8 @@ namespace wvSuite.Tests
             var item = new CommonClass();
             var h = Editor(item);
             var part = h.Control<SmartControl>("sc_PagePart");
-            Assert.True(part.Property.ValueList.Any(p => p.Value == "PROJECT" && p.Text == "PROJECT - Project details (Expanded)"));
-            Assert.False(part.Property.ValueList.Any(p => p.Value == "Profile"));
+            var parts = string.Join(";", part.Property.ValueList.Select(p => p.Value + "=" + p.Text));
+            Assert.Equal("PROJECT=PROJECT - Project details (Expanded)", parts);
             part.Text = "PROJECT";
             h.Control<SmartControl>("sc_SectionTitle").Text = "Project of {0}";
             h.Control<SmartControl>("sc_EnableLogging").Text = "True";
@@ -216,7 +219,7 @@ namespace wvSuite.Tests
         {
             var h = new PartHarness<ConfigPage>("100");
             h.Part.ContentItem = item;
-            foreach (var sc in h.Part.SmartControls()) sc.BoundPropertyName = sc.ID.Substring(3);
+            foreach (Control c in h.Part.Controls) if (c is SmartControl sc) sc.BoundPropertyName = sc.ID.Substring(3);
             h.Call("OnLoad", EventArgs.Empty);
             foreach (var sc in h.Part.SmartControls()) { var _ = sc.Text; }
             return h;

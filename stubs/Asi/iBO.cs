@@ -165,7 +165,7 @@ namespace Asi.iBO.ContactManagement
             using (var cn = HostDatabase.Open())
             using (var cmd = cn.CreateCommand())
             {
-                for (int i = 0; i < Columns.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+                for (int i = 0; i < Columns.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i] ?? (Columns[i].EndsWith("_DATE") || Columns[i] == "UF_6" || Columns[i] == "UF_7" ? DBNull.Value : (object)""));
                 if (SequenceNumber == 0)
                 {
                     var names = new List<string>();
