@@ -66,7 +66,7 @@ namespace wvSuite.Tests
             CommandType.Text));
 
         private static void AssertBackToCase7(PartHarness<DisplayPage> h) =>
-            Assert.Equal(new Uri("http://localhost/Default.aspx?ID=101&pagekey=7"), new Uri(h.RedirectLocation));
+            Assert.Equal(new Uri("http://127.0.0.1/Default.aspx?ID=101&pagekey=7"), new Uri(h.RedirectLocation));
 
         private static string[] Values(ListControl list) => list.Items.Cast<ListItem>().Select(i => i.Value).ToArray();
 

@@ -7,9 +7,13 @@ namespace McGladrey.Library
 {
     public static partial class IQA
     {
-        /// <summary>The folder path named by the setting: its first non-blank line, trimmed; empty when none.</summary>
-        public static string ChooseSearchFolder(string folderSetting) =>
-            (folderSetting ?? "").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(l => l.Trim()).FirstOrDefault(l => l.Length > 0) ?? "";
+        /// <summary>The folder path named by the setting: its first non-blank line, as a document path
+        /// ("Lookups/People" or "$/Lookups/People/" gives "$/Lookups/People"); empty when none.</summary>
+        public static string ChooseSearchFolder(string folderSetting)
+        {
+            string path = ((folderSetting ?? "").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(l => l.Trim()).FirstOrDefault(l => l.Length > 0) ?? "").TrimEnd('/');
+            return path.Length == 0 || path.StartsWith("$") ? path : "$/" + path.TrimStart('/');
+        }
     }
 }

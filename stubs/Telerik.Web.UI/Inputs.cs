@@ -323,7 +323,7 @@ namespace Telerik.Web.UI
         public int ContentLength => _file.ContentLength;
         public string ContentType => _file.ContentType;
         public System.IO.Stream InputStream => _file.InputStream;
-        public string GetName() => System.IO.Path.GetFileName(_file.FileName);
+        public string GetName() => _file.FileName.Split('\\', '/').Last();
         public string GetExtension() => System.IO.Path.GetExtension(_file.FileName);
         public void SaveAs(string path) { _file.SaveAs(path); }
     }
