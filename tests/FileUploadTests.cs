@@ -28,7 +28,7 @@ namespace wvSuite.Tests
         {
             var h = new PartHarness<DisplayPage>(user, "http://localhost/Part.aspx?" + query).Set("_isLicensed", true);
             h.Part.ActivityType = "UPLOAD";
-            h.Part.ReturnURL = "/Default.aspx"; // the harness has no application path for ~
+            h.Part.ReturnURL = "~/Default.aspx";
             h.Part.IncludeIdOnUrl = true;
             h.Part.ReturnPageCode = "CASE";
             h.Part.EnableLogging = true;
@@ -66,7 +66,7 @@ namespace wvSuite.Tests
             CommandType.Text));
 
         private static void AssertBackToCase7(PartHarness<DisplayPage> h) =>
-            Assert.Equal(new Uri("http://localhost/Default.aspx?ID=101&pagekey=7"), new Uri(h.RedirectLocation));
+            Assert.Equal("http://127.0.0.1:80/Default.aspx?ID=101&pagekey=7", h.RedirectLocation);
 
         private static string[] Values(ListControl list) => list.Items.Cast<ListItem>().Select(i => i.Value).ToArray();
 
@@ -120,7 +120,7 @@ namespace wvSuite.Tests
             h.Control<TextBox>("txtDescription").Text = "Meeting notes";
             h.Click("UploadClick");
             AssertBackToCase7(h);
-            string file = $"/tmp/wvsuite-uploads/{Year}/LEGAL/101/My_notes.txt";
+            string file = $"/tmp/wvsuite-fileupload/{Year}/LEGAL/101/My_notes.txt";
             Assert.Equal("hello", File.ReadAllText(file));
             File.Delete(file);
             using (var t = MData.ReadQuery("select * from Activity where UF_2 = 'My notes.txt'"))
@@ -153,7 +153,11 @@ namespace wvSuite.Tests
         [Fact]
         public void ExistingUploadIsShownWithItsFileAndDeleteRight()
         {
+            string file = new PartHarness<DisplayPage>("100").Context.Server.MapPath("~/Uploads/2024/LEGAL/101/Contract_2024.pdf");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "pdf");
             var h = Open("100", "ID=101&pagekey=3001");
+            File.Delete(file);
             Assert.Equal("LEGAL", h.Control<DropDownList>("ddlCategory").SelectedValue);
             Assert.False(h.Control<DropDownList>("ddlCategory").Enabled);
             Assert.Equal("CONTRACT", h.Control<DropDownList>("ddlAttachmentType").SelectedValue);
@@ -161,8 +165,7 @@ namespace wvSuite.Tests
             Assert.Equal("Signed service contract", h.Control<TextBox>("txtDescription").Text);
             Assert.Equal(new DateTime(2024, 4, 1), h.Control<Telerik.Web.UI.RadDatePicker>("dtp_EffectiveDate").SelectedDate);
             var link = h.Control<HyperLink>("lnkAttachment");
-            // The harness maps no virtual path, so the stored file is never found here.
-            Assert.Equal("Contract 2024.pdf (removed or archived)", link.Text);
+            Assert.Equal(new[] { "Contract 2024.pdf", "~/Uploads/2024/LEGAL/101/Contract_2024.pdf" }, new[] { link.Text, link.NavigateUrl });
             Assert.False(h.Control<FileUpload>("uplUpload").Visible);
             var delete = h.Control<Button>("btnDelete");
             Assert.True(delete.Visible && delete.Enabled);
@@ -172,10 +175,11 @@ namespace wvSuite.Tests
         [Fact]
         public void ExistingUploadRightsFollowTargetRecordAndRoles()
         {
-            // Carol may not edit Bob's record: no buttons, read-only fields.
+            // Carol may not edit Bob's record: no buttons, read-only fields; the missing file is reported.
             var h = Open("102", "ID=101&pagekey=3001");
             Assert.False(h.Control<Button>("btnUpload").Visible || h.Control<Button>("btnCancel").Visible || h.Control<Button>("btnDelete").Visible);
             Assert.True(h.Control<TextBox>("txtDescription").ReadOnly);
+            Assert.Equal("Contract 2024.pdf (removed or archived)", h.Control<HyperLink>("lnkAttachment").Text);
             // Bob edits his own upload but lacks the delete role.
             h = Open("101", "ID=101&pagekey=3001");
             Assert.False(h.Control<Button>("btnDelete").Enabled);

@@ -1,8 +1,9 @@
 -- Sample data for wvFileUpload: the UPLOAD activity type with its prompts and keywords, its
 -- categories and attachment types (codes "category.type"), the upload settings, a case record that
 -- uploads are filed under, one stored upload and a stored wvFileUpload content item.
--- Uploaded files are saved under /tmp/wvsuite-uploads; the site serves them as ~/Uploads/ when that
--- folder is linked there (the stored upload's file need not exist: it then shows as archived).
+-- Uploaded files are saved under /tmp/wvsuite-fileupload; the site serves them as ~/Uploads when its
+-- Uploads folder links there (ln -s /tmp/wvsuite-fileupload site/Uploads). The stored upload's file
+-- does not exist: it shows as removed or archived.
 insert into Product_Type (PROD_TYPE, DESCRIPTION, ACCESS_KEYWORDS, SUBTYPE_PROMPT, SOURCE_PROMPT, DESCRIPTION_PROMPT,
         UF_1_PROMPT, UF_2_PROMPT, UF_6_PROMPT, UF_7_PROMPT) values
     ('UPLOAD', 'File upload', 'UPLOAD', 'Category', 'Document type', 'Description',
@@ -17,7 +18,7 @@ insert into Gen_Tables (TABLE_NAME, CODE, SUBSTITUTE, DESCRIPTION) values
     ('UPLOAD/ATTACHMENTTYPE', 'FINANCE.INVOICE', '', 'Invoice');
 
 insert into SystemConfig (ParameterName, ParameterValue) values
-    ('IXREMEX.wvFileUpload.UploadPath', '/tmp/wvsuite-uploads'),
+    ('IXREMEX.wvFileUpload.UploadPath', '/tmp/wvsuite-fileupload'),
     ('IXREMEX.wvFileUpload.UploadVirtualPath', '~/Uploads'),
     ('IXREMEX.wvFileUpload.ExtensionBlacklist', '.exe, .bat, .js');
 
