@@ -141,9 +141,9 @@ namespace wvSuite.Tests
             Assert.Equal("101", act["ID"]);
             Assert.Equal("PROJECT.3", act["PAY_METHOD"]);
             Assert.Equal("plan v1.txt", act["UF_2"]);
-            string stored = act["UF_3"].ToString();
-            Assert.StartsWith("/uploads/101/3/DOCUMENT/", stored);
-            Assert.Equal("ABC", File.ReadAllText("/tmp/wvsuite-uploads/101/3/DOCUMENT/" + stored.Split('/').Last()));
+            Assert.Equal("~/Uploads/101/3/DOCUMENT/plan_v1.txt", act["UF_3"]);
+            // the code joins the folder's parts with backslashes; Mono (MONO_IOMAP=all) reads them as separators
+            Assert.Equal("ABC", File.ReadAllText("/tmp/wvsuite-uploads/101/3/DOCUMENT/plan_v1.txt"));
         }
 
         [Fact]

@@ -62,7 +62,7 @@ insert into wv_FieldConfig (SEQN, PAGEPART, FIELD_NAME, FIELD_TYPE, FIELD_LENGTH
     (8,  'PROJECT', 'APPROVED',      'CheckBox',  0, 0, 0, 0, 'Approved', '', '', '', 'Member,PRIVILEGED', 'Administrator', 80, 0, '', '', '', '', 0),
     (9,  'PROJECT', 'CATEGORY',      'Char',     15, 0, 0, 0, 'Category', '', '', '', '', '', 90, 1, 'GENTABLE', 'PROJECT_CATEGORY', '', '', 0),
     (10, 'PROJECT', 'TAGS',          'Char',    255, 0, 1, 0, 'Tags', '', '', '', '', '', 100, 0, 'GENTABLE', 'PROJECT_TAG', '', '', 0),
-    (11, 'PROJECT', 'CONTACT_ID',    'Char',     10, 0, 0, 0, 'Contact', '', '', '', '', '', 110, 0, 'FINDID', 'wvSuite/FindContact', '', '', 0),
+    (11, 'PROJECT', 'CONTACT_ID',    'Char',     10, 0, 0, 0, 'Contact', '', '', '', '', '', 110, 0, 'FINDID', '$/wvSuite/FindContact', '', '', 0),
     (12, 'PROJECT', 'DOCUMENT',      'Int',       0, 0, 0, 1, 'Plan document', '', '', '', '', '', 120, 0, 'UPLOAD', 'PROJDOC', '', '', 0),
     (13, 'PROJECT', 'DAYS_OPEN',     'Int',       0, 0, 0, 0, 'Days open', '', '', '', '', '', 130, 0, 'SQLFUNCTION', 'fr_wv_SampleDaysOpen', '', '', 0),
     (14, 'PROJECT', 'INTERNAL_NOTE', 'Char',    100, 0, 0, 0, 'Internal note', '', '', '', 'PRIVILEGED', 'Administrator', 140, 0, '', '', '', '', 0);
@@ -82,10 +82,10 @@ insert into DocumentMain (DocumentKey, Name, Path, FolderPath, DocumentTypeCode,
      '$/wvSuite/FindContact', 'IQD',
      'select ID ''iMIS ID'', FULL_NAME ''Name'' from Name where LAST_NAME like concat(@lastName, ''%'') order by ID', 'lastName');
 
--- Uploaded files go under this folder (the code joins its parts with backslashes) and are linked at this address.
+-- Uploaded files go under this folder and are linked at this address (as wvFileUpload's data sets them).
 insert ignore into SystemConfig (ParameterName, ParameterValue) values
-    ('IXREMEX.wvFileUpload.UploadPath', '/tmp/wvsuite-uploads/'),
-    ('IXREMEX.wvFileUpload.UploadVirtualPath', '/uploads/');
+    ('IXREMEX.wvFileUpload.UploadPath', '/tmp/wvsuite-uploads'),
+    ('IXREMEX.wvFileUpload.UploadVirtualPath', '~/Uploads');
 
 insert into ContentItem (ContentKey, Part, Title, Settings) values
     ('6f1c1c52-4c1e-4d0a-9d4e-000000000006', 'wvMultiInstance_Expanded', 'Project details',
