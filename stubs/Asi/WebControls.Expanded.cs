@@ -1,6 +1,5 @@
-// Stand-in for members of the host's iPart display base (Asi.Web.UI.WebControls.iPartDisplayBase)
-// that wvMultiInstance_Expanded uses: the CSS classes the host puts on the part's frame (ShowTitle
-// is in iPartDisplayBase.Activity.cs).
+// Stand-in for a member of the host's iPart display base (Asi.Web.UI.WebControls.iPartDisplayBase)
+// that wvMultiInstance_Expanded uses: the CSS classes the host puts on the part's frame.
 namespace Asi.Web.UI.WebControls
 {
     public abstract partial class iPartDisplayBase
