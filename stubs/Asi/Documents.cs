@@ -197,7 +197,7 @@ namespace Asi.Web.UI.WebControls
 
     public delegate void ParameterSheetChangedEventHandler(object sender, ParameterSheetChangedEventArgs e);
 
-    /// <summary>One text input per parameter of its query; a change of any raises ParametersChanged.</summary>
+    /// <summary>One text input per parameter of its query; a change of any posts back and raises ParametersChanged.</summary>
     public class ParameterSheet2 : CompositeControl
     {
         public Query Query { get; set; }
@@ -209,7 +209,7 @@ namespace Asi.Web.UI.WebControls
             int i = 0;
             foreach (var p in Parameters)
             {
-                var box = new TextBox { ID = "p" + i++, Text = p.Value };
+                var box = new TextBox { ID = "p" + i++, Text = p.Value, AutoPostBack = true };
                 var parameter = p;
                 box.TextChanged += (s, e) =>
                 {
