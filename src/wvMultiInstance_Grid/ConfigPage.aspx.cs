@@ -2,7 +2,6 @@ using System;
 using Asi.Web.UI.WebControls;
 using System.Web.UI.WebControls;
 using IXREMEX.wvSuite.Models;
-using AtomModel = Asi.Business.ContentManagement.AtomModel;
 
 
 namespace IXREMEX.wvMultiInstance_Grid
