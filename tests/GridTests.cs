@@ -31,6 +31,7 @@ namespace wvSuite.Tests
             h.Part.Controls.Remove(h.Control<SqlDataSource>("GridDS"));
             h.Part.Controls.Add(gridDs);
             h.Set("GridDS", gridDs);
+            h.Page.EnableEventValidation = false;   // the harness renders outside the page's own Render
             var form = new System.Web.UI.HtmlControls.HtmlForm { ID = "form1" };
             h.Page.Controls.Remove(h.Part);
             form.Controls.Add(h.Part);
@@ -70,7 +71,9 @@ namespace wvSuite.Tests
         private static string Html(RadGrid grid)
         {
             var text = new StringWriter();
-            grid.Page.Form.RenderControl(new HtmlTextWriter(text));
+            Control form = grid;
+            while (!(form is System.Web.UI.HtmlControls.HtmlForm)) form = form.Parent;
+            form.RenderControl(new HtmlTextWriter(text));
             return text.ToString();
         }
 
@@ -149,26 +152,33 @@ namespace wvSuite.Tests
         [InlineData("CERTS", true)]
         public void AddReachesTheDatabaseWhereTheGivenInsertCannotRun(string pagePart, bool simple)
         {
-            // The insert (declare @seqn; exec @seqn = pr_wv_Create...) is T-SQL that MariaDB cannot parse.
+            // The insert (declare @seqn int; exec @seqn = pr_wv_Create...) is T-SQL that MariaDB cannot run.
             var h = Shown("100", pagePart: pagePart, simple: simple);
             var grid = Grid(h);
             grid.RaisePostBackEvent("InitInsert");
             Html(grid);
             string error = "";
             try { grid.RaisePostBackEvent("PerformInsert"); } catch (Exception e) { error = e.Message; }
-            Assert.True(error.Contains("declare"), error);
-            Assert.Equal(3, h.Control<SqlDataSource>("GridDS").InsertParameters.Count - 3);
+            Assert.True(error.Contains("@seqn"), error);   // the T-SQL variable of "declare @seqn int"
+            Assert.Equal(6, h.Control<SqlDataSource>("GridDS").InsertParameters.Count);
+        }
+
+        private static PartHarness<ConfigPage> Editor(CommonClass item)
+        {
+            var h = new PartHarness<ConfigPage>("100");
+            h.Part.ContentItem = item;
+            foreach (var name in new[] { "PagePart", "SectionTitle", "SimpleMode" })
+                h.Control<SmartControl>("sc_" + name).BoundPropertyName = name;   // as the markup binds them
+            return h;
         }
 
         [Fact]
         public void SettingsEditorListsGridAndSimplePartsAndStoresTheSettings()
         {
             var item = new CommonClass();
-            var h = new PartHarness<ConfigPage>("100");
-            h.Part.ContentItem = item;
+            var h = Editor(item);
             h.Control<SmartControl>("sc_PagePart").Text = "CERTS";
-            var parts = h.Control<SmartControl>("sc_PagePart").Property.ValueList?.Select(p => p.Value).ToList();
-            Assert.True(parts != null, h.Control<SmartControl>("sc_PagePart").Property.Name + "|" + h.Control<SmartControl>("sc_PagePart").Property.Caption);
+            var parts = h.Control<SmartControl>("sc_PagePart").Property.ValueList.Select(p => p.Value).ToList();
             Assert.True(parts.Contains("AWARDS"), "AWARDS");
             Assert.True(parts.Contains("CERTS"), "CERTS");
             Assert.False(parts.Contains("PROJECT"), "PROJECT");   // an Expanded part
@@ -177,8 +187,7 @@ namespace wvSuite.Tests
             h.Part.Commit();
             Assert.Equal(("CERTS", "Certificates of {0}", true), (item.PagePart, item.SectionTitle, item.SimpleMode));
 
-            var again = new PartHarness<ConfigPage>("100");
-            again.Part.ContentItem = item;
+            var again = Editor(item);
             Assert.Equal("CERTS", again.Control<SmartControl>("sc_PagePart").Text);
             Assert.Equal("True", again.Control<SmartControl>("sc_SimpleMode").Text);
             again.Call("OnLoad", EventArgs.Empty);
