@@ -8,7 +8,7 @@ namespace Asi
 {
     /// <summary>A caption and the value it stands for, as a settings editor lists them.</summary>
     [Serializable]
-    public class StringPair
+    public partial class StringPair
     {
         public StringPair() { }
         public StringPair(string text, string value) { Text = text; Value = value; }

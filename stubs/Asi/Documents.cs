@@ -149,7 +149,7 @@ namespace Asi.Business.Common
 
 namespace Asi.Parameters
 {
-    public class CommonParameter
+    public partial class CommonParameter
     {
         public string Name { get; set; }
         public string Caption { get; set; }

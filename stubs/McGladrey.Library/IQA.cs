@@ -64,6 +64,8 @@ namespace McGladrey.Library
                 }
                 using (var r = cmd.ExecuteReader())
                     table.Load(r);
+                // a column's unique name in the query is its name in the SQL
+                foreach (DataColumn c in table.Columns) c.ExtendedProperties["UniqueName"] = c.ColumnName;
             }
             return table.DefaultView;
         }

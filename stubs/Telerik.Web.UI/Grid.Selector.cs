@@ -1,0 +1,341 @@
+// Replacement of the Telerik grid (RadGrid) as wvSelector uses it, built on System.Web controls:
+// bound to a DataView or DataTable (asking NeedDataSource when it has none), it generates one bound
+// column per data column (raising ColumnCreated), filters rows on the text typed in the filter row of
+// its filterable columns (contains, ignoring case), pages them, renders a table (raising
+// ItemDataBound for each row) with a pager that posts back, and exports its rows.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace Telerik.Web.UI
+{
+    public enum GridPagerMode { NextPrev, NumericPages, NextPrevAndNumeric, NextPrevNumericAndAdvanced, Advanced, Slider }
+    public enum GridPagerPosition { Bottom, Top, TopAndBottom }
+    public enum GridRebindReason { InitialLoad, ExplicitRebind, PostBackEvent }
+
+    public class GridPagerStyle
+    {
+        public GridPagerMode Mode { get; set; }
+        public GridPagerPosition Position { get; set; }
+        public HorizontalAlign HorizontalAlign { get; set; }
+    }
+
+    public class GridPdfSettings
+    {
+        public string Author { get; set; }
+        public string Creator { get; set; }
+        public bool AllowAdd { get; set; }
+        public bool AllowCopy { get; set; }
+        public bool AllowModify { get; set; }
+        public bool AllowPrinting { get; set; }
+    }
+
+    public class GridExportSettings
+    {
+        public bool ExportOnlyData { get; set; }
+        public bool OpenInNewWindow { get; set; }
+        public bool IgnorePaging { get; set; }
+        public string FileName { get; set; } = "RadGridExport";
+        public GridPdfSettings Pdf { get; } = new GridPdfSettings();
+    }
+
+    public class GridColumn
+    {
+        public string UniqueName { get; set; }
+        public string HeaderText { get; set; }
+        /// <summary>False keeps the column's cells in the page but hidden.</summary>
+        public bool Display { get; set; } = true;
+        public bool Visible { get; set; } = true;
+    }
+
+    public class GridBoundColumn : GridColumn
+    {
+        public string DataField { get; set; }
+        public string DataFormatString { get; set; } = "";
+        public bool AllowFiltering { get; set; } = true;
+        /// <summary>The filter text typed for the column.</summary>
+        public string CurrentFilterValue { get; set; } = "";
+
+        /// <summary>The value as the cell shows it: formatted, "&amp;nbsp;" when empty.</summary>
+        public string FormatValue(object value)
+        {
+            if (value == null || value is DBNull) return "&nbsp;";
+            string text = string.IsNullOrEmpty(DataFormatString) ? Convert.ToString(value) : string.Format(DataFormatString, value);
+            return text.Length == 0 ? "&nbsp;" : text;
+        }
+    }
+
+    public class GridItem : TableRow
+    {
+        public object DataItem { get; internal set; }
+        public int ItemIndex { get; internal set; }
+        public GridTableView OwnerTableView { get; internal set; }
+    }
+
+    /// <summary>A data row; its cells are reached by column UniqueName.</summary>
+    public class GridDataItem : GridItem
+    {
+        internal readonly Dictionary<string, TableCell> CellsByName = new Dictionary<string, TableCell>();
+        public TableCell this[string columnUniqueName] => CellsByName[columnUniqueName];
+    }
+
+    public class GridDataItemCollection : List<GridDataItem> { }
+
+    public class GridNeedDataSourceEventArgs : EventArgs
+    {
+        public GridNeedDataSourceEventArgs(GridRebindReason reason) { RebindReason = reason; }
+        public GridRebindReason RebindReason { get; }
+    }
+
+    public class GridItemEventArgs : EventArgs
+    {
+        public GridItemEventArgs(GridItem item) { Item = item; }
+        public GridItem Item { get; }
+    }
+
+    public class GridColumnCreatedEventArgs : EventArgs
+    {
+        public GridColumnCreatedEventArgs(GridColumn column, GridTableView owner) { Column = column; OwnerTableView = owner; }
+        public GridColumn Column { get; }
+        public GridTableView OwnerTableView { get; }
+    }
+
+    public class ExportCellFormattingEventArgs : EventArgs
+    {
+        public ExportCellFormattingEventArgs(TableCell cell, GridColumn column) { Cell = cell; FormattedColumn = column; }
+        public TableCell Cell { get; }
+        public GridColumn FormattedColumn { get; }
+    }
+
+    /// <summary>The grid's table: its data source, generated columns and current items.</summary>
+    public class GridTableView
+    {
+        private readonly RadGrid _owner;
+        internal GridTableView(RadGrid owner) { _owner = owner; }
+
+        public object DataSource { get; internal set; }
+        public List<GridColumn> AutoGeneratedColumns { get; } = new List<GridColumn>();
+        public GridDataItemCollection Items { get; } = new GridDataItemCollection();
+
+        public GridColumn GetColumn(string uniqueName) =>
+            AutoGeneratedColumns.FirstOrDefault(c => c.UniqueName == uniqueName)
+            ?? throw new InvalidOperationException($"Cannot find a column with UniqueName '{uniqueName}'.");
+
+        public void ExportToCSV() => _owner.Export("csv");
+        public void ExportToExcel() => _owner.Export("xls");
+        public void ExportToWord() => _owner.Export("doc");
+        public void ExportToPdf() => _owner.Export("pdf");
+    }
+
+    public partial class RadGrid : WebControl, INamingContainer, IPostBackEventHandler
+    {
+        private object _dataSource;
+        private bool _bound;
+        private List<DataRowView> _rows = new List<DataRowView>();
+
+        public RadGrid() : base(HtmlTextWriterTag.Div) { MasterTableView = new GridTableView(this); }
+
+        public GridTableView MasterTableView { get; }
+        public GridPagerStyle PagerStyle { get; } = new GridPagerStyle();
+        public GridExportSettings ExportSettings { get; } = new GridExportSettings();
+        public GridDataItemCollection Items => MasterTableView.Items;
+        public bool AutoGenerateColumns { get; set; } = true;
+        public bool AllowPaging { get; set; }
+        public bool AllowFilteringByColumn { get; set; }
+        public int PageSize { get; set; } = 10;
+        public int PageCount => AllowPaging ? Math.Max(1, (_rows.Count + PageSize - 1) / PageSize) : 1;
+
+        public int CurrentPageIndex
+        {
+            get { return (int?)ViewState["CurrentPageIndex"] ?? 0; }
+            set { ViewState["CurrentPageIndex"] = value; }
+        }
+
+        public object DataSource
+        {
+            get { return _dataSource; }
+            set { _dataSource = value; }
+        }
+
+        public event EventHandler<GridNeedDataSourceEventArgs> NeedDataSource;
+        public event EventHandler<GridColumnCreatedEventArgs> ColumnCreated;
+        public event EventHandler<GridItemEventArgs> ItemDataBound;
+        public event EventHandler<ExportCellFormattingEventArgs> ExportCellFormatting;
+
+        /// <summary>Asks NeedDataSource for data when it has none, then binds.</summary>
+        public void Rebind()
+        {
+            if (_dataSource == null)
+                NeedDataSource?.Invoke(this, new GridNeedDataSourceEventArgs(_bound || (Page?.IsPostBack ?? false)
+                    ? GridRebindReason.ExplicitRebind : GridRebindReason.InitialLoad));
+            DataBind();
+        }
+
+        public override void DataBind()
+        {
+            _bound = true;
+            OnDataBinding(EventArgs.Empty);
+            Controls.Clear();
+            MasterTableView.Items.Clear();
+            MasterTableView.AutoGeneratedColumns.Clear();
+            var view = _dataSource as DataView ?? (_dataSource as DataTable)?.DefaultView;
+            MasterTableView.DataSource = _dataSource;
+            // the rows are taken before ColumnCreated handlers see (and may dispose) the view
+            _rows = view == null ? new List<DataRowView>() : view.Cast<DataRowView>().ToList();
+            if (view != null && AutoGenerateColumns)
+                foreach (DataColumn dc in view.Table.Columns)
+                {
+                    var column = new GridBoundColumn { UniqueName = dc.ColumnName, DataField = dc.ColumnName, HeaderText = dc.ColumnName };
+                    MasterTableView.AutoGeneratedColumns.Add(column);
+                    ColumnCreated?.Invoke(this, new GridColumnCreatedEventArgs(column, MasterTableView));
+                }
+            var columns = BoundColumns();
+            var table = new Table { ID = "ctl00", CssClass = "rgMasterTable", EnableViewState = false };
+            Controls.Add(table);
+            var header = new TableHeaderRow { TableSection = TableRowSection.TableHeader };
+            foreach (var c in columns) header.Cells.Add(Hide(new TableHeaderCell { Text = c.HeaderText }, c));
+            table.Rows.Add(header);
+            if (AllowFilteringByColumn) table.Rows.Add(FilterRow(columns));
+
+            _rows = _rows.Where(r => columns.All(c => c.CurrentFilterValue.Length == 0
+                || c.FormatValue(r[c.DataField]).IndexOf(c.CurrentFilterValue, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+            if (CurrentPageIndex >= PageCount) CurrentPageIndex = PageCount - 1;
+            var pageRows = AllowPaging ? _rows.Skip(CurrentPageIndex * PageSize).Take(PageSize) : _rows;
+            int index = 0;
+            foreach (var row in pageRows)
+            {
+                var item = new GridDataItem { DataItem = row, ItemIndex = index++, OwnerTableView = MasterTableView, CssClass = index % 2 == 1 ? "rgRow" : "rgAltRow" };
+                foreach (var c in columns)
+                {
+                    var cell = Hide(new TableCell { Text = c.FormatValue(row[c.DataField]) }, c);
+                    item.Cells.Add(cell);
+                    item.CellsByName[c.UniqueName] = cell;
+                }
+                table.Rows.Add(item);
+                MasterTableView.Items.Add(item);
+                ItemDataBound?.Invoke(this, new GridItemEventArgs(item));
+            }
+            if (index == 0)
+                table.Rows.Add(new TableRow { Cells = { new TableCell { Text = "No records to display.", ColumnSpan = Math.Max(1, columns.Count) } } });
+            if (AllowPaging && PageCount > 1) table.Rows.Add(PagerRow(columns.Count));
+        }
+
+        private List<GridBoundColumn> BoundColumns() =>
+            MasterTableView.AutoGeneratedColumns.OfType<GridBoundColumn>().Where(c => c.Visible).ToList();
+
+        private static T Hide<T>(T cell, GridColumn column) where T : TableCell
+        {
+            if (!column.Display) cell.Style["display"] = "none";
+            return cell;
+        }
+
+        /// <summary>A text box for each filterable column, holding the text posted in it, and a Filter button.</summary>
+        private TableRow FilterRow(List<GridBoundColumn> columns)
+        {
+            var row = new TableRow { CssClass = "rgFilterRow" };
+            var go = new Button { ID = "FilterGo", Text = "Filter", UseSubmitBehavior = true };
+            bool filtered = Page?.IsPostBack == true && Context?.Request.Form[UniqueID + IdSeparator + go.ID] != null;
+            if (filtered) CurrentPageIndex = 0;
+            int i = 0;
+            foreach (var c in columns)
+            {
+                var cell = Hide(new TableCell(), c);
+                if (c.AllowFiltering)
+                {
+                    var box = new TextBox { ID = "Filter" + i };
+                    c.CurrentFilterValue = (Page?.IsPostBack == true ? Context?.Request.Form[UniqueID + IdSeparator + box.ID] : null) ?? "";
+                    box.Text = c.CurrentFilterValue;
+                    box.Attributes["onkeydown"] = "if (event.keyCode == 13) { document.getElementById('" + ClientID + "_" + go.ID + "').click(); return false; }";
+                    cell.Controls.Add(box);
+                }
+                row.Cells.Add(cell);
+                i++;
+            }
+            var last = new TableCell();
+            last.Controls.Add(go);
+            row.Cells.Add(last);
+            return row;
+        }
+
+        private TableRow PagerRow(int columnCount)
+        {
+            var cell = new TableCell { ColumnSpan = Math.Max(1, columnCount), HorizontalAlign = PagerStyle.HorizontalAlign, CssClass = "rgPager" };
+            Action<string, int> link = (text, page) =>
+            {
+                if (page < 0 || page >= PageCount || page == CurrentPageIndex)
+                    cell.Controls.Add(new Label { Text = text + " " });
+                else
+                {
+                    cell.Controls.Add(new HyperLink { Text = text, NavigateUrl = Page?.ClientScript.GetPostBackClientHyperlink(this, "Page$" + (page + 1)) });
+                    cell.Controls.Add(new LiteralControl(" "));
+                }
+            };
+            if (PagerStyle.Mode != GridPagerMode.NumericPages) link("&lt; Prev", CurrentPageIndex - 1);
+            if (PagerStyle.Mode != GridPagerMode.NextPrev)
+                for (int p = 0; p < PageCount; p++) link((p + 1).ToString(CultureInfo.InvariantCulture), p);
+            if (PagerStyle.Mode != GridPagerMode.NumericPages) link("Next &gt;", CurrentPageIndex + 1);
+            return new TableRow { Cells = { cell } };
+        }
+
+        /// <summary>"Page$n" shows page n (from 1).</summary>
+        public void RaisePostBackEvent(string eventArgument)
+        {
+            if (eventArgument != null && eventArgument.StartsWith("Page$", StringComparison.Ordinal)
+                && int.TryParse(eventArgument.Substring(5), out int page))
+                CurrentPageIndex = Math.Max(0, page - 1);
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (!_bound) Rebind();
+        }
+
+        /// <summary>Sends the rows (all filtered rows with IgnorePaging, else the page) as a file of the format.</summary>
+        internal void Export(string format)
+        {
+            if (format == "pdf") throw new NotSupportedException("PDF export is not available in the grid stand-in.");
+            var columns = BoundColumns().Where(c => c.Display).ToList();
+            var rows = ExportSettings.IgnorePaging || !AllowPaging ? _rows : _rows.Skip(CurrentPageIndex * PageSize).Take(PageSize).ToList();
+            var sb = new StringBuilder();
+            if (format == "csv")
+            {
+                Func<string, string> q = s => "\"" + HttpUtility.HtmlDecode(s).Replace("\u00a0", "").Replace("\"", "\"\"") + "\"";
+                sb.AppendLine(string.Join(",", columns.Select(c => q(c.HeaderText))));
+                foreach (var r in rows) sb.AppendLine(string.Join(",", columns.Select(c => q(c.FormatValue(r[c.DataField])))));
+            }
+            else
+            {
+                var table = new Table();
+                var header = new TableRow();
+                foreach (var c in columns) header.Cells.Add(new TableHeaderCell { Text = c.HeaderText });
+                table.Rows.Add(header);
+                foreach (var r in rows)
+                {
+                    var tr = new TableRow();
+                    foreach (var c in columns)
+                    {
+                        var cell = new TableCell { Text = c.FormatValue(r[c.DataField]) };
+                        if (format == "xls") ExportCellFormatting?.Invoke(this, new ExportCellFormattingEventArgs(cell, c));
+                        tr.Cells.Add(cell);
+                    }
+                    table.Rows.Add(tr);
+                }
+                using (var w = new StringWriter(sb)) table.RenderControl(new HtmlTextWriter(w));
+            }
+            var response = HttpContext.Current.Response;
+            response.Clear();
+            response.ContentType = format == "csv" ? "text/csv" : format == "xls" ? "application/vnd.ms-excel" : "application/msword";
+            response.AddHeader("Content-Disposition", (ExportSettings.OpenInNewWindow ? "attachment" : "inline") + "; filename=" + ExportSettings.FileName);
+            response.Write(sb.ToString());
+            HttpContext.Current.ApplicationInstance?.CompleteRequest();
+        }
+    }
+}
