@@ -131,13 +131,13 @@ namespace Asi.Business.Common
                     while (r.Read())
                         list.Add(new Document
                         {
-                            DocumentKey = Guid.Parse(r.GetString(0)),
+                            DocumentKey = r.GetGuid(0),
                             Name = r.GetString(1),
                             Path = r.GetString(2),
                             FolderPath = r.IsDBNull(3) ? "" : r.GetString(3),
                             DocumentTypeCode = r.GetString(4),
                             DocumentStatusCode = r.GetString(5),
-                            OrganizationKey = r.IsDBNull(6) ? Guid.Empty : Guid.Parse(r.GetString(6)),
+                            OrganizationKey = r.IsDBNull(6) ? Guid.Empty : r.GetGuid(6),
                             QuerySql = r.IsDBNull(7) ? "" : r.GetString(7),
                             ParameterNames = r.IsDBNull(8) || r.GetString(8).Length == 0 ? new string[0] : r.GetString(8).Split(',')
                         });
