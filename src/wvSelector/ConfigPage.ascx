@@ -5,15 +5,17 @@
     // "select" asks for a document (path or key) for a column's URL and posts it back.
     function cancelEvent() { return false; }
     function show(id, on, display) { var e = document.getElementById(id); if (e) e.style.display = on ? display : 'none'; }
+    // Under Mono a list keeps the id it had before joining the page, so it is also found by its name.
+    function list(id, suffix) { return document.getElementById(id) || document.querySelector('select[name$="$' + suffix + '"]'); }
     function TypeChanged(id, index) {
-        var type = document.getElementById(id).value;
+        var type = list(id, index + '_Type').value;
         var prefix = id.substring(0, id.length - '_Type'.length);
         show(prefix + '_ValueBox', type != '2', 'block');
         show(prefix + '_ValueList', type == '2', 'block');
     }
     function FormatChanged(id, index) {
         var prefix = id.substring(0, id.length - '_FormatType'.length);
-        show(prefix + '_CustomFormat', document.getElementById(id).value == '99', 'inline');
+        show(prefix + '_CustomFormat', list(id, index + '_FormatType').value == '99', 'inline');
     }
     function SelectDocumentObject(options, index) {
         var doc = window.prompt('Document path or key');
