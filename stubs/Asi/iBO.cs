@@ -107,12 +107,12 @@ namespace Asi.iBO.ContactManagement
         public decimal Amount { get; set; }
         public decimal Units { get; set; }
         public string ActionCodes { get; set; }
-        public string PayMethod { get; set; }
+        public string PayMethod { get; set; } = "";
         public string Note { get; set; }
         public string Note2 { get; set; }
-        public string InstituteContactId { get; set; }
+        public string InstituteContactId { get; set; } = "";
         public string OtherContactId { get; set; }
-        public string CustomerTypeCode { get; set; }
+        public string CustomerTypeCode { get; set; } = "";
         public string UserField1 { get; set; }
         public string UserField2 { get; set; }
         public string UserField3 { get; set; }
@@ -141,7 +141,7 @@ namespace Asi.iBO.ContactManagement
             UserField4 = M(v[23]); UserField5 = M(v[24]); UserField6 = D(v[25]); UserField7 = D(v[26]);
         }
 
-        private static object Date(DateTime d) => d == DateTime.MinValue ? null : (object)d;
+        private static object Date(DateTime d) => d == DateTime.MinValue ? DBNull.Value : (object)d;
         private static string S(object o) => o == null ? "" : Convert.ToString(o);
         private static DateTime D(object o) => o == null ? DateTime.MinValue : Convert.ToDateTime(o);
         private static decimal M(object o) => o == null ? 0M : Convert.ToDecimal(o);
@@ -165,7 +165,7 @@ namespace Asi.iBO.ContactManagement
             using (var cn = HostDatabase.Open())
             using (var cmd = cn.CreateCommand())
             {
-                for (int i = 0; i < Columns.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+                for (int i = 0; i < Columns.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i] ?? (Columns[i].EndsWith("_DATE") || Columns[i] == "UF_6" || Columns[i] == "UF_7" ? DBNull.Value : (object)""));
                 if (SequenceNumber == 0)
                 {
                     var names = new List<string>();

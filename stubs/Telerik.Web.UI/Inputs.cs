@@ -245,7 +245,8 @@ namespace Telerik.Web.UI
 
         public int SelectedIndex
         {
-            get { return Items.FindIndex(i => i.Selected); }
+            // with no item chosen, the first item is the one shown (and posted) as selected
+            get { return Items.Count == 0 ? -1 : Math.Max(Items.FindIndex(i => i.Selected), 0); }
             set { for (int i = 0; i < Items.Count; i++) Items[i].Selected = i == value; }
         }
 
@@ -322,7 +323,7 @@ namespace Telerik.Web.UI
         public int ContentLength => _file.ContentLength;
         public string ContentType => _file.ContentType;
         public System.IO.Stream InputStream => _file.InputStream;
-        public string GetName() => System.IO.Path.GetFileName(_file.FileName);
+        public string GetName() => _file.FileName.Split('\\', '/').Last();
         public string GetExtension() => System.IO.Path.GetExtension(_file.FileName);
         public void SaveAs(string path) { _file.SaveAs(path); }
     }
