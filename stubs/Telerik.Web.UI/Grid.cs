@@ -297,7 +297,10 @@ namespace Telerik.Web.UI
         private bool InEditForm => EditIndex >= 0 || IsInserting;
 
         /// <summary>Drops the rows read so far; they are read again for the next rendering.</summary>
-        public void Rebind() { _rows = null; }
+        public void Rebind() { _rows = null; OnRebind(); }
+
+        /// <summary>Binding of a grid without DataSourceID (Grid.Selector.cs).</summary>
+        partial void OnRebind();
 
         /// <summary>The view of the data source control with the given ID, found as a DataBoundControl finds it.</summary>
         private DataSourceView View(string dataSourceId)
