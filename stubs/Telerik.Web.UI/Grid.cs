@@ -316,7 +316,10 @@ namespace Telerik.Web.UI
         internal IEnumerable SelectFrom(string dataSourceId)
         {
             IEnumerable result = null;
-            View(dataSourceId).Select(DataSourceSelectArguments.Empty, data => result = data);
+            var view = View(dataSourceId);
+            // .NET's SqlDataSourceView selects nothing without a command; Mono's opens the connection.
+            if (view is SqlDataSourceView sql && string.IsNullOrEmpty(sql.SelectCommand)) return new object[0];
+            view.Select(DataSourceSelectArguments.Empty, data => result = data);
             return result ?? new object[0];
         }
 

@@ -100,6 +100,29 @@ namespace WvHost
             Holder.Controls.Add(display);
             base.OnInit(e);
         }
+
+        // Mono's SqlDataSource takes SqlClient for an empty provider name, whatever web.config maps:
+        // the parts' data sources are pointed at MariaDB before their commands run (those of the
+        // markup at Load, those a part adds in its own Load at LoadComplete).
+        protected override void OnLoad(EventArgs e)
+        {
+            UseMariaDb(this);
+            base.OnLoad(e);
+        }
+
+        protected override void OnLoadComplete(EventArgs e)
+        {
+            UseMariaDb(this);
+            base.OnLoadComplete(e);
+        }
+
+        private static void UseMariaDb(Control control)
+        {
+            if (control is SqlDataSource source && string.IsNullOrEmpty(source.ProviderName))
+                source.ProviderName = "MySqlConnector";
+            foreach (Control child in control.Controls)
+                UseMariaDb(child);
+        }
     }
 
     /// <summary>Edit.aspx?key=...: the part's settings editor; Save runs PreCommit and Validate, then stores.</summary>

@@ -37,6 +37,7 @@ namespace WvHost
 
     public class WorkerRequest : SimpleWorkerRequest
     {
+        private readonly string _page;
         private readonly string _verb;
         private readonly Dictionary<string, string> _headers;
         private readonly byte[] _body;
@@ -47,8 +48,15 @@ namespace WvHost
         public WorkerRequest(string page, string query, string verb, Dictionary<string, string> headers, byte[] body, Reply reply)
             : base(page, query, TextWriter.Null)
         {
-            _verb = verb; _headers = headers; _body = body; _reply = reply;
+            _page = page; _verb = verb; _headers = headers; _body = body; _reply = reply;
         }
+
+        // Mono's SimpleWorkerRequest takes what follows the first folder as path info: the site's
+        // files in folders (scripts, the parts' assets) are served by their whole path.
+        public override string GetFilePath() => "/" + _page;
+        public override string GetUriPath() => "/" + _page;
+        public override string GetPathInfo() => "";
+        public override string GetFilePathTranslated() => Path.Combine(HttpRuntime.AppDomainAppPath, _page);
 
         public override string GetHttpVerbName() => _verb;
         public override string GetServerName() => "127.0.0.1";
