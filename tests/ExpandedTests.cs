@@ -143,7 +143,7 @@ namespace wvSuite.Tests
             Assert.Equal("plan v1.txt", act["UF_2"]);
             Assert.Equal("~/Uploads/101/3/DOCUMENT/plan_v1.txt", act["UF_3"]);
             // the code joins the folder's parts with backslashes; Mono (MONO_IOMAP=all) reads them as separators
-            Assert.Equal("ABC", File.ReadAllText("/tmp/wvsuite-uploads/101/3/DOCUMENT/plan_v1.txt"));
+            Assert.Equal("ABC", File.ReadAllText("/tmp/wvsuite-fileupload/101/3/DOCUMENT/plan_v1.txt"));
         }
 
         [Fact]

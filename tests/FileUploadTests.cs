@@ -110,7 +110,7 @@ namespace wvSuite.Tests
             Assert.Equal("", types.SelectedValue);
         }
 
-        [Fact(Skip = "after the merge of the Expanded sample data the upload path setting differs; to mend in the next session")]
+        [Fact]
         public void UploadSavesTheFileAndTheActivityUnderTheParent()
         {
             var h = Open("100", "ID=101&parentkey=" + ParentKey);

@@ -82,10 +82,7 @@ insert into DocumentMain (DocumentKey, Name, Path, FolderPath, DocumentTypeCode,
      '$/wvSuite/FindContact', 'IQD',
      'select ID ''iMIS ID'', FULL_NAME ''Name'' from Name where LAST_NAME like concat(@lastName, ''%'') order by ID', 'lastName');
 
--- Uploaded files go under this folder and are linked at this address (as wvFileUpload's data sets them).
-insert ignore into SystemConfig (ParameterName, ParameterValue) values
-    ('IXREMEX.wvFileUpload.UploadPath', '/tmp/wvsuite-uploads'),
-    ('IXREMEX.wvFileUpload.UploadVirtualPath', '~/Uploads');
+-- Uploaded files go under wvFileUpload's upload folder settings (13_fileupload_data.sql).
 
 insert into ContentItem (ContentKey, Part, Title, Settings) values
     ('6f1c1c52-4c1e-4d0a-9d4e-000000000006', 'wvMultiInstance_Expanded', 'Project details',
