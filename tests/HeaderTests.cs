@@ -22,11 +22,11 @@ namespace wvSuite.Tests
             return h;
         }
 
-        private static int NewActivity(string id, string type, string payMethod, string actionCodes) =>
+        private static int NewActivity(string id, string type, string payMethod) =>
             Transform.ToType(MData.ExecuteScalar(
-                "insert into dbo.Activity (ID, ACTIVITY_TYPE, PAY_METHOD, ACTION_CODES) values (@id, @type, @pay, @action); select last_insert_id();",
+                "insert into dbo.Activity (ID, ACTIVITY_TYPE, PAY_METHOD) values (@id, @type, @pay); select last_insert_id();",
                 CommandType.Text, MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, id), MData.NewSqlParameter("@type", SqlDbType.VarChar, 10, type),
-                MData.NewSqlParameter("@pay", SqlDbType.VarChar, 50, payMethod), MData.NewSqlParameter("@action", SqlDbType.VarChar, 50, actionCodes)), 0);
+                MData.NewSqlParameter("@pay", SqlDbType.VarChar, 50, payMethod)), 0);
 
         private static void DeleteActivity(int seqn) =>
             MData.ExecuteNonQuery("delete from dbo.Activity where SEQN = @seqn", CommandType.Text, MData.NewSqlParameter("@seqn", SqlDbType.Int, seqn));
@@ -42,8 +42,8 @@ namespace wvSuite.Tests
         [Fact]
         public void ReturnGoesToTheParentPageWithItsKey()
         {
-            // an upload filed under the parent record PROFILE.7: its ACTION_CODES hold the parent's selector
-            int upload = NewActivity("101", "UPLOAD", "", "PROFILE.7");
+            // an upload filed under the parent record PROFILE.7: wvFileUpload keeps the parent's selector in PAY_METHOD
+            int upload = NewActivity("101", "UPLOAD", "PROFILE.7");
             try
             {
                 var h = Header($"http://localhost/Part.aspx?ID=101&pagekey={upload}");
@@ -134,7 +134,7 @@ namespace wvSuite.Tests
             Assert.True(Helper.HasUnmetRequirements("100", "101", "CASE", 12, false));
             Assert.False(Helper.HasUnmetRequirements("100", "101", "CASE", 12, true));
             Assert.False(Helper.HasUnmetRequirements("100", "101", "CASE", 0, false));
-            int upload = NewActivity("101", "UPLOAD", "CASE.12", "");
+            int upload = NewActivity("101", "UPLOAD", "CASE.12");
             try { Assert.False(Helper.HasUnmetRequirements("100", "101", "CASE", 12, false)); }
             finally { DeleteActivity(upload); }
         }

@@ -62,7 +62,7 @@ select dbo.fr_wv_SelectorToSeqn(@parentSelector, @returnPageCode, @selectedId);
 ";
 
 	private const string QueryFindActivityParentSelector = @"
-select ACTION_CODES from dbo.Activity where SEQN = @currentPageKey;
+select PAY_METHOD from dbo.Activity where SEQN = @currentPageKey;
 ";
 
 	private const string QueryFindFileUploadPageKey = @"

@@ -1,8 +1,8 @@
 -- Sample data for wvFileUpload: the UPLOAD activity type with its prompts and keywords, its
 -- categories and attachment types (codes "category.type"), the upload settings, a case record that
 -- uploads are filed under, one stored upload and a stored wvFileUpload content item.
--- Uploaded files are saved under /tmp/wvsuite-fileupload; the site serves them as ~/Uploads when its
--- Uploads folder links there (ln -s /tmp/wvsuite-fileupload site/Uploads). The stored upload's file
+-- Uploaded files (wvFileUpload's and Expanded's) are saved under /tmp/wvsuite-fileupload; the site
+-- serves them as ~/Uploads (start.sh links its Uploads folder there). The stored upload's file
 -- does not exist: it shows as removed or archived.
 insert into Product_Type (PROD_TYPE, DESCRIPTION, ACCESS_KEYWORDS, SUBTYPE_PROMPT, SOURCE_PROMPT, DESCRIPTION_PROMPT,
         UF_1_PROMPT, UF_2_PROMPT, UF_6_PROMPT, UF_7_PROMPT) values

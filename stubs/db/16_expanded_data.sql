@@ -1,6 +1,6 @@
 -- Sample data of wvMultiInstance_Expanded: page part PROJECT (Expanded) on table wv_Project with one
--- field of each kind, Bob's record of page key 3, the lookups, the find-ID query folder, the upload
--- settings and a stored content item.
+-- field of each kind, Bob's record of page key 3, the lookups, the find-ID query folder and a stored
+-- content item.
 insert into Gen_Tables (TABLE_NAME, CODE, SUBSTITUTE, DESCRIPTION) values
     ('CCW_PAGEPART', 'PROJECT', '', 'Project details'),
     ('CCW_PAGEPRIMARYTABLE', 'PROJECT', 'wv_Project', 'Projects'),
@@ -81,8 +81,6 @@ insert into DocumentMain (DocumentKey, Name, Path, FolderPath, DocumentTypeCode,
     ('5e0c1a10-0000-4000-8000-000000000011', 'Contacts by last name', '$/wvSuite/FindContact/Contacts by last name',
      '$/wvSuite/FindContact', 'IQD',
      'select ID ''iMIS ID'', FULL_NAME ''Name'' from Name where LAST_NAME like concat(@lastName, ''%'') order by ID', 'lastName');
-
--- Uploaded files go under wvFileUpload's upload folder settings (13_fileupload_data.sql).
 
 insert into ContentItem (ContentKey, Part, Title, Settings) values
     ('6f1c1c52-4c1e-4d0a-9d4e-000000000006', 'wvMultiInstance_Expanded', 'Project details',

@@ -15,6 +15,8 @@ for d in "$root"/src/wv*/; do
     mkdir -p "$site/iParts/McGladrey/wvSuite/$part"
     cp "$d"*.ascx "$site/iParts/McGladrey/wvSuite/$part/"
 done
+# the upload folder setting of stubs/db/13_fileupload_data.sql, served as ~/Uploads
+mkdir -p /tmp/wvsuite-fileupload && ln -s /tmp/wvsuite-fileupload "$site/Uploads"
 find "$root/src/wvSuite" -maxdepth 1 -type f ! -name '*.cs' -exec cp {} "$site/iParts/McGladrey/wvSuite/" \;
 # jQuery from the npm registry, for the pages that show a part
 if [ ! -f /tmp/wvsuite-jquery/node_modules/jquery/dist/jquery.min.js ]; then
