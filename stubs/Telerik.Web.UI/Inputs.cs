@@ -29,10 +29,31 @@ namespace Telerik.Web.UI
         public bool UseAccessibleHeader { get; set; }
     }
 
-    /// <summary>A date picker: a text input whose posted text is parsed into SelectedDate within MinDate..MaxDate.</summary>
-    public class RadDatePicker : WebControl, IPostBackDataHandler
+    /// <summary>A text input named by its UniqueID that shows the control's text and reads its posted value.</summary>
+    public abstract class PostedTextInput : WebControl
     {
-        public RadDatePicker() : base(HtmlTextWriterTag.Input) { }
+        protected PostedTextInput() : base(HtmlTextWriterTag.Input) { }
+
+        protected abstract string ShownText { get; }
+
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            writer.AddAttribute(HtmlTextWriterAttribute.Type, "text");
+            writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
+            writer.AddAttribute(HtmlTextWriterAttribute.Value, ShownText);
+            base.AddAttributesToRender(writer);
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Page?.RegisterRequiresPostBack(this);
+        }
+    }
+
+    /// <summary>A date picker: a text input whose posted text is parsed into SelectedDate within MinDate..MaxDate.</summary>
+    public class RadDatePicker : PostedTextInput, IPostBackDataHandler
+    {
 
         public DateTime MinDate { get; set; } = new DateTime(1980, 1, 1);
         public DateTime MaxDate { get; set; } = new DateTime(2099, 12, 31);
@@ -68,20 +89,13 @@ namespace Telerik.Web.UI
         }
 
         public string Text => SelectedDate?.ToString(DateInput.DateFormat, CultureInfo.CurrentCulture) ?? "";
+        protected override string ShownText => Text;
 
         /// <summary>Parses text as this picker's kind of value; null when empty, unreadable or out of bounds.</summary>
         protected virtual DateTime? Parse(string text)
         {
             if (!DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out var d)) return null;
             return d < MinDate || d > MaxDate ? (DateTime?)null : d;
-        }
-
-        protected override void AddAttributesToRender(HtmlTextWriter writer)
-        {
-            writer.AddAttribute(HtmlTextWriterAttribute.Type, "text");
-            writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
-            writer.AddAttribute(HtmlTextWriterAttribute.Value, Text);
-            base.AddAttributesToRender(writer);
         }
 
         public bool LoadPostData(string postDataKey, NameValueCollection postCollection)
@@ -95,12 +109,6 @@ namespace Telerik.Web.UI
         }
 
         public void RaisePostDataChangedEvent() { SelectedDateChanged?.Invoke(this, EventArgs.Empty); }
-
-        protected override void OnPreRender(EventArgs e)
-        {
-            base.OnPreRender(e);
-            Page?.RegisterRequiresPostBack(this);
-        }
     }
 
     public class RadDateTimePicker : RadDatePicker
@@ -136,9 +144,8 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>A numeric box: its posted text becomes Value, rounded to DecimalDigits and kept within MinValue..MaxValue.</summary>
-    public class RadNumericTextBox : WebControl, IPostBackDataHandler, ITextControl
+    public class RadNumericTextBox : PostedTextInput, IPostBackDataHandler, ITextControl
     {
-        public RadNumericTextBox() : base(HtmlTextWriterTag.Input) { }
 
         public double MinValue { get; set; } = -70368744177664;
         public double MaxValue { get; set; } = 70368744177664;
@@ -167,19 +174,13 @@ namespace Telerik.Web.UI
             set { Value = double.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : (double?)null; }
         }
 
+        protected override string ShownText => Text;
+
         private double? Normalize(double? v)
         {
             if (!v.HasValue) return null;
             double d = Math.Max(MinValue, Math.Min(MaxValue, v.Value));
             return NumberFormat.AllowRounding ? Math.Round(d, NumberFormat.DecimalDigits, MidpointRounding.AwayFromZero) : d;
-        }
-
-        protected override void AddAttributesToRender(HtmlTextWriter writer)
-        {
-            writer.AddAttribute(HtmlTextWriterAttribute.Type, "text");
-            writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
-            writer.AddAttribute(HtmlTextWriterAttribute.Value, Text);
-            base.AddAttributesToRender(writer);
         }
 
         public bool LoadPostData(string postDataKey, NameValueCollection postCollection)
@@ -194,12 +195,6 @@ namespace Telerik.Web.UI
         }
 
         public void RaisePostDataChangedEvent() { TextChanged?.Invoke(this, EventArgs.Empty); }
-
-        protected override void OnPreRender(EventArgs e)
-        {
-            base.OnPreRender(e);
-            Page?.RegisterRequiresPostBack(this);
-        }
     }
 
     public class RadComboBoxItem
