@@ -65,10 +65,10 @@ namespace wvSuite.Tests
             Assert.Equal(new[] { "EMPLOYEE", "EMPLOYER", "MENTEE", "MENTOR", "SPOUSE" },
                 h.Control<DropDownList>("ddlRelationships").Items.Cast<ListItem>().Select(i => i.Value));
             Assert.Equal(5, h.Control<DropDownList>("ddlReciprocal").Items.Count);
-            Assert.Equal(new[] { "DIR", "MGR" }, h.Control<DropDownList>("ddlRelTitle").Items.Cast<ListItem>().Select(i => i.Value));
-            Assert.Equal("Sales", h.Control<DropDownList>("ddlFunctionalTitle").Items[1].Text);
+            Assert.Equal(new[] { "", "DIR", "MGR" }, h.Control<DropDownList>("ddlRelTitle").Items.Cast<ListItem>().Select(i => i.Value));
+            Assert.Equal("Sales", h.Control<DropDownList>("ddlFunctionalTitle").Items[2].Text);
             Assert.Equal("A", h.Control<DropDownList>("ddlStatus").SelectedValue);
-            Assert.Equal(2, h.Control<DropDownList>("ddlGroupCode").Items.Count);
+            Assert.Equal(3, h.Control<DropDownList>("ddlGroupCode").Items.Count);
             Assert.Equal(new[] { "By Company", "By Last Name" },
                 h.Control<Telerik.Web.UI.RadComboBox>("ddlSearchTypes").Items.Select(i => i.Text));
             Assert.Equal("", h.Control<HiddenField>("txtTargetId").Value);
@@ -169,12 +169,13 @@ namespace wvSuite.Tests
             h.Control<HiddenField>("txtTargetId").Value = "102";
             Choose(h.Control<DropDownList>("ddlRelationships"), "SPOUSE");
             Choose(h.Control<DropDownList>("ddlReciprocal"), "SPOUSE");
+            Choose(h.Control<DropDownList>("ddlGroupCode"), "STAFF");
             h.Control<TextBox>("txtNote").Text = "Married";
             h.Click("SaveClick");
             Assert.EndsWith("/Default.aspx?ID=101", h.RedirectLocation);
             var row = Saved("NOTE = 'Married'");
-            Assert.Equal(new object[] { "101", "102", "SPOUSE", "A", "alice" },
-                new[] { row["ID"], row["TARGET_ID"], row["RELATION_TYPE"], row["STATUS"], row["UPDATED_BY"] });
+            Assert.Equal(new object[] { "101", "102", "SPOUSE", "A", "alice", "STAFF", "" },
+                new[] { row["ID"], row["TARGET_ID"], row["RELATION_TYPE"], row["STATUS"], row["UPDATED_BY"], row["GROUP_CODE"], row["TITLE"] });
         }
 
         [Fact]
@@ -188,8 +189,9 @@ namespace wvSuite.Tests
                 h.Click("SaveClick");
                 Assert.NotNull(h.RedirectLocation);
                 var row = Row(key);
-                Assert.Equal(new object[] { "101", "102", "MENTEE", "MENTOR", new DateTime(2024, 2, 3) },
-                    new[] { row["ID"], row["TARGET_ID"], row["RELATION_TYPE"], row["TARGET_RELATION_TYPE"], row["EFFECTIVE_DATE"] });
+                Assert.Equal(new object[] { "101", "102", "MENTEE", "MENTOR", new DateTime(2024, 2, 3), "", "", "" },
+                    new[] { row["ID"], row["TARGET_ID"], row["RELATION_TYPE"], row["TARGET_RELATION_TYPE"], row["EFFECTIVE_DATE"],
+                            row["TITLE"], row["FUNCTIONAL_TITLE"], row["GROUP_CODE"] });
             }
             finally { Remove(key); }
         }

@@ -411,10 +411,10 @@ namespace IXREMEX.wvRelationship
                         rowContactName.Visible = true;
                     }
 
-                    MWeb.PopulateLookup(ddlRelTitle, "TITLE", false);
-                    MWeb.PopulateLookup(ddlFunctionalTitle, "FUNC_TITLE", false);
+                    MWeb.PopulateLookup(ddlRelTitle, "TITLE", true);
+                    MWeb.PopulateLookup(ddlFunctionalTitle, "FUNC_TITLE", true);
                     MWeb.PopulateLookup(ddlStatus, "MEMBER_STATUS", false);
-                    MWeb.PopulateLookup(ddlGroupCode, "GROUP_CODE", false);
+                    MWeb.PopulateLookup(ddlGroupCode, "GROUP_CODE", true);
 
                     //Default status is "Active" if that code is present
                     for (int i = 0; i < ddlStatus.Items.Count; i++)
