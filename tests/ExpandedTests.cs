@@ -203,6 +203,8 @@ namespace wvSuite.Tests
             part.Text = "PROJECT";
             h.Control<SmartControl>("sc_SectionTitle").Text = "Project of {0}";
             h.Control<SmartControl>("sc_EnableLogging").Text = "True";
+            Assert.Equal(Enum.GetNames(typeof(CommonClass.SaveButtonPositions)),
+                h.Control<SmartControl>("sc_SaveButtonPosition").Property.ValueList.Select(p => p.Value));
             h.Control<SmartControl>("sc_SaveButtonPosition").Text = "Both";
             h.Control<SmartControl>("sc_EmptyMsgDate").Text = "";
             Assert.True(h.Part.Commit().IsSuccessful);
@@ -213,6 +215,7 @@ namespace wvSuite.Tests
             var again = Editor(item);
             Assert.Equal("PROJECT", again.Control<SmartControl>("sc_PagePart").Text);
             Assert.Equal("Project of {0}", again.Control<SmartControl>("sc_SectionTitle").Text);
+            Assert.Equal("Both", again.Control<SmartControl>("sc_SaveButtonPosition").Text);
         }
 
         private static PartHarness<ConfigPage> Editor(CommonClass item)

@@ -277,6 +277,7 @@ namespace wvSuite.Tests
             }
             var h = Editor(new CommonClass());
             Assert.NotEmpty(h.Control<Label>("VersionDisplay").Text);
+            Assert.IsType<CheckBox>(h.Control<SmartControl>("sc_AllowOneSided").Controls[1]);
             h.Control<SmartControl>("sc_AllowOneSided").Text = "True";
             h.Control<SmartControl>("sc_IQAFolder").Text = "$/wvRelationship/Find Contact";
             h.Control<SmartControl>("sc_ReturnUrl").Text = "~/Contacts.aspx";

@@ -92,7 +92,14 @@ namespace Asi.Web.UI.WebControls
                 ToolTip = Property.ToolTip, AssociatedControlID = "value" });
             var prop = BoundProperty(item);
             object current = prop?.GetValue(item);
-            if (Property.HIControlType == AtomHIControlType.CheckBox || Property.HIControlType == AtomHIControlType.Boolean)
+            // The default control type goes by the property's type: a bool is a check box, and a
+            // drop-down of an enum with no value list of its own lists the enum's members.
+            Type type = prop?.PropertyType;
+            if (Property.ValueList == null && type != null && type.IsEnum &&
+                (Property.HIControlType == AtomHIControlType.DropDownList || Property.HIControlType == AtomHIControlType.Dropdown))
+                Property.ValueList = Enum.GetNames(type).Select(n => new Asi.StringPair(n, n)).ToArray();
+            if (Property.HIControlType == AtomHIControlType.CheckBox || Property.HIControlType == AtomHIControlType.Boolean
+                || (Property.HIControlType == default(AtomHIControlType) && type == typeof(bool)))
             {
                 _check = new CheckBox { ID = "value", Checked = current is bool b && b };
                 Controls.Add(_check);
