@@ -78,6 +78,8 @@ namespace WvHost
     public class PartPage : Page
     {
         protected PlaceHolder Holder;
+        protected Literal PanelTitle;
+        private iPartDisplayBase _display;
 
         protected override void OnInit(EventArgs e)
         {
@@ -98,7 +100,24 @@ namespace WvHost
                 target.SetValue(display, value);
             }
             Holder.Controls.Add(display);
+            _display = display;
             base.OnInit(e);
+        }
+
+        // Mono's SqlDataSourceView.LoadViewState takes its parameter collections to exist; they are
+        // made on first use, so they are made before view state is loaded.
+        protected override void OnInitComplete(EventArgs e)
+        {
+            base.OnInitComplete(e);
+            foreach (var source in DataSources(this))
+                _ = new[] { source.SelectParameters, source.InsertParameters, source.UpdateParameters, source.DeleteParameters };
+        }
+
+        /// <summary>The panel header: the part's title, where the part shows it.</summary>
+        protected override void OnPreRenderComplete(EventArgs e)
+        {
+            base.OnPreRenderComplete(e);
+            if (_display.ShowTitle) PanelTitle.Text = "<h2>" + HttpUtility.HtmlEncode(_display.PartTitle) + "</h2>";
         }
 
         // Mono's SqlDataSource takes SqlClient for an empty provider name, whatever web.config maps:
@@ -118,11 +137,13 @@ namespace WvHost
 
         private static void UseMariaDb(Control control)
         {
-            if (control is SqlDataSource source && string.IsNullOrEmpty(source.ProviderName))
+            foreach (var source in DataSources(control).Where(s => string.IsNullOrEmpty(s.ProviderName)))
                 source.ProviderName = "MySqlConnector";
-            foreach (Control child in control.Controls)
-                UseMariaDb(child);
         }
+
+        private static System.Collections.Generic.IEnumerable<SqlDataSource> DataSources(Control control) =>
+            (control is SqlDataSource source ? new[] { source } : new SqlDataSource[0])
+                .Concat(control.Controls.Cast<Control>().SelectMany(DataSources));
     }
 
     /// <summary>Edit.aspx?key=...: the part's settings editor; Save runs PreCommit and Validate, then stores.</summary>

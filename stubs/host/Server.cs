@@ -25,10 +25,12 @@ namespace WvHost
     {
         public override object InitializeLifetimeService() => null;
 
-        public Reply Process(string verb, string path, string query, Dictionary<string, string> headers, byte[] body)
+        /// <summary>Runs a request that came in on the given port; the site's root is its home page.</summary>
+        public Reply Process(int port, string verb, string path, string query, Dictionary<string, string> headers, byte[] body)
         {
             var reply = new Reply();
-            var wr = new WorkerRequest(path.TrimStart('/'), query, verb, headers, body, reply);
+            string page = path.TrimStart('/');
+            var wr = new WorkerRequest(page.Length == 0 ? "Default.aspx" : page, query, verb, headers, body, reply) { Port = port };
             HttpRuntime.ProcessRequest(wr);
             wr.Done.WaitOne();
             return reply;
@@ -44,6 +46,7 @@ namespace WvHost
         private readonly Reply _reply;
         private readonly MemoryStream _out = new MemoryStream();
         public readonly System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
+        public int Port;
 
         public WorkerRequest(string page, string query, string verb, Dictionary<string, string> headers, byte[] body, Reply reply)
             : base(page, query, TextWriter.Null)
@@ -60,7 +63,7 @@ namespace WvHost
 
         public override string GetHttpVerbName() => _verb;
         public override string GetServerName() => "127.0.0.1";
-        public override int GetLocalPort() => Program.Port;
+        public override int GetLocalPort() => Port;
 
         public override string GetKnownRequestHeader(int index)
         {
@@ -131,7 +134,7 @@ namespace WvHost
                     var headers = ctx.Request.Headers.AllKeys.ToDictionary(k => k, k => ctx.Request.Headers[k], StringComparer.OrdinalIgnoreCase);
                     byte[] body;
                     using (var ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
-                    var reply = gateway.Process(ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, ctx.Request.Url.Query.TrimStart('?'), headers, body);
+                    var reply = gateway.Process(Port, ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, ctx.Request.Url.Query.TrimStart('?'), headers, body);
                     ctx.Response.StatusCode = reply.Status;
                     foreach (var h in reply.Headers)
                     {

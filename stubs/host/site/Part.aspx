@@ -8,6 +8,7 @@
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
 <p><a href="Default.aspx">Home</a></p>
+<asp:Literal ID="PanelTitle" runat="server" />
 <asp:PlaceHolder ID="Holder" runat="server" />
 </form>
 </body>
