@@ -16,9 +16,9 @@ namespace wvSuite.Tests
     public class GridTests
     {
         /// <summary>The display part with the grid as its markup declares it, its data sources on the host's provider.</summary>
-        private static PartHarness<DisplayPage> Part(string signedIn, string url, string pagePart = "AWARDS", bool simple = false)
+        private static PartHarness<DisplayPage> Part(string signedIn, string url, string pagePart = "AWARDS", bool simple = false, bool postBack = false)
         {
-            var h = new PartHarness<DisplayPage>(signedIn, url).Set("_isLicensed", true);
+            var h = new PartHarness<DisplayPage>(signedIn, url, postBack).Set("_isLicensed", true);
             h.Part.PagePart = pagePart;
             h.Part.SimpleMode = simple;
             var grid = Grid(h);
@@ -76,6 +76,10 @@ namespace wvSuite.Tests
             form.RenderControl(new HtmlTextWriter(text));
             return text.ToString();
         }
+
+        /// <summary>Runs a step of System.Web's own page lifecycle on a control.</summary>
+        private static object Lifecycle(Control control, string step, params object[] args) =>
+            typeof(Control).GetMethod(step, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(control, args);
 
         private static GridEditableColumn Column(PartHarness<DisplayPage> h, string name) =>
             (GridEditableColumn)Grid(h).Columns.FindByUniqueName(name);
@@ -140,8 +144,31 @@ namespace wvSuite.Tests
         [Fact]
         public void DeletesTheRow()
         {
-            var h = Shown("100", "http://localhost/Part.aspx?ID=102&pagekey=3");
-            Html(Grid(h));
+            // The first request as the page runs it: the part's controls initialized (and so tracking
+            // view state), the part's OnInit past its licence and page-access checks, then its own
+            // tracking, OnLoad, PreRender, and its view state saved.
+            const string url = "http://localhost/Part.aspx?ID=102&pagekey=3";
+            var first = Part("100", url);
+            foreach (Control c in first.Part.Controls.Cast<Control>().ToList())
+                Lifecycle(c, "InitRecursive", first.Part);
+            var config = ConfigurationCache.GetPagePartConfig("AWARDS");
+            first.Call("BuildGridScripts", config, 3, "102");
+            foreach (var field in config.DisplayFields.Values)
+                first.Call("GenerateGridColumn", field, config.SqlTable);
+            Lifecycle(first.Part, "TrackViewState");
+            first.Call("OnLoad", EventArgs.Empty);
+            Lifecycle(first.Part, "PreRenderRecursiveInternal");
+            var saved = Lifecycle(first.Part, "SaveViewStateRecursive");
+
+            // The postback: OnInit stops there, the saved view state comes back, and Delete is
+            // clicked straight after the page loaded.
+            var h = Part("100", url, postBack: true);
+            Lifecycle(h.Part, "InitRecursive", (Control)null);
+            h.Set("_isLicensed", true);   // the licence refused in OnInit; the test begins behind it
+            var ds = h.Control<SqlDataSource>("GridDS");   // made before view state loads, as the host's page does for Mono
+            _ = new[] { ds.SelectParameters, ds.InsertParameters, ds.UpdateParameters, ds.DeleteParameters };
+            Lifecycle(h.Part, "LoadViewStateRecursive", saved);
+            h.Call("OnLoad", EventArgs.Empty);
             Grid(h).RaisePostBackEvent("Delete$0");
             Assert.Equal(0L, Convert.ToInt64(Scalar("select count(*) from wv_Award where SEQN = 4")));
             Assert.Equal(3L, Convert.ToInt64(Scalar("select count(*) from wv_Award")));

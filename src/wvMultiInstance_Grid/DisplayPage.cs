@@ -285,6 +285,9 @@ end
 
 		private void BuildGridScripts(PageConfig wvConfig, int pageKey, string selectedId)
 		{
+			// Run from OnInit, before the control tracks its view state: tracked from here, the
+			// scripts written below are saved for OnLoad on the postback.
+			TrackViewState();
 			// The size 10 matches the size used for @id in every other query on this page.
 			var paraId = new Parameter("id", DbType.AnsiString, selectedId) { Size = 10 };
 			var selector = Helper.GetSelector(pageKey, PagePart);

@@ -428,6 +428,8 @@ namespace Telerik.Web.UI
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
+            // the rows' data keys are read before view state is saved, for the next postback's commands
+            if (DataSourceID.Length > 0) EnsureRows();
             if (_fillEditors) FillEditors();
         }
 
