@@ -113,7 +113,8 @@ namespace WvHost
                 _ = new[] { source.SelectParameters, source.InsertParameters, source.UpdateParameters, source.DeleteParameters };
         }
 
-        /// <summary>The panel header: the part's title, where the part shows it.</summary>
+        /// <summary>The panel header: the part's title, where the part shows it; kept over postbacks
+        /// (the literal's view state), as parts set it on the first request.</summary>
         protected override void OnPreRenderComplete(EventArgs e)
         {
             base.OnPreRenderComplete(e);
