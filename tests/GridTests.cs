@@ -51,10 +51,7 @@ namespace wvSuite.Tests
         private static PartHarness<DisplayPage> Shown(string signedIn, string url = "http://localhost/Part.aspx?ID=101&pagekey=3", string pagePart = "AWARDS", bool simple = false)
         {
             var h = Part(signedIn, url, pagePart, simple);
-            var config = ConfigurationCache.GetPagePartConfig(pagePart);
-            h.Call("BuildGridScripts", config, 3, IMIS.GetSelectedID(h.Context.Request));
-            foreach (var field in config.DisplayFields.Values)
-                h.Call("GenerateGridColumn", field, config.SqlTable);
+            ScriptsAndColumns(h, pagePart);
             h.Call("OnLoad", EventArgs.Empty);
             var holder = h.Control<PlaceHolder>("PlaceHolder1");
             foreach (var lookup in holder.Controls.OfType<SqlDataSource>().ToList())
@@ -65,6 +62,15 @@ namespace wvSuite.Tests
                 holder.Controls.Add(onMariaDb);
             }
             return h;
+        }
+
+        /// <summary>What OnInit does past its licence and page-access checks: the data source's scripts and the grid's columns.</summary>
+        private static void ScriptsAndColumns(PartHarness<DisplayPage> h, string pagePart)
+        {
+            var config = ConfigurationCache.GetPagePartConfig(pagePart);
+            h.Call("BuildGridScripts", config, 3, IMIS.GetSelectedID(h.Context.Request));
+            foreach (var field in config.DisplayFields.Values)
+                h.Call("GenerateGridColumn", field, config.SqlTable);
         }
 
         /// <summary>The grid as its page shows it, in the page's form.</summary>
@@ -151,10 +157,7 @@ namespace wvSuite.Tests
             var first = Part("100", url);
             foreach (Control c in first.Part.Controls.Cast<Control>().ToList())
                 Lifecycle(c, "InitRecursive", first.Part);
-            var config = ConfigurationCache.GetPagePartConfig("AWARDS");
-            first.Call("BuildGridScripts", config, 3, "102");
-            foreach (var field in config.DisplayFields.Values)
-                first.Call("GenerateGridColumn", field, config.SqlTable);
+            ScriptsAndColumns(first, "AWARDS");
             Lifecycle(first.Part, "TrackViewState");
             first.Call("OnLoad", EventArgs.Empty);
             Lifecycle(first.Part, "PreRenderRecursiveInternal");
