@@ -119,6 +119,24 @@ namespace wvSuite.Tests
             Assert.Equal(7.13, (double)Param(cmd, "@wv3"), 6);
         }
 
+        /// <summary>
+        /// A Number field whose value comes as text (a text box or a lookup) is bound as a decimal of
+        /// the field's length and decimal count; what the server takes is the value at that precision
+        /// and scale. HOURS is Number(10, 2).
+        /// </summary>
+        [Fact]
+        public void NumberFromTextKeepsItsFractionAndDigits()
+        {
+            var config = Config();
+            var hours = config.DisplayFields[config.UniqueFields["HOURS"]];
+            var cmd = new SqlCommand();
+            typeof(DisplayPage).GetMethod("UpdateForTextAndLookups", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { cmd, hours, "1234.567", "@wv3" });
+            var p = cmd.Parameters["@wv3"];
+            Assert.Equal(1234.57m, (decimal)p.Value);
+            Assert.Equal(1234.57m, System.Data.SqlTypes.SqlDecimal.ConvertToPrecScale((decimal)p.Value, p.Precision, p.Scale).Value);
+        }
+
         [Fact]
         public void SaveWithoutLoggingWritesNoLog()
         {

@@ -1122,8 +1122,8 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 case "Number":
                     // prepare parameter
                     var converted2 = Math.Round(stringValue.ToType(0m), fieldConfig.DecimalPositionsASI);
-                    // Precision is the configured decimal count, and scale is passed as 0.
-                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Decimal, converted2, ParameterDirection.Input, false, fieldConfig.DecimalPositionsASI.ToType((Byte) 0),0));
+                    // Precision is the configured field length, and scale the configured decimal count.
+                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Decimal, converted2, ParameterDirection.Input, false, fieldConfig.FieldLengthASI.ToType((Byte) 0), fieldConfig.DecimalPositionsASI.ToType((Byte) 0)));
                     break;
                 case "Money":
                     // prepare parameter
