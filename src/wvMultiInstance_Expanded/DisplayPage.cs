@@ -856,6 +856,8 @@ namespace IXREMEX.wvMultiInstance_Expanded
             catch (Exception ex)
             {
                 Log.WriteLog(Log.Level.Error, "Error updating PagePart {0}: {1}", PagePart, ex);
+                lblErrorForUser.Text = "There was a problem saving this form.";
+                lblErrorForUser.Visible = true;
             }
         }
 
