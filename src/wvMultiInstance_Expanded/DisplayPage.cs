@@ -364,6 +364,8 @@ namespace IXREMEX.wvMultiInstance_Expanded
 
             // get data
             var idSelection = IMIS.GetSelectedID(Request);
+            // prepare query; calculated columns are refreshed before the row is read
+            GenerateQueries(wvConfig, idSelection);
             var existingData = GetSelectedRowFromUdt(idSelection, wvConfig, "IPAF");
             // Both zero rows and more than one row come back as null here, and the form is not
             // built.
@@ -373,9 +375,6 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 lblErrorForUser.Visible = true;
                 return;
             }
-
-            // prepare query
-            GenerateQueries(wvConfig, idSelection);
 
             // page settings
             var pageAccess = Helper.CheckPageAccess(_isLicensed, ThisPageKey, PagePart, username);
@@ -844,8 +843,8 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 // configuration.
                 ConfigurationCache.RefreshPageConfig();
 
-                // The fragment is always PagePart, so the check below changes nothing.
-                var redirectUrl = new UriBuilder(Request.Url) {Fragment = PagePart};
+                // The fragment is PagePart only when the part is configured to return to it.
+                var redirectUrl = new UriBuilder(Request.Url);
                 if (PositionAfterSave == CommonClass.PositionsAfterSave.PagePart)
                 {
                     redirectUrl.Fragment = PagePart;
@@ -1077,9 +1076,10 @@ namespace IXREMEX.wvMultiInstance_Expanded
             var buffer = new byte[myFile.ContentLength];
             using (var mFileStream = myFile.InputStream)
             {
-                // A single Read may return fewer bytes than requested; the whole buffer is written
-                // regardless.
-                mFileStream.Read(buffer, 0, buffer.Length);
+                // A single Read may return fewer bytes than requested, so reading goes on until the
+                // buffer is full or the stream ends.
+                int bytesRead = 0, count;
+                while (bytesRead < buffer.Length && (count = mFileStream.Read(buffer, bytesRead, buffer.Length - bytesRead)) > 0) { bytesRead += count; }
                 File.WriteAllBytes(absolutePath + @"\" + safeFileName, buffer);
             }
 
@@ -1220,11 +1220,11 @@ namespace IXREMEX.wvMultiInstance_Expanded
                     case "System.Web.UI.WebControls.DropDownList":
                         // expected types, Char
                         sqlInsert.Append("insert dbo.Name_Log (DATE_TIME, LOG_TYPE, SUB_TYPE, USER_ID, ID, LOG_TEXT)\r\n select getdate(), 'CHANGE', 'CHANGE', @byUser, ID, ");
-                        // A plain != skips changes to or from null, and concatenating a null makes
-                        // the whole text null.
-                        sqlInsert.AppendLineFormat("'{0}: ' + convert(varchar(100), {1}) + ' -> ' + convert(varchar(100), {2})", logDescription, fieldName, parameterName);
+                        // The null checks let a change to or from null still write a log row, as
+                        // for text boxes.
+                        sqlInsert.AppendLineFormat("'{0}: ' + isnull(convert(varchar(100), {1}), 'null') + ' -> ' + isnull(convert(varchar(100), {2}), 'null')", logDescription, fieldName, parameterName);
                         sqlInsert.Append(lookupSearch);
-                        sqlInsert.AppendLineFormat("{0} != {1};", fieldName, parameterName);
+                        sqlInsert.AppendLineFormat("({0} != {1} or ({0} is null and {1} is not null) or ({0} is not null and {1} is null));", fieldName, parameterName);
 
                         // The counter only matters for required lookups that now have a value. It
                         // counts rows where the stored value is still empty, that is, ones this
@@ -1395,18 +1395,17 @@ namespace IXREMEX.wvMultiInstance_Expanded
                     break;
                 case "Money":
                     validator.Type = ValidationDataType.Double;
-                    // Money and Number bounds are truncated to whole numbers, for example 0.5 to
-                    // 99.9 is checked as 0 to 99, while the message still shows the untruncated
-                    // limits.
-                    validator.MinimumValue = Math.Truncate(fieldConfig.MinNumeric).ToString(CultureInfo.InvariantCulture);
-                    validator.MaximumValue = Math.Truncate(fieldConfig.MaxNumeric).ToString(CultureInfo.InvariantCulture);
+                    // Money and Number bounds are checked as configured, the same limits the
+                    // message shows.
+                    validator.MinimumValue = fieldConfig.MinNumeric.ToString(CultureInfo.InvariantCulture);
+                    validator.MaximumValue = fieldConfig.MaxNumeric.ToString(CultureInfo.InvariantCulture);
                     validator.ErrorMessage = string.Format("\"{0}\" must be between {1} and {2}.", fieldConfig.Prompt, fieldConfig.MinNumeric,
                                                            fieldConfig.MaxNumeric);
                     break;
                 case "Number":
                     validator.Type = ValidationDataType.Double;
-                    validator.MinimumValue = Math.Truncate(fieldConfig.MinNumeric).ToString(CultureInfo.InvariantCulture);
-                    validator.MaximumValue = Math.Truncate(fieldConfig.MaxNumeric).ToString(CultureInfo.InvariantCulture);
+                    validator.MinimumValue = fieldConfig.MinNumeric.ToString(CultureInfo.InvariantCulture);
+                    validator.MaximumValue = fieldConfig.MaxNumeric.ToString(CultureInfo.InvariantCulture);
                     validator.ErrorMessage = string.Format("\"{0}\" must be between {1} and {2}.", fieldConfig.Prompt, fieldConfig.MinNumeric,
                                                            fieldConfig.MaxNumeric);
                     break;
