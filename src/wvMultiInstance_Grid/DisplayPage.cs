@@ -549,10 +549,11 @@ deallocate row_cursor;");
 					break;
 			}
 
-			// FindID fields are excluded from the update, so the column must not accept input.
-			if (field.IsFindId)
+			// FindID and calculation fields are excluded from the update, so the column must not
+			// accept input.
+			if (field.IsFindId || field.IsCalculation)
 			{
-				Log.WriteLog(LogLevel.Warn, "FindID fields are read-only in wvMultiInstance_Grid ({0} {1})", PagePart, field.FieldName);
+				Log.WriteLog(LogLevel.Warn, "FindID and calculation fields are read-only in wvMultiInstance_Grid ({0} {1})", PagePart, field.FieldName);
 				readOnly = true;
 			}
 
@@ -934,9 +935,9 @@ deallocate row_cursor;");
 			}
 
 			var editItem = (GridEditableItem)e.Item;
-			// The row's key value under "DataKeyName" becomes @seqn. Anything unparsable becomes
-			// 0.
-			var index = Transform.ToType(editItem.OwnerTableView.DataKeyValues[editItem.ItemIndex]["DataKeyName"], 0);
+			// The row's SEQN key value (the grid's DataKeyNames) becomes @seqn. Anything
+			// unparsable becomes 0.
+			var index = Transform.ToType(editItem.OwnerTableView.DataKeyValues[editItem.ItemIndex]["SEQN"], 0);
 
 			GridDS.UpdateParameters.Add(new Parameter("id", DbType.AnsiString, IMIS.GetSelectedID(Request)) { Size = 10 });
 			GridDS.UpdateParameters.Add(new Parameter("loggedInId", DbType.AnsiString, loggedInId) { Size = 10 });
