@@ -72,6 +72,17 @@ namespace wvSuite.Tests
         }
 
         [Fact]
+        public void GridKeepsItsRecordsAfterMakingItsColumns()
+        {
+            // The columns are made from the grid's data view while it binds; the view stays the
+            // grid's data, so binding it again lists the same records.
+            var grid = Shown(Selector("101", "http://localhost/Part.aspx?ID=101")).Control<RadGrid>("radDataTable");
+            Assert.Equal(3, ((DataView)grid.DataSource).Count);
+            grid.Rebind();
+            Assert.Equal(new[] { "Roof leak", "Water damage", "Staff review" }, grid.Items.Select(CaseText));
+        }
+
+        [Fact]
         public void KeywordHolderGetsLinksInNewWindow()
         {
             var grid = Shown(Selector("100", "http://localhost/Part.aspx?ID=101", newWindow: "1")).Control<RadGrid>("radDataTable");

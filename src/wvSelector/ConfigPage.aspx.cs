@@ -437,8 +437,8 @@ namespace IXREMEX.wvSelector
         {
             string queryContent = sc_IQAQuery.Text;
             
-            // Clear Parameters Sets and Field Count
-            hdnParamsCount.Value = "0";
+            // Clear Parameters Sets and Field Count, unless the Settings Table has been generated (it keeps its count)
+            if (tblSettings.Rows.Count == 0) hdnParamsCount.Value = "0";
 
             string iqaError = IQA.VerifyQuery(queryContent);
 

@@ -544,9 +544,9 @@ namespace IXREMEX.wvSelector
 
 			// Always check to be sure that Header Text is set.
 			// If Hide Columns check Text to hide by "" stated in the query.
-			using (var dv = ((DataView) e.OwnerTableView.DataSource))
+			var dv = ((DataView) e.OwnerTableView.DataSource);
 			{
-				using (var dc = dv?.Table.Columns[e.Column.UniqueName])
+				var dc = dv?.Table.Columns[e.Column.UniqueName];
 				{
 					if (dc != null)
 					{
@@ -948,14 +948,14 @@ namespace IXREMEX.wvSelector
 			}
 
 			// Add the filter button.
-			using (var btn = new Button
+			var btn = new Button
 			{
 				ID = "btnFilter",
 				Text = "Find",
 				CssClass = "TextButton",
 				UseSubmitBehavior = false,
 				OnClientClick = "this.disabled = true; this.value = jQuery(this).attr('data-wvOnClickText');"
-			})
+			};
 			{
 				btn.Attributes["data-wvOnClickText"] = "Finding...";
 				btn.Click += this.FilterClick;
@@ -1135,7 +1135,7 @@ namespace IXREMEX.wvSelector
 					this.panError.Visible = true;
 					this.lblError.Text =
 						AntiXssEncoder.HtmlEncode(
-							string.Format("{0} is required.", this.lblNewSelector.Text), true);
+							string.Format("{0} is required.", System.Web.HttpUtility.HtmlDecode(this.lblNewSelector.Text)), true);
 					return;
 				}
 				else
@@ -1264,7 +1264,7 @@ namespace IXREMEX.wvSelector
 				{
 					this.panError.Visible = true;
 					this.lblError.Text = AntiXssEncoder.HtmlEncode(
-						string.Format("An error occurred while inserting a {0}", this.lblNewSelector.Text), true);
+						string.Format("An error occurred while inserting a {0}", System.Web.HttpUtility.HtmlDecode(this.lblNewSelector.Text)), true);
 					Log.WriteLog(1, "wvSelector New Instance error ({1}): {0}", ex, pageKey);
 				}
 			}
