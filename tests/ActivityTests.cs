@@ -152,6 +152,61 @@ namespace wvSuite.Tests
         }
 
         [Fact]
+        public void ActivityOfAnotherContact_IsNeitherUpdatedNorDeleted()
+        {
+            // Carol's activity, opened by key on Bob's page
+            int seqn = Convert.ToInt32(MData.ExecuteScalar(
+                "insert into dbo.Activity (ID, ACTIVITY_TYPE, TRANSACTION_DATE, DESCRIPTION) values ('102', 'MEETING', '2024-01-02', 'Carol''s meeting'); select last_insert_id();",
+                CommandType.Text));
+            try
+            {
+                var edit = Form("100", seqn);
+                Offer(edit, "MEETING");
+                Choose(edit, "MEETING");
+                edit.Control<RadDatePicker>("dtp_transactionDate").SelectedDate = new DateTime(2024, 5, 2);
+                edit.Control<TextBox>("txt_description").Text = "Overwritten";
+                edit.Click("SaveClick");
+                Assert.Null(edit.RedirectLocation);
+                Assert.Equal("Activity not found for this contact.", edit.Control<Label>("lblMessage").Text);
+                Assert.Equal("Carol's meeting", Stored(seqn)["DESCRIPTION"]);
+
+                Form("100", seqn).Click("DeleteClick");
+                Assert.NotNull(Stored(seqn));
+            }
+            finally
+            {
+                MData.ExecuteNonQuery("delete from dbo.Activity where SEQN = @s", CommandType.Text, MData.NewSqlParameter("@s", SqlDbType.Int, seqn));
+            }
+        }
+
+        [Fact]
+        public void Delete_BelowTheModuleLevelOfTheDeleteButton_IsRefused()
+        {
+            // Bob's own activity; his module level does not enable Delete
+            int seqn = Convert.ToInt32(MData.ExecuteScalar("select SEQN from dbo.Activity where ID = '101' and ACTIVITY_TYPE = 'CALL'", CommandType.Text));
+            var h = Form("101", seqn);
+            h.Click("DeleteClick");
+            Assert.Null(h.RedirectLocation);
+            Assert.Equal("You are not permitted to delete this Activity.", h.Control<Label>("lblMessage").Text);
+            Assert.NotNull(Stored(seqn));
+        }
+
+        [Fact]
+        public void Save_RefusedByTheActivity_IsNotReportedAsInserted()
+        {
+            // signed out (the session ended) on a page without ID: the activity has no contact
+            var h = new PartHarness<DisplayClass>(null, "http://localhost/Part.aspx", true).Set("_isLicensed", true);
+            h.Part.ReturnURL = "http://localhost/Activities.aspx";
+            State(h)["SEQN"] = 0;
+            Offer(h, "CALL");
+            Choose(h, "CALL");
+            h.Control<RadDatePicker>("dtp_transactionDate").SelectedDate = new DateTime(2024, 5, 1);
+            h.Click("SaveClick");
+            Assert.Null(h.RedirectLocation);
+            Assert.Equal("Error inserting Activity. See logs for details.", h.Control<Label>("lblMessage").Text);
+        }
+
+        [Fact]
         public void Save_WithoutTypeOrDate_IsRefused()
         {
             var h = Form("100");

@@ -421,6 +421,16 @@ order by DESCRIPTION, PROD_TYPE;";
                      if (!activityType.IsNullOrEmpty())
                      {
                         ddlActivityTypes.Enabled = false;
+                        if (ddlActivityTypes.Items.FindByValue(activityType) == null)
+                        {
+                           // Not offered in the drop down: this type may not be edited here
+                           ShowControl(lblMessage, true);
+                           lblMessage.Text = "You are not permitted to edit this type of Activity.";
+                           ShowControl(tc_lblMessage, true);
+                           btnSave.Enabled = false;
+                           btnDelete.Enabled = false;
+                           continue;
+                        }
                         ddlActivityTypes.SelectedValue = activityType;
                         ActivityTypesSelectedIndexChanged(this, e);
                         Title = string.Format("{0} Activity - {1}", activityType, activityDict[activityType + "|_ACTIVITY_DESCRIPTION"]);
@@ -744,10 +754,17 @@ order by DESCRIPTION, PROD_TYPE;";
             {
                var thisActivity = new CActivity(CSLconn, ViewState["ActivityType"].ToString().Trim(), bizId);
                PopulateCActivity(thisActivity);
-               if (!thisActivity.Validate())
+               var saved = thisActivity.Validate();
+               if (!saved)
                   LogIboErrors(thisActivity, "Insert/Validate");
-               if (!thisActivity.Save())
+               else if (!(saved = thisActivity.Save()))
                   LogIboErrors(thisActivity, "Insert/Save");
+               if (!saved)
+               {
+                  lblMessage.Text = "Error inserting Activity. See logs for details.";
+                  lblMessage.Visible = true;
+                  return;
+               }
                var seqn = thisActivity.SequenceNumber;
                lblMessage.Text = $"Activity {seqn} successfully inserted.";
                lblMessage.Visible = true;
@@ -765,11 +782,24 @@ order by DESCRIPTION, PROD_TYPE;";
             try
             {
                var thisActivity = new CActivity(CSLconn, Convert.ToInt32(ViewState["SEQN"]));
+               if (thisActivity.ContactId != bizId)
+               {
+                  lblMessage.Text = "Activity not found for this contact.";
+                  lblMessage.Visible = true;
+                  return;
+               }
                PopulateCActivity(thisActivity);
-               if (!thisActivity.Validate())
+               var saved = thisActivity.Validate();
+               if (!saved)
                   LogIboErrors(thisActivity, "Update/Validate");
-               if (!thisActivity.Save())
+               else if (!(saved = thisActivity.Save()))
                   LogIboErrors(thisActivity, "Update/Save");
+               if (!saved)
+               {
+                  lblMessage.Text = "Error updating Activity. See log for details.";
+                  lblMessage.Visible = true;
+                  return;
+               }
                lblMessage.Text = "Activity successfully updated";
                lblMessage.Visible = true;
                MWeb.Redirect(Helper.BuildUrl(ReturnURL, IncludeIdOnUrl, bizId));
@@ -864,17 +894,28 @@ order by DESCRIPTION, PROD_TYPE;";
             return;
          }
 
+         // Same rule as the Delete button's
+         if (AccessControl.ModuleAccess(AccessControl.Module.Activity) < 4)
+         {
+            lblMessage.Text = "You are not permitted to delete this Activity.";
+            lblMessage.Visible = true;
+            return;
+         }
+
          try
          {
-            // @pagekey
-            string sql = "delete from dbo.Activity where SEQN = @pagekey;";
-            var conParams = new[] {MData.NewSqlParameter("@pagekey", SqlDbType.Int, seqn) };
+            // @pagekey, @id
+            string sql = "delete from dbo.Activity where SEQN = @pagekey and ID = @id;";
+            var conParams = new[] {MData.NewSqlParameter("@pagekey", SqlDbType.Int, seqn),
+            MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, IMIS.GetSelectedID(Request)) };
             MData.ExecuteNonQuery(sql, CommandType.Text, conParams);
             MWeb.Redirect(Helper.BuildUrl(ReturnURL, IncludeIdOnUrl, IMIS.GetSelectedID(Request)));
          }
          catch (Exception exception)
          {
             Log.WriteLog(1, "wvActivity: unable to delete: {0}", exception.ToString());
+            lblMessage.Text = "Error deleting Activity. See logs for details.";
+            lblMessage.Visible = true;
          }
       }
 
