@@ -215,6 +215,82 @@ namespace wvSuite.Tests
         }
 
         [Fact]
+        public void UploadOfAnotherContactIsNeitherShownNorSavedNorDeleted()
+        {
+            // Carol's upload, its key put on Bob's page
+            int seqn = Convert.ToInt32(MData.ExecuteScalar(
+                "insert into Activity (ID, ACTIVITY_TYPE, PRODUCT_CODE, SOURCE_CODE, DESCRIPTION, UF_1, UF_2, UF_3) " +
+                "values ('102', 'UPLOAD', 'LEGAL', 'CONTRACT', 'Carol''s', '2024', 'c.txt', '~/Uploads/2024/LEGAL/102/c.txt'); select last_insert_id();",
+                CommandType.Text));
+            try
+            {
+                var h = Open("100", "ID=101&pagekey=" + seqn);
+                Assert.Equal("", h.Control<TextBox>("txtDescription").Text);
+                Assert.Equal("", h.Control<HyperLink>("lnkAttachment").Text);
+
+                PostBack(h);
+                Choose(h, "LEGAL", "LETTER");
+                h.Control<DropDownList>("ddlEffectiveYear").SelectedValue = Year.ToString();
+                h.Control<TextBox>("txtDescription").Text = "Overwritten";
+                h.Click("UploadClick");
+                Assert.Null(h.RedirectLocation);
+                Assert.Equal("File Upload not found for this contact.", h.Control<Label>("lblMessage").Text);
+
+                h = Open("100", "ID=101&pagekey=" + seqn);
+                PostBack(h);
+                h.Click("DeleteClick");
+                Assert.Null(h.RedirectLocation);
+                Assert.Equal("File Upload not found for this contact.", h.Control<Label>("lblMessage").Text);
+                Assert.Equal("Carol's|CONTRACT", Scalar("select concat(DESCRIPTION, '|', SOURCE_CODE) from Activity where SEQN = @seqn", seqn));
+            }
+            finally { Scalar("delete from Activity where SEQN = @seqn", seqn); }
+        }
+
+        [Fact]
+        public void DeleteWithoutTheDeleteRoleIsRefused()
+        {
+            // Bob's own upload; he is no administrator, so his Delete button stays disabled
+            int seqn = NewUpload();
+            try
+            {
+                var h = Open("101", "ID=101&pagekey=" + seqn);
+                PostBack(h);
+                h.Click("DeleteClick");
+                Assert.Null(h.RedirectLocation);
+                Assert.Equal("You are not permitted to Delete.", h.Control<Label>("lblMessage").Text);
+                Assert.Equal(1L, Scalar("select count(*) from Activity where SEQN = @seqn", seqn));
+            }
+            finally { Scalar("delete from Activity where SEQN = @seqn", seqn); }
+        }
+
+        [Fact]
+        public void UploadThatTheActivityRefusesIsNotReportedAsSaved()
+        {
+            // opened signed in on a page without ID; the session ends before the upload is posted
+            var h = Open("100", "");
+            PostBack(h, "Late.txt", "late");
+            Choose(h, "LEGAL", "LETTER");
+            h.Control<DropDownList>("ddlEffectiveYear").SelectedValue = Year.ToString();
+            h.Context.User = null;
+            try
+            {
+                h.Click("UploadClick");
+                Assert.Null(h.RedirectLocation);
+                Assert.Equal("There was a problem saving your upload. Please try again later.", h.Control<Label>("lblMessage").Text);
+            }
+            finally { File.Delete($"/tmp/wvsuite-fileupload/{Year}/LEGAL/Late.txt"); }
+        }
+
+        [Fact]
+        public void PartWithoutAnActivityTypeSettingUsesUpload()
+        {
+            var h = new PartHarness<DisplayPage>("100", "http://localhost/Part.aspx?ID=101").Set("_isLicensed", true);
+            h.Call("OnLoad", EventArgs.Empty);
+            Assert.Equal("Category", h.Control<Label>("lblCategory").Text);
+            Assert.Equal(new[] { "", "FINANCE", "LEGAL" }, Values(h.Control<DropDownList>("ddlCategory")));
+        }
+
+        [Fact]
         public void CancelReturnsToTheParentPage()
         {
             var h = Open("100", "ID=101&parentkey=" + ParentKey);

@@ -68,7 +68,7 @@ namespace IXREMEX.wvFileUpload
             get
             {
                 object obj = ViewState["ActivityType"];
-                return obj.ToString().IsNullOrEmpty() ? "UPLOAD" : (string) obj;
+                return Convert.ToString(obj).IsNullOrEmpty() ? "UPLOAD" : (string) obj;
             }
 
             set => ViewState["ActivityType"] = value;
@@ -305,7 +305,7 @@ namespace IXREMEX.wvFileUpload
                         ddlAttachmentType.SelectedIndex = 0;
                         try
                         {
-                            using (DataTable dataTable = McGladrey.Library.MData.ReadQuery("-- wvFileUpload retrieve Activity\r\nselect TRANSACTION_DATE, PRODUCT_CODE, DESCRIPTION, SOURCE_CODE, UF_1, UF_2, UF_3, UF_6, UF_7\r\n\tfrom dbo.Activity\r\n\twhere SEQN = @pagekey\r\n\t\tand ACTIVITY_TYPE = @ActivityType;", CommandType.Text, McGladrey.Library.MData.NewSqlParameter("@pagekey", SqlDbType.Int, pageKey), McGladrey.Library.MData.NewSqlParameter("@ActivityType", SqlDbType.VarChar, 10, ActivityType)))
+                            using (DataTable dataTable = McGladrey.Library.MData.ReadQuery("-- wvFileUpload retrieve Activity\r\nselect TRANSACTION_DATE, PRODUCT_CODE, DESCRIPTION, SOURCE_CODE, UF_1, UF_2, UF_3, UF_6, UF_7\r\n\tfrom dbo.Activity\r\n\twhere SEQN = @pagekey\r\n\t\tand ACTIVITY_TYPE = @ActivityType\r\n\t\tand ID = @id;", CommandType.Text, McGladrey.Library.MData.NewSqlParameter("@pagekey", SqlDbType.Int, pageKey), McGladrey.Library.MData.NewSqlParameter("@ActivityType", SqlDbType.VarChar, 10, ActivityType), McGladrey.Library.MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, selectedId)))
                             {
                                 if (dataTable.Rows.Count <= 0)
                                     return;
@@ -356,6 +356,8 @@ namespace IXREMEX.wvFileUpload
                         catch (Exception ex)
                         {
                             Log.WriteLog(1, "Error Retrieving Upload Attachment Data: {0}", ex.Message);
+                            lblMessage.Visible = true;
+                            lblMessage.Text = "Error retrieving File Upload. See log for details.";
                         }
                     }
                     else
@@ -490,10 +492,17 @@ namespace IXREMEX.wvFileUpload
                     string path = string.Format("{0}{1}\\{2}\\{3}", PhysicalPath(), effectiveYear, ddlCategory.SelectedItem.Value, selectedId);
                     McGladrey.Library.MFile.EnsurePath(path);
                     uplUpload.PostedFile.SaveAs(path + "\\" + safeFileName);
-                    newActivity.Validate();
+                    bool saved = newActivity.Validate();
                     IXREMEX.wvSuite.Models.ImisObjects.LogIboErrors("newActivity.Validate", newActivity);
-                    newActivity.Save();
+                    saved = saved && newActivity.Save();
                     IXREMEX.wvSuite.Models.ImisObjects.LogIboErrors("newActivity.Save", newActivity);
+                    if (!saved)
+                    {
+                        File.Delete(path + "\\" + safeFileName);
+                        lblMessage.Text = "There was a problem saving your upload. Please try again later.";
+                        lblMessage.Visible = true;
+                        return;
+                    }
                     MWeb.Redirect(IXREMEX.wvSuite.Models.Helper.BuildUrl(ReturnURL, IncludeIdOnUrl, selectedId, pageKeyFromPageSelector));
                 }
                 catch (Exception ex)
@@ -515,12 +524,24 @@ namespace IXREMEX.wvFileUpload
                         UserField6 = effectiveDate,
                         UserField7 = throughDate
                     };
+                    if (updActivity.ContactId != selectedId)
+                    {
+                        lblMessage.Visible = true;
+                        lblMessage.Text = "File Upload not found for this contact.";
+                        return;
+                    }
                     parentSelector = updActivity.PayMethod;
                     LogUpdates(ViewState["SEQN"].ToString());
-                    updActivity.Validate();
+                    bool saved = updActivity.Validate();
                     IXREMEX.wvSuite.Models.ImisObjects.LogIboErrors("updActivity.Validate", updActivity);
-                    updActivity.Save();
+                    saved = saved && updActivity.Save();
                     IXREMEX.wvSuite.Models.ImisObjects.LogIboErrors("updActivity.Save", updActivity);
+                    if (!saved)
+                    {
+                        lblMessage.Visible = true;
+                        lblMessage.Text = "Error updating Activity. See log for details.";
+                        return;
+                    }
                     pageKeyFromPageSelector = GetPageKeyFromPageSelector(parentSelector, selectedId);
                     MWeb.Redirect(IXREMEX.wvSuite.Models.Helper.BuildUrl(ReturnURL, IncludeIdOnUrl, selectedId, pageKeyFromPageSelector));
                 }
@@ -632,16 +653,29 @@ namespace IXREMEX.wvFileUpload
                 lblMessage.Text = "File has not been uploaded yet.";
                 lblMessage.Visible = true;
             }
+            else if (!UserMayDelete())
+            {
+                lblMessage.Text = "You are not permitted to Delete.";
+                lblMessage.Visible = true;
+            }
             else
             {
                 try
                 {
-                    SqlParameter[] selectorParameters = new SqlParameter[2]
+                    SqlParameter[] selectorParameters = new SqlParameter[3]
                     {
                         McGladrey.Library.MData.NewSqlParameter("@pagekey", SqlDbType.Int, plPageKey),
-                        McGladrey.Library.MData.NewSqlParameter("@ActivityType", SqlDbType.VarChar, 10, ActivityType)
+                        McGladrey.Library.MData.NewSqlParameter("@ActivityType", SqlDbType.VarChar, 10, ActivityType),
+                        McGladrey.Library.MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, id)
                     };
-                    string parentSelector = Transform.ToType<string>(McGladrey.Library.MData.ExecuteScalar("select PAY_METHOD from dbo.Activity where SEQN = @pagekey and ACTIVITY_TYPE = @ActivityType;", CommandType.Text, selectorParameters), "");
+                    object payMethod = McGladrey.Library.MData.ExecuteScalar("select PAY_METHOD from dbo.Activity where SEQN = @pagekey and ACTIVITY_TYPE = @ActivityType and ID = @id;", CommandType.Text, selectorParameters);
+                    if (payMethod == null)
+                    {
+                        lblMessage.Text = "File Upload not found for this contact.";
+                        lblMessage.Visible = true;
+                        return;
+                    }
+                    string parentSelector = Transform.ToType<string>(payMethod, "");
                     var pageKeyFromPageSelector = GetPageKeyFromPageSelector(parentSelector, id);
                     SqlParameter[] deleteParameters = new SqlParameter[4]
                     {
@@ -656,6 +690,8 @@ namespace IXREMEX.wvFileUpload
                 catch (Exception ex)
                 {
                     Log.WriteLog(1, "Unable to Delete File Upload: {0}", ex.ToString());
+                    lblMessage.Text = "Unable to delete File Upload. See log for details.";
+                    lblMessage.Visible = true;
                 }
             }
         }
