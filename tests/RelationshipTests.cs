@@ -18,7 +18,7 @@ namespace wvSuite.Tests
 
         /// <summary>The display as the host runs it: OnInit's licence checks refuse, the test sets
         /// _isLicensed, then the rest of OnInit (InitializeFormAndQueries) and OnLoad run.</summary>
-        private static PartHarness<DisplayPage> Open(string url = Url, bool oneSided = false)
+        private static PartHarness<DisplayPage> Open(string url = Url, bool oneSided = false, string folder = "$/wvRelationship/Find Contact")
         {
             var h = new PartHarness<DisplayPage>("100", url);
             // the host's page has a server form, which Focus() needs
@@ -26,7 +26,7 @@ namespace wvSuite.Tests
             h.Page.Controls.Add(form);
             typeof(System.Web.UI.Control).GetMethod("OnInit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(form, new object[] { EventArgs.Empty });
-            h.Part.IQAFolder = "$/wvRelationship/Find Contact";
+            h.Part.IQAFolder = folder;
             h.Part.ReturnURL = "/Default.aspx";
             h.Part.IncludeIdOnUrl = true;
             h.Part.AllowOneSided = oneSided;
@@ -152,6 +152,16 @@ namespace wvSuite.Tests
         }
 
         [Fact]
+        public void FolderSettingWrittenAsAPathGetsTheParameterSheetsOfTheListedQueries()
+        {
+            var h = Open(folder: "wvRelationship/Find Contact/");
+            Assert.Equal(new[] { "By Company", "By Last Name" },
+                h.Control<Telerik.Web.UI.RadComboBox>("ddlSearchTypes").Items.Select(i => i.Text));
+            Assert.Equal("Company", ((ParameterSheet2)h.Part.FindControl("Sheet0")).Parameters[0].Name);
+            Assert.NotNull(h.Part.FindControl("Sheet1"));
+        }
+
+        [Fact]
         public void CancelClosesTheLookupPanel()
         {
             var h = Open();
@@ -205,6 +215,29 @@ namespace wvSuite.Tests
             Assert.Null(h.RedirectLocation);
             Assert.Equal("Error -1 saving Relationship.", h.Control<Label>("lblMessage").Text);
             Assert.Null(Row(9999));
+        }
+
+        [Fact]
+        public void RelationshipOfOtherContactsIsNeitherShownNorSavedOver()
+        {
+            // Carol works for Acme: Bob is neither side of it
+            int key = Convert.ToInt32(MData.ExecuteScalar(
+                "insert into dbo.Relationship (ID, TARGET_ID, RELATION_TYPE, TARGET_RELATION_TYPE) values ('102', '200', 'EMPLOYEE', 'EMPLOYER'); select last_insert_id();",
+                CommandType.Text));
+            try
+            {
+                var h = Open(Url + "&pagekey=" + key);
+                Assert.Equal("", h.Control<HiddenField>("txtTargetId").Value);
+                h.Control<HiddenField>("txtTargetId").Value = "102";
+                Choose(h.Control<DropDownList>("ddlRelationships"), "SPOUSE");
+                Choose(h.Control<DropDownList>("ddlReciprocal"), "SPOUSE");
+                h.Click("SaveClick");
+                Assert.Null(h.RedirectLocation);
+                Assert.Equal("Relationship not saved.  It is not a relationship of this contact.", h.Control<Label>("lblMessage").Text);
+                var row = Row(key);
+                Assert.Equal(new object[] { "102", "200", "EMPLOYEE" }, new[] { row["ID"], row["TARGET_ID"], row["RELATION_TYPE"] });
+            }
+            finally { Remove(key); }
         }
 
         [Fact]

@@ -276,7 +276,7 @@ namespace IXREMEX.wvRelationship
                 new BusinessFilter("DocumentStatusCode", Asi.ComparisonType.EqualTo, DocumentStatus.Publish )
             };
 
-            Document[] queries = DocumentController.DocumentsInFolder(IQAFolder, orgKey, true, "Name", new Asi.Business.BusinessContainer(), filters.ToArray());
+            Document[] queries = DocumentController.DocumentsInFolder(folderName, orgKey, true, "Name", new Asi.Business.BusinessContainer(), filters.ToArray());
 
             foreach (var document in queries)
             {
@@ -479,9 +479,11 @@ namespace IXREMEX.wvRelationship
                     "select ID, TARGET_ID, RELATION_TYPE, TARGET_RELATION_TYPE, TARGET_NAME, TITLE, FUNCTIONAL_TITLE, " + Environment.NewLine +
                     "\t\tSTATUS, EFFECTIVE_DATE, THRU_DATE, NOTE, GROUP_CODE, DATE_ADDED, LAST_UPDATED, UPDATED_BY" + Environment.NewLine +
                     "\tfrom dbo.Relationship" + Environment.NewLine +
-                    "\twhere SEQN = @pagekey;";
+                    "\twhere SEQN = @pagekey" + Environment.NewLine +
+                    "\t\tand (ID = @id or TARGET_ID = @id);";
 
-                SqlParameter[] d = { MData.NewSqlParameter("@pagekey", SqlDbType.Int, seqn, ParameterDirection.Input, false, 0, 0) };
+                SqlParameter[] d = { MData.NewSqlParameter("@pagekey", SqlDbType.Int, seqn, ParameterDirection.Input, false, 0, 0),
+                                     MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, IMIS.GetSelectedID(Request), ParameterDirection.Input, false) };
                 using (DataTable dt = MData.ReadQuery(sql, CommandType.Text, d))
                 {
 
@@ -727,6 +729,16 @@ namespace IXREMEX.wvRelationship
                     key = Convert.ToInt32(ViewState["SEQN"].ToString());
                 }
 
+                // A relationship of another contact is not saved over
+                SqlParameter[] owner = { MData.NewSqlParameter("@pagekey", SqlDbType.Int, key, ParameterDirection.Input, false, 0, 0),
+                                         MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, thisId, ParameterDirection.Input, false) };
+                if (key != 0 && Convert.ToInt32(MData.ExecuteScalar("select count(*) from dbo.Relationship where SEQN = @pagekey and not (ID = @id or TARGET_ID = @id);", CommandType.Text, owner)) > 0)
+                {
+                    lblMessage.Visible = true;
+                    lblMessage.Text = "Relationship not saved.  It is not a relationship of this contact.";
+                    return;
+                }
+
                 SqlParameter result = MData.NewSqlParameter("@lReturnValue", SqlDbType.Int, 0, ParameterDirection.ReturnValue, false, 0, 0);
                 
                 SqlParameter[] parms = new[]
@@ -812,15 +824,19 @@ namespace IXREMEX.wvRelationship
                 string sql =
                     "-- RelationshipEditor Delete_Click" + Environment.NewLine +
                     "delete dbo.Relationship" + Environment.NewLine +
-                    "\twhere SEQN = @pagekey;";
+                    "\twhere SEQN = @pagekey" + Environment.NewLine +
+                    "\t\tand (ID = @id or TARGET_ID = @id);";
 
-                SqlParameter[] parms = { MData.NewSqlParameter("@pagekey", SqlDbType.Int, seqn, ParameterDirection.Input, false, 0, 0) };
+                SqlParameter[] parms = { MData.NewSqlParameter("@pagekey", SqlDbType.Int, seqn, ParameterDirection.Input, false, 0, 0),
+                                         MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, IMIS.GetSelectedID(Request), ParameterDirection.Input, false) };
                 MData.ExecuteNonQuery(sql, CommandType.Text, parms);
                 MWeb.Redirect(Helper.BuildUrl(ReturnURL, IncludeIdOnUrl, IMIS.GetSelectedID(Request), 0, "", false, ""));
             }
             catch (SqlException sqlDbException)
             {
                 Log.WriteLog(1, "Unable to Delete Relationship: {0}", sqlDbException.ToString());
+                lblMessage.Text = "Unable to delete Relationship. See log for details.";
+                lblMessage.Visible = true;
             }
         }
 
