@@ -24,17 +24,21 @@ namespace IXREMEX.wvSuite.Models
 
         public static PageConfig GetPagePartConfig(string pagePart)
         {
-            // Reloads the shared dictionary for the current user before any lookup.
-            LoadWvCache();
-            if (WvCache.ContainsKey(pagePart))
+            // Reloads the shared dictionary for the current user and reads it under the lock, so
+            // no other request refills it in between.
+            lock (WvCacheLockObject)
             {
-                return WvCache[pagePart];
-            }
-            // Second try with the upper-cased key covers callers whose case differs from the
-            // stored key.
-            if (WvCache.ContainsKey(pagePart.ToUpper()))
-            {
-                return WvCache[pagePart.ToUpper()];
+                LoadWvCache();
+                if (WvCache.ContainsKey(pagePart))
+                {
+                    return WvCache[pagePart];
+                }
+                // Second try with the upper-cased key covers callers whose case differs from the
+                // stored key.
+                if (WvCache.ContainsKey(pagePart.ToUpper()))
+                {
+                    return WvCache[pagePart.ToUpper()];
+                }
             }
             Log.WriteLog(LogLevel.EventInfo, "No pagePart found for \"{0}\"", pagePart);
             // An unknown part gives an empty config, not null.
@@ -59,8 +63,9 @@ namespace IXREMEX.wvSuite.Models
                     if (dsConfig.Tables.Count != 3)
                     {
                         Log.WriteLog(LogLevel.FatalError, "Error reading configuration data in LoadWvCache");
-                        // Returns without caching or refreshing the shared dictionary, so the
-                        // previous contents stay in place.
+                        // Returns without caching; the shared dictionary is emptied (the callers
+                        // hold the lock), so no previous request's settings stay in place.
+                        WvCache.Clear();
                         return;
                     }
 
@@ -149,43 +154,47 @@ namespace IXREMEX.wvSuite.Models
         {
             string pagePart = "";
             var list = new List<StringPair>();
-            LoadWvCache();
-            var lookupPageParts = Lookups.Lookup("CCW_PAGEPART");
-            var sb = new StringBuilder();
-            sb.AppendLine("Known parts and part types:");
-            // Reads the shared dictionary outside the lock.
-            foreach (var pageConfig in WvCache.Values)
+            // Loads and reads the shared dictionary under the lock, so no other request refills it
+            // while it is enumerated.
+            lock (WvCacheLockObject)
             {
-                sb.AppendLineFormat("  {0}:{1}", pageConfig.PagePart, pageConfig.PartType.ToString());
-            }
-            Log.WriteLog(LogLevel.FineDetails, sb.ToString());
-
-            foreach (var lookupPagePart in lookupPageParts.Items)
-            {
-                // One bad entry is logged and skipped so the rest of the list still builds.
-                try
+                LoadWvCache();
+                var lookupPageParts = Lookups.Lookup("CCW_PAGEPART");
+                var sb = new StringBuilder();
+                sb.AppendLine("Known parts and part types:");
+                foreach (var pageConfig in WvCache.Values)
                 {
-                    pagePart = lookupPagePart.Key;
-                    if (WvCache.ContainsKey(pagePart))
+                    sb.AppendLineFormat("  {0}:{1}", pageConfig.PagePart, pageConfig.PartType.ToString());
+                }
+                Log.WriteLog(LogLevel.FineDetails, sb.ToString());
+
+                foreach (var lookupPagePart in lookupPageParts.Items)
+                {
+                    // One bad entry is logged and skipped so the rest of the list still builds.
+                    try
                     {
-                        var curPartType = WvCache[pagePart].PartType;
-                        if ((includeExpanded && (curPartType == MultiInstanceType.Expanded))
-                            || (includeGrid && (curPartType == MultiInstanceType.Grid))
-                            || (includeSimple && (curPartType == MultiInstanceType.Simple)))
+                        pagePart = lookupPagePart.Key;
+                        if (WvCache.ContainsKey(pagePart))
                         {
-                            string label = $"{pagePart} - {lookupPagePart.Value} ({curPartType})";
-                            list.Add(new StringPair(label, pagePart));
+                            var curPartType = WvCache[pagePart].PartType;
+                            if ((includeExpanded && (curPartType == MultiInstanceType.Expanded))
+                                || (includeGrid && (curPartType == MultiInstanceType.Grid))
+                                || (includeSimple && (curPartType == MultiInstanceType.Simple)))
+                            {
+                                string label = $"{pagePart} - {lookupPagePart.Value} ({curPartType})";
+                                list.Add(new StringPair(label, pagePart));
+                            }
+                        }
+                        else
+                        {
+                            Log.WriteLog(LogLevel.ErrorInfo, "Could not find pagepart config for part {0}", pagePart);
                         }
                     }
-                    else
+                    catch (System.Exception ex)
                     {
-                        Log.WriteLog(LogLevel.ErrorInfo, "Could not find pagepart config for part {0}", pagePart);
+                        Log.WriteLog(LogLevel.Error, "KnownPageParts error: can't find {0}.  Full exception:  {1}", pagePart,
+                            ex.ToString());
                     }
-                }
-                catch (System.Exception ex)
-                {
-                    Log.WriteLog(LogLevel.Error, "KnownPageParts error: can't find {0}.  Full exception:  {1}", pagePart,
-                        ex.ToString());
                 }
             }
             return list.ToArray();
