@@ -59,5 +59,54 @@ namespace wvSuite.Tests
             foreach (var t in threads) t.Join();
             Assert.Empty(failures);
         }
+
+        [Fact]
+        public void FormFieldsShowTheirValuesAsText()
+        {
+            new PartHarness<UserControl>("101");
+            // a calculated Char field's value is text, not markup
+            var calculation = new FormFieldCalculation
+            {
+                FieldConfiguration = Field(("FIELD_NAME", "SUMMARY"), ("FIELD_TYPE", "Char"), ("FIELD_LENGTH", 60),
+                    ("VALIDATION_TYPE", "SQLFUNCTION"), ("VALIDATION_TABLE", "fr_Summary"))
+            };
+            Assert.Equal("Q&amp;A &lt;draft&gt;", Shown<Label>(calculation, "Q&A <draft>", true).Text);
+
+            // a FindID field with no contact saved shows the empty message, read-only and editable
+            var findId = new FormFieldId
+            {
+                EmptyMessage = "(none)",
+                FieldConfiguration = Field(("FIELD_NAME", "CONTACT_ID"), ("FIELD_TYPE", "Char"), ("FIELD_LENGTH", 10),
+                    ("VALIDATION_TYPE", "FINDID"), ("VALIDATION_TABLE", "$/wvSuite/FindContact"))
+            };
+            Assert.Equal("(none)", findId.ReadOnlyFormat(null));
+            var label = Shown<Label>(findId, null, true);
+            Assert.Equal("(none)", label.Text);
+            Assert.Equal("wvNoDataMessage", label.CssClass);
+            Assert.Equal("", Shown<TextBox>(findId, null, false).Text);
+        }
+
+        [Fact]
+        public void LookupOffersABlankWhereTheFieldMayBeEmpty()
+        {
+            new PartHarness<UserControl>("101");
+            FormFieldSingleSelect Lookup(bool required) => new FormFieldSingleSelect
+            {
+                FieldConfiguration = Field(("FIELD_NAME", "CATEGORY"), ("FIELD_TYPE", "Char"), ("FIELD_LENGTH", 15), ("FIELD_REQUIRED", required),
+                    ("VALIDATION_TYPE", "GENTABLE"), ("VALIDATION_TABLE", "PROJECT_CATEGORY"))
+            };
+            // optional: a blank to clear it, whether or not it holds a value
+            var optional = Shown<DropDownList>(Lookup(false), "RES", false);
+            Assert.Equal("", optional.Items[0].Value);
+            Assert.Equal("RES", optional.SelectedValue);
+            Assert.Equal("", Shown<DropDownList>(Lookup(false), "", false).Items[0].Value);
+            // required and empty: the blank is chosen, not the first entry; required and set: no blank
+            var requiredEmpty = Shown<DropDownList>(Lookup(true), "", false);
+            Assert.Equal("", requiredEmpty.Items[0].Value);
+            Assert.Equal("", requiredEmpty.SelectedValue);
+            var requiredSet = Shown<DropDownList>(Lookup(true), "EDU", false);
+            Assert.False(requiredSet.Items.Cast<ListItem>().Any(i => i.Value == ""));
+            Assert.Equal("EDU", requiredSet.SelectedValue);
+        }
     }
 }

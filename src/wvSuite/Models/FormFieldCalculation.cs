@@ -1,5 +1,6 @@
 using System;
 using System.Web;
+using System.Web.Security.AntiXss;
 using System.Web.UI.WebControls;
 using Asi;
 using McGladrey.Library;
@@ -15,11 +16,11 @@ namespace IXREMEX.wvSuite.Models
 
         public override IButtonControl GenerateValueControl(Panel container, object fieldValueObject, bool readOnly)
         {
-            // Not HTML-encoded here; encoding depends on the delegated formatter.
+            // The formatted value is text, so it is HTML-encoded like the other read-only labels.
             using (var l = new Label
             {
                 ID = FieldConfiguration.FieldName,
-                Text = ReadOnlyFormat(fieldValueObject)
+                Text = AntiXssEncoder.HtmlEncode(ReadOnlyFormat(fieldValueObject), true)
             })
             {
                 container.Controls.Add(l);

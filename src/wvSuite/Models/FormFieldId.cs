@@ -34,9 +34,8 @@ namespace IXREMEX.wvSuite.Models
                 return null;
             }
 
-            // The raw value is read with ToString, so a null value throws here rather than showing
-            // as empty.
-            string fieldValue = fieldValueObject.ToString();
+            // A null value (no ID saved) reads as empty.
+            string fieldValue = fieldValueObject?.ToString();
 
             // The name label shows in both modes; the ID itself never appears as visible text.
             using (var displayLabel = new Label
@@ -93,7 +92,7 @@ namespace IXREMEX.wvSuite.Models
         /// </returns>
         public override string ReadOnlyFormat(object fieldValueObject)
         {
-            string fieldValue = fieldValueObject.ToString();
+            string fieldValue = fieldValueObject?.ToString();
 
             if (fieldValue.IsNullOrEmpty())
             {

@@ -73,7 +73,7 @@ namespace IXREMEX.wvSuite.Models
             }
 
             // Keeps the visible rows between 2 and 8.
-            listBox.Rows = listBox.Rows.Constrain(2, 8);
+            listBox.Rows = listBox.Items.Count.Constrain(2, 8);
 
             if (FieldConfiguration.IsRequired)
             {

@@ -50,15 +50,15 @@ namespace IXREMEX.wvSuite.Models
             {
                 bool addEmpty;
 
-                // Extra blank item only when required and already holding a value.
+                // Blank item for optional fields, and for required ones still empty.
                 if (FieldConfiguration.IsRequired)
                 {
                     combo.Attributes.Add("aria-required", "true");
-                    addEmpty = !fieldValue.IsNullOrEmpty();
+                    addEmpty = fieldValue.IsNullOrEmpty();
                 }
                 else
                 {
-                    addEmpty = false;
+                    addEmpty = true;
                 }
 
                 MWeb.PopulateLookup(combo, FieldConfiguration.ValidationTable, addEmpty);
