@@ -11,7 +11,7 @@ using Xunit;
 
 namespace wvSuite.Tests
 {
-    /// <summary>The shared models: page-part settings, form fields, the post-save batch and activities.</summary>
+    /// <summary>The shared models: page-part settings, form fields and the post-save batch.</summary>
     [Collection("db")]
     public class ModelsTests
     {
@@ -107,6 +107,18 @@ namespace wvSuite.Tests
             var requiredSet = Shown<DropDownList>(Lookup(true), "EDU", false);
             Assert.False(requiredSet.Items.Cast<ListItem>().Any(i => i.Value == ""));
             Assert.Equal("EDU", requiredSet.SelectedValue);
+        }
+
+        [Fact]
+        public void PostSaveFailureMessageKeepsTheCallsQuotedArguments()
+        {
+            var config = new PageConfig("101", "PROJECT", new PagePartInfo
+            {
+                TableName = "wv_Project", TableType = MultiInstanceType.Expanded, PostSaveProcedure = "pr_wv_Notify @id, 'saved'"
+            });
+            var batch = config.GetPostUpdateProcedure();
+            Assert.True(batch.Contains("\r\nexec pr_wv_Notify @id, 'saved'\r\n"), batch);
+            Assert.True(batch.Contains("print 'Error executing post save procedure exec pr_wv_Notify @id, ''saved'' on pagepart PROJECT'"), batch);
         }
     }
 }

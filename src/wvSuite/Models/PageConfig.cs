@@ -235,9 +235,10 @@ namespace IXREMEX.wvSuite.Models {
             }
 
             // A failing post-save procedure is reported with a print instead of aborting the
-            // batch.
+            // batch; quotes in the call are doubled inside the print's literal.
             return string.Format("begin try\r\n{0}\r\nend try\r\nbegin catch\r\n"
-                + "print 'Error executing post save procedure {0} on pagepart {1}'\r\nend catch", postSaveProcedure, PagePart);
+                + "print 'Error executing post save procedure {2} on pagepart {1}'\r\nend catch", postSaveProcedure, PagePart,
+                postSaveProcedure.Replace("'", "''"));
         }
 
         /// <summary>
