@@ -74,22 +74,26 @@ namespace IXREMEX.wvSuite.Models {
 
         private static void HandleMaintenanceCallback(IAsyncResult result) {
             SqlCommand command = (SqlCommand)result.AsyncState;
-            // EndExecuteNonQuery throws if the procedure failed, and then the connection is never
-            // closed.
-            int rowsAffected = command.EndExecuteNonQuery(result);
-            int retVal = command.Parameters["@rv"].Value.ToType<int>(-1);
+            // EndExecuteNonQuery throws if the procedure failed; the failure is logged here, on the
+            // background thread, and the connection is closed either way.
+            try {
+                int rowsAffected = command.EndExecuteNonQuery(result);
+                int retVal = command.Parameters["@rv"].Value.ToType<int>(-1);
 
-            TimeSpan duration = DateTime.Now.Subtract(maintStart);
-            // only log if something changed, or an error occured
-            if ((retVal > 0) || (rowsAffected != -1)) {
-                Log.WriteLog(4, "wvSuite maintenance complete, {0} indexes added, {1} rows added, duration {2:g}",
-                    retVal, rowsAffected, duration);
+                TimeSpan duration = DateTime.Now.Subtract(maintStart);
+                // only log if something changed, or an error occured
+                if ((retVal > 0) || (rowsAffected != -1)) {
+                    Log.WriteLog(4, "wvSuite maintenance complete, {0} indexes added, {1} rows added, duration {2:g}",
+                        retVal, rowsAffected, duration);
+                }
+            } catch (Exception ex) {
+                Log.WriteLog(1, "wvSuite maintenance failed: {0}", ex.Message);
+            } finally {
+                // cleanup
+                SqlConnection connection = command.Connection;
+                connection?.Close();
+                command.Dispose();
             }
-
-            // cleanup
-            SqlConnection connection = command.Connection;
-            connection?.Close();
-            command.Dispose();
         }
     }
 }
