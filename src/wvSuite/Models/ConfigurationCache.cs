@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 using Asi;
-using mLib = McGladrey.Library;
 using McGladrey.Library;
 using System.Data;
 using System.Data.SqlClient;

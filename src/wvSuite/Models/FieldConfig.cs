@@ -1,5 +1,4 @@
 using McGladrey.Library;
-using mLib = McGladrey.Library;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -114,16 +113,16 @@ namespace IXREMEX.wvSuite.Models
         public FieldConfig(DataRow dr)
         {
             ConfigurationSourceKey = Transform.ColumnToType(dr, "SEQN", 0);
-            FieldName = mLib.Transform.ColumnToType(dr, "FIELD_NAME", "", 30).Trim();
+            FieldName = Transform.ColumnToType(dr, "FIELD_NAME", "", 30).Trim();
             IsRequired = Transform.ColumnToType(dr, "FIELD_REQUIRED", false);
             DescriptionBefore = Transform.ColumnToType(dr, "DESCRIPTION_BEFORE", "", 2048);
             DescriptionAfter = Transform.ColumnToType(dr, "DESCRIPTION_AFTER", "", 2048);
             Prompt = Transform.ColumnToType(dr, "PROMPT", "", 255);
             RolesRequiredEdit = Transform.ColumnToType(dr, "ROLES_REQUIRED_EDIT", "", 255).SplitTrim();
             RolesRequiredView = Transform.ColumnToType(dr, "ROLES_REQUIRED_VIEW", "", 255).SplitTrim();
-            RolesRequiredEditNew = mLib.Transform.ColumnToType(dr, "ROLES_REQUIRED_EDIT_NEW", "", 255).SplitTrim();
-            RolesRequiredViewNew = mLib.Transform.ColumnToType(dr, "ROLES_REQUIRED_VIEW_NEW", "", 255).SplitTrim();
-            ShowInGrid = mLib.Transform.ColumnToType(dr, "SHOW_IN_GRID", false);
+            RolesRequiredEditNew = Transform.ColumnToType(dr, "ROLES_REQUIRED_EDIT_NEW", "", 255).SplitTrim();
+            RolesRequiredViewNew = Transform.ColumnToType(dr, "ROLES_REQUIRED_VIEW_NEW", "", 255).SplitTrim();
+            ShowInGrid = Transform.ColumnToType(dr, "SHOW_IN_GRID", false);
             SortPosition = Transform.ColumnToType(dr, "SORT_POSITION", 0);
             StartNewColumn = Transform.ColumnToType(dr, "NEW_COLUMN", false);
             ToolTip = Transform.ColumnToType(dr, "TOOLTIP", "", 255);
@@ -200,7 +199,7 @@ namespace IXREMEX.wvSuite.Models
                 MinDate = (DateTime) SqlDateTime.MinValue;
                 MaxDate = (DateTime) SqlDateTime.MaxValue;
             }
-            var customCss = mLib.Transform.ColumnToType(dr, "CUSTOM_CSS", "", 100).Trim();
+            var customCss = Transform.ColumnToType(dr, "CUSTOM_CSS", "", 100).Trim();
             // Example: field CITY, type Char, required gives "wvf_CITY wvd_Char wvt_Text
             // wvRequired".
             BaseCss = "wvf_" + FieldName +
