@@ -17,13 +17,13 @@ namespace IXREMEX.wvSuite.Models
         public override IButtonControl GenerateValueControl(Panel container, object fieldValueObject, bool readOnly)
         {
             // The formatted value is text, so it is HTML-encoded like the other read-only labels.
-            using (var l = new Label
+            using (var label = new Label
             {
                 ID = FieldConfiguration.FieldName,
                 Text = AntiXssEncoder.HtmlEncode(ReadOnlyFormat(fieldValueObject), true)
             })
             {
-                container.Controls.Add(l);
+                container.Controls.Add(label);
             }
 
             return null;

@@ -16,7 +16,7 @@ namespace IXREMEX.wvSuite.Models
             {
                 // Disposing right after adding is fine; the container holds the reference and
                 // renders it later.
-                using (var l = new Label
+                using (var label = new Label
                 {
                     ID = FieldConfiguration.FieldName,
                     Text = AntiXssEncoder.HtmlEncode(ReadOnlyFormat(fieldValueObject), true)
@@ -26,14 +26,14 @@ namespace IXREMEX.wvSuite.Models
                     // dates.
                     if (!fieldValue.HasValue)
                     {
-                        l.CssClass = "wvNoDataMessage";
+                        label.CssClass = "wvNoDataMessage";
                     }
-                    container.Controls.Add(l);
+                    container.Controls.Add(label);
                 }
             }
             else
             {
-                using (var i = new RadDateTimePicker
+                using (var control = new RadDateTimePicker
                 {
                     ID = FieldConfiguration.FieldName,
                     MinDate = FieldConfiguration.MinDate.Midnight(),
@@ -45,17 +45,17 @@ namespace IXREMEX.wvSuite.Models
                 {
                     // "g" is the culture's short date plus short time, matching ReadOnlyFormat so
                     // edit and display agree.
-                    i.DateInput.DateFormat = "g";
-                    i.Calendar.TabIndex = 0;
-                    i.Calendar.EnableKeyboardNavigation= true;
-                    i.TimeView.TabIndex = 0;
-                    i.TimeView.UseAccessibleHeader = true;
+                    control.DateInput.DateFormat = "g";
+                    control.Calendar.TabIndex = 0;
+                    control.Calendar.EnableKeyboardNavigation= true;
+                    control.TimeView.TabIndex = 0;
+                    control.TimeView.UseAccessibleHeader = true;
                     if (fieldValue.HasValue)
                     {
-                        i.SelectedDate = fieldValue;
+                        control.SelectedDate = fieldValue;
                     }
-                    if (FieldConfiguration.IsRequired) i.Attributes.Add("aria-required", "true");
-                    container.Controls.Add(i);
+                    if (FieldConfiguration.IsRequired) control.Attributes.Add("aria-required", "true");
+                    container.Controls.Add(control);
                 }
             }
             // Date-time fields supply no default button.

@@ -59,12 +59,12 @@ namespace IXREMEX.wvSuite.Models
 
             // Only codes in the validation table become options, so stored codes missing from it
             // are left out and dropped on save.
-            foreach (var o in validValues.Items)
+            foreach (var option in validValues.Items)
             {
                 // Options show the description and post back the code.
-                var item = new ListItem(o.Value, o.Key);
+                var item = new ListItem(option.Value, option.Key);
 
-                if (values.Contains(o.Key))
+                if (values.Contains(option.Key))
                 {
                     item.Selected = true;
                 }
@@ -101,14 +101,12 @@ namespace IXREMEX.wvSuite.Models
             }
 
             var validValues = Lookups.Lookup(FieldConfiguration.ValidationTable);
-            bool unknownValue = false;
+            bool separatorDue = false;
             var displayStr = new StringBuilder();
 
             foreach (var key in new List<string>(fieldValue.SplitTrim(',')))
             {
-                // Despite its name, this flag only marks that one item was written and a separator
-                // is due.
-                if (unknownValue)
+                if (separatorDue)
                 {
                     displayStr.Append(", ");
                 }
@@ -116,7 +114,7 @@ namespace IXREMEX.wvSuite.Models
                 // Codes missing from the table show as the raw code, so no entry is lost from the
                 // display.
                 displayStr.Append(validValues.Items.ContainsKey(key) ? validValues.Items[key] : key);
-                unknownValue = true;
+                separatorDue = true;
             }
 
             return displayStr.ToString();

@@ -94,7 +94,7 @@ namespace IXREMEX.wvSuite.Models
 
                 // One file at a time, with client handlers named for the page script to handle
                 // upload and removal.
-                using (var asy = new RadAsyncUpload
+                using (var asyncUpload = new RadAsyncUpload
                 {
                     ID = FieldConfiguration.FieldName,
                     RenderMode = RenderMode.Lightweight,
@@ -106,9 +106,9 @@ namespace IXREMEX.wvSuite.Models
                     TabIndex = 0
                 })
                 {
-                    asy.Localization.Select = "Browse...";
-                    asy.Localization.DropZone = "Drop file here";
-                    uploadDiv.Controls.Add(asy);
+                    asyncUpload.Localization.Select = "Browse...";
+                    asyncUpload.Localization.DropZone = "Drop file here";
+                    uploadDiv.Controls.Add(asyncUpload);
                 }
 
                 using (var dragDiv = new HtmlGenericControl("div"))
@@ -163,10 +163,10 @@ namespace IXREMEX.wvSuite.Models
                         return null;
                     }
 
-                    DataRow oDr = dt.Rows[0];
+                    DataRow row = dt.Rows[0];
 
                     // UF_3 holds the file path; without it no link is made even when a row exists.
-                    string filePath = Transform.ColumnToType(oDr, "UF_3", string.Empty, 255);
+                    string filePath = Transform.ColumnToType(row, "UF_3", string.Empty, 255);
 
                     if (filePath.IsNullOrEmpty())
                     {
@@ -174,7 +174,7 @@ namespace IXREMEX.wvSuite.Models
                     }
 
                     // UF_2 is the file name, used for the link text and tooltip.
-                    string fileName = Transform.ColumnToType(oDr, "UF_2", string.Empty, 255);
+                    string fileName = Transform.ColumnToType(row, "UF_2", string.Empty, 255);
 
                     return new HyperLink
                     {

@@ -260,10 +260,8 @@ select SUBSTITUTE 'REGULAR', DESCRIPTION 'PRIVILEGED'
 
          string countOpenItemsQuery;
          {
-            var tn = MData.ExecuteScalar(QueryFindTable, CommandType.Text,
-               MData.NewSqlParameter("@pagePart", SqlDbType.VarChar, 30, pagePart, ParameterDirection.Input, false));
-
-            string tableName = tn.ToType("");
+            string tableName = MData.ExecuteScalar(QueryFindTable, CommandType.Text,
+               MData.NewSqlParameter("@pagePart", SqlDbType.VarChar, 30, pagePart, ParameterDirection.Input, false)).ToType("");
             // A page part without a primary table counts as not allowed to add items.
             if (tableName.IsNullOrEmpty())
                return false;
@@ -548,9 +546,9 @@ select isnull(sum(case when upper(gt.SUBSTITUTE) = 'EDIT' then 1 else 0 end), 0)
          var guidList = new List<Guid>();
          // Entries are not trimmed, so a space after a comma can make an entry fail the Guid check
          // and be logged and dropped.
-         string[] models = guidListString.Split(',');
+         string[] entries = guidListString.Split(',');
 
-         foreach (string guid in models)
+         foreach (string guid in entries)
          {
             if (guid.IsGuid())
                guidList.Add(new Guid(guid));
@@ -648,16 +646,16 @@ select PROD_TYPE, DESCRIPTION + ' (' + PROD_TYPE + ')' 'DISPLAY'
       {
          // Invalid file-name characters are removed by splitting on them and joining the pieces
          // back together.
-         string safeness = string.Join("",
+         string safeName = string.Join("",
             postedFilename.Split(Path.GetInvalidFileNameChars()));
 
-         string name = Path.GetFileNameWithoutExtension(safeness)
+         string name = Path.GetFileNameWithoutExtension(safeName)
             .Trim().Replace(' ', '_');
          // A name that is empty after cleaning gets a random name, so the result is never an empty
          // file name.
          if (name.IsNullOrEmpty())
             name = Path.GetRandomFileName();
-         string ext = Path.GetExtension(safeness)
+         string ext = Path.GetExtension(safeName)
             .Trim().Replace(' ', '_');
          // A missing extension defaults to .txt.
          if (ext.IsNullOrEmpty() || ext == ".")

@@ -152,7 +152,7 @@ namespace IXREMEX.wvSuite.Models {
             // Picker items come from QueriesInFolder, while the sheets below come from
             // DocumentsInFolder, so items and sheets pair up only when both list the same queries
             // in the same order.
-            cbSearchTypes.Items.AddRange(UnboxItemProxy(IQA.QueriesInFolder(iqaFolder)));
+            cbSearchTypes.Items.AddRange(ComboBoxItems(IQA.QueriesInFolder(iqaFolder)));
             pan.Controls.Add(cbSearchTypes);
 
             // With no queries the picker is still added, but no parameter sheets are created.
@@ -186,13 +186,12 @@ namespace IXREMEX.wvSuite.Models {
         /// <summary>
         /// Each query becomes an item with the query name as text and its Guid key as value.
         /// </summary>
-        private static IEnumerable<RadComboBoxItem> UnboxItemProxy(Dictionary<Guid, string> items) {
-            List<RadComboBoxItem> unboxed = new List<RadComboBoxItem>();
+        private static IEnumerable<RadComboBoxItem> ComboBoxItems(Dictionary<Guid, string> items) {
+            List<RadComboBoxItem> comboItems = new List<RadComboBoxItem>();
             foreach (var item in items) {
-                RadComboBoxItem nextItem = new RadComboBoxItem(item.Value, item.Key.ToString());
-                unboxed.Add(nextItem);
+                comboItems.Add(new RadComboBoxItem(item.Value, item.Key.ToString()));
             }
-            return unboxed;
+            return comboItems;
         }
     }
 }

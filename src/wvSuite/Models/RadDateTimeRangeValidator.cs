@@ -15,19 +15,19 @@ namespace IXREMEX.wvSuite.Models {
         }
 
         protected override bool EvaluateIsValid() {
-            RadDateTimePicker value = (RadDateTimePicker)NamingContainer.FindControl(ControlToValidate);
+            RadDateTimePicker picker = (RadDateTimePicker)NamingContainer.FindControl(ControlToValidate);
             DateTime dateTime;
 
             // With no selected date, blank text passes; unparseable text leaves the date at
             // DateTime.MinValue, which falls below the default minimum.
-            if (!value.SelectedDate.HasValue) {
-                string invalidValue = value.InvalidTextBoxValue;
+            if (!picker.SelectedDate.HasValue) {
+                string invalidValue = picker.InvalidTextBoxValue;
                 if (invalidValue.Trim().Length == 0) {
                     return true;
                 }
                 DateTime.TryParse(invalidValue, out dateTime);
             } else {
-                dateTime = value.SelectedDate.Value;
+                dateTime = picker.SelectedDate.Value;
             }
             dateTime = dateTime.Midnight();
 
