@@ -569,14 +569,14 @@ order by DESCRIPTION, PROD_TYPE;";
          // Loop on every activity label for this Activity type
          foreach (DictionaryEntry entry in dict)
          {
-            var items = entry.Key.ToString().Split('|');
-            if (items[0] != activityType.ToLower())
+            var keyParts = entry.Key.ToString().Split('|');
+            if (keyParts[0] != activityType.ToLower())
                continue; // not one of our activity types
 
             var value = entry.Value.ToString();
             var hasPrompt = !value.IsNullOrEmpty(); // whether any prompt is indicated
 
-            switch (items[1])
+            switch (keyParts[1])
             {
                case "subtype_prompt":
                   ShowField(lbl_subType, value, txt_subType, hasPrompt, activityType, dd_subType, tc_lbl_subType, tc_dd_subType, tr_SubType);
@@ -642,7 +642,7 @@ order by DESCRIPTION, PROD_TYPE;";
                   ShowField(lbl_coId, value, txt_coId, hasPrompt, tc_lbl_coId, tc_txt_coId, tr_COID);
                   break;
                case "access_keywords":
-                  var flag = AccessControl.ModuleAccess(AccessControl.Module.Activity);
+                  var moduleAccess = AccessControl.ModuleAccess(AccessControl.Module.Activity);
                   if (AccessControl.KeywordAccess(keywords, entry.Value.ToString(), AccessControl.TargetArea.ActivityType) != AccessControl.Level.Edit)
                   {
                      ShowControl(lblMessage, true);
@@ -656,7 +656,7 @@ order by DESCRIPTION, PROD_TYPE;";
                      ShowControl(lblMessage, false);
                      ShowControl(tc_lblMessage, false);
                      btnSave.Enabled = true;
-                     btnDelete.Enabled = flag >= 4;
+                     btnDelete.Enabled = moduleAccess >= 4;
                   }
                   break;
                case "_activity_description":
