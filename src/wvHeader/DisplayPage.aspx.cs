@@ -279,7 +279,7 @@ private void DisplayJumpLinks()
 	if (JumpLinks == CommonClass.JumpLinkMode.OnError && !IsPostBack) { return; }
 
 	var groupResults = new Dictionary<string, bool>();
-	bool allGroupsIsValidTrue = true;
+	bool allGroupsValid = true;
 	foreach (BaseValidator validator in this.Page.Validators)
 	{
 		// Groups containing "__Sheet" belong to panel tabs and get no link.
@@ -299,12 +299,12 @@ private void DisplayJumpLinks()
 		if (!validator.IsValid)
 		{
 			groupResults[validator.ValidationGroup] = false;
-			allGroupsIsValidTrue = false;
+			allGroupsValid = false;
 		}
 	}
 
 	// Only Always mode shows the panel when every group passed.
-	if (allGroupsIsValidTrue && JumpLinks != CommonClass.JumpLinkMode.Always) { return; }
+	if (allGroupsValid && JumpLinks != CommonClass.JumpLinkMode.Always) { return; }
 
 	JumpLinkPanel.Visible = true;
 
