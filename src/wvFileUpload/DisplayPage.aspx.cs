@@ -67,8 +67,8 @@ namespace IXREMEX.wvFileUpload
         {
             get
             {
-                object obj = ViewState["ActivityType"];
-                return Convert.ToString(obj).IsNullOrEmpty() ? "UPLOAD" : (string) obj;
+                object storedType = ViewState["ActivityType"];
+                return Convert.ToString(storedType).IsNullOrEmpty() ? "UPLOAD" : (string) storedType;
             }
 
             set => ViewState["ActivityType"] = value;
@@ -383,9 +383,9 @@ namespace IXREMEX.wvFileUpload
 
         private static AccessControl.Level GetUserUploadAccess(string uploadKeywords)
         {
-            List<string> stringList = IXREMEX.wvSuite.Models.Helper.UserKeywords();
-            Log.WriteLog(4, "FileUpload user keywords ({0}), required keywords ({1})", string.Join(",", stringList), uploadKeywords);
-            return AccessControl.KeywordAccess(stringList, uploadKeywords, AccessControl.TargetArea.Page);
+            List<string> userKeywords = IXREMEX.wvSuite.Models.Helper.UserKeywords();
+            Log.WriteLog(4, "FileUpload user keywords ({0}), required keywords ({1})", string.Join(",", userKeywords), uploadKeywords);
+            return AccessControl.KeywordAccess(userKeywords, uploadKeywords, AccessControl.TargetArea.Page);
         }
 
         public override void DataBind()
@@ -596,10 +596,10 @@ namespace IXREMEX.wvFileUpload
 
             if (isNew && !uplUpload.PostedFile.FileName.IsNullOrEmpty())
             {
-                var config = McGladrey.Library.IMIS.GetSystemConfig("IXREMEX.wvFileUpload.ExtensionBlacklist", true).ToUpper();
-                List<string> stringList = config.SplitTrim();
+                var extensionBlacklist = McGladrey.Library.IMIS.GetSystemConfig("IXREMEX.wvFileUpload.ExtensionBlacklist", true).ToUpper();
+                List<string> blockedExtensions = extensionBlacklist.SplitTrim();
                 string extension = Path.GetExtension(uplUpload.PostedFile.FileName);
-                if (stringList.Contains(extension.ToUpper()))
+                if (blockedExtensions.Contains(extension.ToUpper()))
                 {
                     isValid = false;
                     stringBuilder.AppendLine("Policy prevents uploading attachments of this type.");
