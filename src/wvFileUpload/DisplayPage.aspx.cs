@@ -680,7 +680,7 @@ namespace IXREMEX.wvFileUpload
                     SqlParameter[] deleteParameters = new SqlParameter[4]
                     {
                         McGladrey.Library.MData.NewSqlParameter("@plPagekey", SqlDbType.Int, plPageKey),
-                        McGladrey.Library.MData.NewSqlParameter("@psImisId", SqlDbType.VarChar, (object) IMIS.GetLoggedInID()),
+                        McGladrey.Library.MData.NewSqlParameter("@psImisId", SqlDbType.VarChar, IMIS.GetLoggedInID()),
                         McGladrey.Library.MData.NewSqlParameter("@psActivityType", SqlDbType.VarChar, 10, ActivityType),
                         McGladrey.Library.MData.NewSqlParameter("@pbEnableLogging", SqlDbType.Bit, EnableLogging)
                     };
