@@ -384,17 +384,17 @@ deallocate row_cursor;");
 		{
 			var selectQuery = new StringBuilder(); //Don't create Parameter objects here or else we'll double up on declarations and mess everything up
 			selectQuery.AppendLine("select");
-			foreach (var kvp in wvConfig.DisplayFields.Values)
+			foreach (var fieldConfig in wvConfig.DisplayFields.Values)
 			{
-				if (kvp.FieldName.IsNullOrEmpty())
+				if (fieldConfig.FieldName.IsNullOrEmpty())
 					continue;
 
 				// A field is selected when it is accessible in the current mode or is shown in the
 				// grid. Otherwise its column is never read.
-				if ((isNew ? kvp.AccessNew : kvp.AccessEdit) == AccessControl.Level.None && !kvp.ShowInGrid)
+				if ((isNew ? fieldConfig.AccessNew : fieldConfig.AccessEdit) == AccessControl.Level.None && !fieldConfig.ShowInGrid)
 					continue;
 
-				selectQuery.AppendLineFormat(" [{0}],", kvp.FieldName);
+				selectQuery.AppendLineFormat(" [{0}],", fieldConfig.FieldName);
 			}
 
 			//Tack on SEQN for indexing
@@ -420,41 +420,41 @@ deallocate row_cursor;");
 			// Iterate through fields adding them to the SQL
 			// Each statement must be of the form "[nnnn] = @nnnn" !!!
 			int fieldsWithUpdateRights = 0;
-			foreach (var kvp in wvConfig.DisplayFields.Values)
+			foreach (var fieldConfig in wvConfig.DisplayFields.Values)
 			{
-				if (kvp.FieldName.IsNullOrEmpty()) continue;
+				if (fieldConfig.FieldName.IsNullOrEmpty()) continue;
 
 				// look for edit fields to set the update fields
-				if ((isNew ? kvp.AccessNew : kvp.AccessEdit) != AccessControl.Level.Editable
-					|| kvp.IsCalculation || kvp.IsFindId || kvp.IsUpload || kvp.MultiSelectASI) continue; // TFS 27272: Ignore Multi-Select fields
+				if ((isNew ? fieldConfig.AccessNew : fieldConfig.AccessEdit) != AccessControl.Level.Editable
+					|| fieldConfig.IsCalculation || fieldConfig.IsFindId || fieldConfig.IsUpload || fieldConfig.MultiSelectASI) continue; // TFS 27272: Ignore Multi-Select fields
 
 				// A separator is written before every assignment except the first, so the SET list
 				// has no trailing comma.
 				if (fieldsWithUpdateRights > 0)
 					updateQuery.AppendLine(",");
-				var colUpdate = string.Format(" [{0}] = @{0}", kvp.FieldName); // default update
-				switch (kvp.FieldTypeASI) // TFS 27267: Avoid formatting nulls as empty strings
+				var colUpdate = string.Format(" [{0}] = @{0}", fieldConfig.FieldName); // default update
+				switch (fieldConfig.FieldTypeASI) // TFS 27267: Avoid formatting nulls as empty strings
 				{
 					case "Int":
 						// The value is rounded before conversion, so 2.6 stores 3 rather than
 						// truncating to 2.
-						colUpdate = string.Format("[{0}] = convert(int, round(@{0}, 0))", kvp.FieldName);
+						colUpdate = string.Format("[{0}] = convert(int, round(@{0}, 0))", fieldConfig.FieldName);
 						break;
 					case "Char":
 						// Input longer than the configured length is cut, e.g. length 10 keeps the
 						// first 10 characters.
-						colUpdate = string.Format("[{0}] = left(@{0}, {1})", kvp.FieldName, kvp.FieldLengthASI);
+						colUpdate = string.Format("[{0}] = left(@{0}, {1})", fieldConfig.FieldName, fieldConfig.FieldLengthASI);
 						break;
 
 					// TFS 27306: Fix updating of money/numeric fields
 					case "Money":
 						// Four places match the money column and the N4 display format.
-						colUpdate = string.Format("[{0}] = convert(money, round(@{0}, 4))", kvp.FieldName);
+						colUpdate = string.Format("[{0}] = convert(money, round(@{0}, 4))", fieldConfig.FieldName);
 						break;
 					case "Number":
 						// The value is rounded to the configured decimals, e.g. 2 turns 1.236 into
 						// 1.24.
-						colUpdate = string.Format("[{0}] = convert(float, round(@{0}, {1}))", kvp.FieldName, kvp.DecimalPositionsASI);
+						colUpdate = string.Format("[{0}] = convert(float, round(@{0}, {1}))", fieldConfig.FieldName, fieldConfig.DecimalPositionsASI);
 						break;
 					case "Date":
 					case "DateTime":
@@ -464,8 +464,8 @@ deallocate row_cursor;");
 					default:
 						// An unknown type assigns the column to itself. The statement stays valid
 						// and the value is unchanged.
-						colUpdate = string.Format("[{0}] = [{0}] /* error */", kvp.FieldName);
-						Log.WriteLog(LogLevel.Warn, "wvMultiInstance_Grid.ComposeUpdateCommand: field {0}.{1} is an unrecognized datatype ({2}), configuration item {3}", wvConfig.SqlTable, kvp.FieldName, kvp.FieldTypeASI, kvp.ConfigurationSourceKey);
+						colUpdate = string.Format("[{0}] = [{0}] /* error */", fieldConfig.FieldName);
+						Log.WriteLog(LogLevel.Warn, "wvMultiInstance_Grid.ComposeUpdateCommand: field {0}.{1} is an unrecognized datatype ({2}), configuration item {3}", wvConfig.SqlTable, fieldConfig.FieldName, fieldConfig.FieldTypeASI, fieldConfig.ConfigurationSourceKey);
 						break;
 				}
 
