@@ -937,13 +937,13 @@ deallocate row_cursor;");
 			var editItem = (GridEditableItem)e.Item;
 			// The row's SEQN key value (the grid's DataKeyNames) becomes @seqn. Anything
 			// unparsable becomes 0.
-			var index = Transform.ToType(editItem.OwnerTableView.DataKeyValues[editItem.ItemIndex]["SEQN"], 0);
+			var seqn = Transform.ToType(editItem.OwnerTableView.DataKeyValues[editItem.ItemIndex]["SEQN"], 0);
 
 			GridDS.UpdateParameters.Add(new Parameter("id", DbType.AnsiString, IMIS.GetSelectedID(Request)) { Size = 10 });
 			GridDS.UpdateParameters.Add(new Parameter("loggedInId", DbType.AnsiString, loggedInId) { Size = 10 });
 			GridDS.UpdateParameters.Add(new Parameter("byUser", DbType.AnsiString, byUser) { Size = 60 });
 			// @seqn must match the "where SEQN = @seqn" clause of the update text.
-			GridDS.UpdateParameters.Add(new Parameter("seqn", DbType.Int32, index.ToString(CultureInfo.InvariantCulture)));
+			GridDS.UpdateParameters.Add(new Parameter("seqn", DbType.Int32, seqn.ToString(CultureInfo.InvariantCulture)));
 			GridDS.UpdateParameters.Add(new Parameter("pagekey", DbType.Int32, pagekey.ToString(CultureInfo.InvariantCulture)));
 			GridDS.UpdateParameters.Add(new Parameter("pagePart", DbType.AnsiString, PagePart) { Size = 30 });
 			GridDS.UpdateParameters.Add(new Parameter("selector", DbType.AnsiString, selector) { Size = 50 });
