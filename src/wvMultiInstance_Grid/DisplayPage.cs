@@ -783,7 +783,7 @@ deallocate row_cursor;");
 			// TFS 27367: Headers should have tooltips; add some useful text
 			if (col is GridBoundColumn)
 			{
-				(col as GridBoundColumn).HeaderTooltip = MWeb.HtmlToTooltip(field.Prompt + " (Click to Sort)");
+				col.HeaderTooltip = MWeb.HtmlToTooltip(field.Prompt + " (Click to Sort)");
 				(col as GridBoundColumn).AllowSorting = true;
 			}
 			else
