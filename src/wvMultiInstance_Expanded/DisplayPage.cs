@@ -1118,48 +1118,48 @@ namespace IXREMEX.wvMultiInstance_Expanded
                     break;
                 case "Int":
                     // prepare parameter
-                    var converted = Math.Round(stringValue.ToType(0m), 0);
-                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Int, converted, ParameterDirection.Input, false));
+                    var intValue = Math.Round(stringValue.ToType(0m), 0);
+                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Int, intValue, ParameterDirection.Input, false));
                     break;
                 case "Number":
                     // prepare parameter
-                    var converted2 = Math.Round(stringValue.ToType(0m), fieldConfig.DecimalPositionsASI);
+                    var numberValue = Math.Round(stringValue.ToType(0m), fieldConfig.DecimalPositionsASI);
                     // Precision is the configured field length, and scale the configured decimal count.
-                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Decimal, converted2, ParameterDirection.Input, false, fieldConfig.FieldLengthASI.ToType((Byte) 0), fieldConfig.DecimalPositionsASI.ToType((Byte) 0)));
+                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Decimal, numberValue, ParameterDirection.Input, false, fieldConfig.FieldLengthASI.ToType((Byte) 0), fieldConfig.DecimalPositionsASI.ToType((Byte) 0)));
                     break;
                 case "Money":
                     // prepare parameter
-                    var converted3 = Math.Round(stringValue.ToType(0m), 4);
-                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Money, converted3, ParameterDirection.Input, false));
+                    var moneyValue = Math.Round(stringValue.ToType(0m), 4);
+                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Money, moneyValue, ParameterDirection.Input, false));
                     break;
                 case "Date":
                     // prepare parameter
-                    var converted4 = stringValue.ToType<DateTime?>(null);
-                    if(converted4 != null)
-                        cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Date, ((DateTime) converted4).Date, ParameterDirection.Input, true));
+                    var dateValue = stringValue.ToType<DateTime?>(null);
+                    if(dateValue != null)
+                        cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Date, ((DateTime) dateValue).Date, ParameterDirection.Input, true));
                     else
                         cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Date, null, ParameterDirection.Input, true));
                     break;
                 case "Time":
                     // prepare parameter
-                    var converted5 = stringValue.ToType<DateTime?>(null);
-                    if (converted5 != null)
-                        cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Time, ((DateTime) converted5).TimeOfDay, ParameterDirection.Input, true));
+                    var timeValue = stringValue.ToType<DateTime?>(null);
+                    if (timeValue != null)
+                        cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Time, ((DateTime) timeValue).TimeOfDay, ParameterDirection.Input, true));
                     else
                         cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Time, null, ParameterDirection.Input, true));
                     break;
                 case "DateTime":
                     // prepare parameter
-                    var converted6 = stringValue.ToType<DateTime?>(null);
-                    if (converted6 != null)
-                        cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.DateTime, (DateTime) converted6, ParameterDirection.Input, true));
+                    var dateTimeValue = stringValue.ToType<DateTime?>(null);
+                    if (dateTimeValue != null)
+                        cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.DateTime, (DateTime) dateTimeValue, ParameterDirection.Input, true));
                     else
                         cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.DateTime, null, ParameterDirection.Input, true));
                     break;
                 case "CheckBox":
                     // A value that does not convert saves as false.
-                    var converted7 = stringValue.ToType(false);
-                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Bit, converted7, ParameterDirection.Input, false));
+                    var bitValue = stringValue.ToType(false);
+                    cmd.Parameters.Add(MData.NewSqlParameter(paramName, SqlDbType.Bit, bitValue, ParameterDirection.Input, false));
                     break;
                 default:
                     return false;
