@@ -1338,8 +1338,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 case FieldType.Int:
                 case FieldType.Money:
                     // Numeric fields that still hold "0" count as not filled in.
-                    var container = new NumberValidator {InitialValue = "0"};
-                    validator = container;
+                    validator = new NumberValidator {InitialValue = "0"};
                     break;
 
                 case FieldType.Checkbox:
