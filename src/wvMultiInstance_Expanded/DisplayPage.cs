@@ -1190,10 +1190,10 @@ namespace IXREMEX.wvMultiInstance_Expanded
             // fragment used by most sql statements, here to make this more readable
             var lookupSearch = string.Format(" from dbo.[{0}]\r\n where SEQN = @seqn\r\n and ",sqlTable);
 
-            foreach (var colName in sqlUpdateColumns)
+            foreach (var kvp in sqlUpdateColumns)
             {
-                var fieldName = colName.Key;
-                var parameterName = colName.Value;
+                var fieldName = kvp.Key;
+                var parameterName = kvp.Value;
                 var logDescription = string.Format("{0}.{1} ({2})", sqlTable, fieldName, SourceTableKey);
 
                 var ctrl = FindControl(fieldName);
@@ -1290,8 +1290,8 @@ namespace IXREMEX.wvMultiInstance_Expanded
                         sqlInsert.AppendLineFormat("isnull({0}, '') = '';", fieldName);
                         break;
                     default:
-                        Log.WriteLog(Log.Level.Error, "Unrecognized control type in LogAnyChangedFields: {0} for field {1}", type, colName);
-                        sqlInsert.AppendLineFormat("-- Could not log field {0} from control type {1}", colName, ctrl.GetType());
+                        Log.WriteLog(Log.Level.Error, "Unrecognized control type in LogAnyChangedFields: {0} for field {1}", type, kvp);
+                        sqlInsert.AppendLineFormat("-- Could not log field {0} from control type {1}", kvp, ctrl.GetType());
                         break;
                 }
                 sqlInsert.AppendLine();
