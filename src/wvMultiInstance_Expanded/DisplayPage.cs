@@ -1619,10 +1619,10 @@ namespace IXREMEX.wvMultiInstance_Expanded
             Log.WriteLog(Log.Level.Debug, "Selected Query: {0}", docKeyString);
 
             //// be smart about errors
-            var safe = IQA.VerifyQuery(lqdocKey);
-            if (!safe.IsNullOrEmpty())
+            var iqaError = IQA.VerifyQuery(lqdocKey);
+            if (!iqaError.IsNullOrEmpty())
             {
-                Log.WriteLog(Log.Level.Error, "Error Verifying Query: {0}", safe);
+                Log.WriteLog(Log.Level.Error, "Error Verifying Query: {0}", iqaError);
                 return;
             }
 
