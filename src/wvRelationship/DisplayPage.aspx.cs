@@ -17,12 +17,7 @@ using IXREMEX.wvSuite.Models;
 
 namespace IXREMEX.wvRelationship
 {
-    #region UsingStatements
-    #endregion UsingStatements
-
     public class DisplayPage : iPartDisplayBase
-    #region BaseClass
-    #endregion BaseClass
     {
         private bool _isLicensed;
         protected StyledLabel ConfigDisplay;
