@@ -137,21 +137,21 @@ namespace IXREMEX.wvRelationship
             // Walk through the list of queries, matching their order to the order of the list
             for (int i = 0; i < queries.Length; i++)
             {
-                Panel p = (Panel)this.FindControl(String.Format("SheetRow{0}", i));
-                if (null == p)
+                Panel sheetPanel = (Panel)this.FindControl(String.Format("SheetRow{0}", i));
+                if (null == sheetPanel)
                 {
                     Log.WriteLog(3, "couldn't find panel for query {0}", ddlSearchTypes.SelectedValue);
                     continue;
                 }
                 if (ddlSearchTypes.SelectedIndex == i)
                 {
-                    p.Enabled = true;
-                    p.Visible = true;
+                    sheetPanel.Enabled = true;
+                    sheetPanel.Visible = true;
                 }
                 else
                 {
-                    p.Enabled = false;
-                    p.Visible = false;
+                    sheetPanel.Enabled = false;
+                    sheetPanel.Visible = false;
                 }
             }
         }
@@ -275,7 +275,7 @@ namespace IXREMEX.wvRelationship
 
             foreach (var document in queries)
             {
-                var ctlrPanel = new Panel
+                var sheetPanel = new Panel
                 {
                     ID = String.Format("SheetRow{0}", sheetCount),
                     CssClass = "ParameterSheet",
@@ -290,8 +290,8 @@ namespace IXREMEX.wvRelationship
                 };
 
                 sheet.ParametersChanged += SheetParametersChanged;
-                ctlrPanel.Controls.Add(sheet);
-                pnlSearchParameters.Controls.Add(ctlrPanel);
+                sheetPanel.Controls.Add(sheet);
+                pnlSearchParameters.Controls.Add(sheetPanel);
 
                 sheetCount++;
             }
@@ -414,9 +414,9 @@ namespace IXREMEX.wvRelationship
                     //Default status is "Active" if that code is present
                     for (int i = 0; i < ddlStatus.Items.Count; i++)
                     {
-                        string s = ddlStatus.Items[i].Value;
-                        if (s.IsNullOrEmpty()) continue;
-                        if (s[0] == 'A')
+                        string statusCode = ddlStatus.Items[i].Value;
+                        if (statusCode.IsNullOrEmpty()) continue;
+                        if (statusCode[0] == 'A')
                         {
                             ddlStatus.SelectedIndex = i;
                             break;
@@ -477,9 +477,9 @@ namespace IXREMEX.wvRelationship
                     "\twhere SEQN = @pagekey" + Environment.NewLine +
                     "\t\tand (ID = @id or TARGET_ID = @id);";
 
-                SqlParameter[] d = { MData.NewSqlParameter("@pagekey", SqlDbType.Int, seqn, ParameterDirection.Input, false, 0, 0),
-                                     MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, IMIS.GetSelectedID(Request), ParameterDirection.Input, false) };
-                using (DataTable dt = MData.ReadQuery(sql, CommandType.Text, d))
+                SqlParameter[] parms = { MData.NewSqlParameter("@pagekey", SqlDbType.Int, seqn, ParameterDirection.Input, false, 0, 0),
+                                         MData.NewSqlParameter("@id", SqlDbType.VarChar, 10, IMIS.GetSelectedID(Request), ParameterDirection.Input, false) };
+                using (DataTable dt = MData.ReadQuery(sql, CommandType.Text, parms))
                 {
 
 
@@ -605,9 +605,9 @@ namespace IXREMEX.wvRelationship
                 return;
             }
             string qname = ddlSearchTypes.SelectedValue;
-            Guid q = new Guid(qname);
-            ViewState["IQADocKey"] = q;
-            string verifyResult = IQA.VerifyQuery(q);
+            Guid queryKey = new Guid(qname);
+            ViewState["IQADocKey"] = queryKey;
+            string verifyResult = IQA.VerifyQuery(queryKey);
             if(!verifyResult.IsNullOrEmpty())
             {
                 Log.WriteLog(1, "Error Verifying Query: {0}", verifyResult);
@@ -755,8 +755,8 @@ namespace IXREMEX.wvRelationship
                                             result
                                          };
                 MData.ExecuteNonQuery("pr_wv_SaveRelationship", CommandType.StoredProcedure, parms);
-                int r = Convert.ToInt32(result.Value);
-                if (r > 0)
+                int returnValue = Convert.ToInt32(result.Value);
+                if (returnValue > 0)
                 {
                     lblMessage.Text = "Relationship saved successfully";
                     MWeb.Redirect(Helper.BuildUrl(ReturnURL, IncludeIdOnUrl, thisId, 0, "", false, ""));
@@ -764,7 +764,7 @@ namespace IXREMEX.wvRelationship
                 else
                 {
                     lblMessage.Visible = true;
-                    lblMessage.Text = String.Format("Error {0} saving Relationship.", r);
+                    lblMessage.Text = String.Format("Error {0} saving Relationship.", returnValue);
                 }
             }
             catch (SqlException sqlException)
