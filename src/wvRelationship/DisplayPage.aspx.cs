@@ -487,15 +487,15 @@ namespace IXREMEX.wvRelationship
                     {
                         //Update the relationship type pointed at the person/org that was loaded
                         string thisId = IMIS.GetSelectedID(Request);
-                        string thisTarget = Transform.ColumnToType(row, "ID", "", 10);
+                        string rowId = Transform.ColumnToType(row, "ID", "", 10);
                         string remoteId = Transform.ColumnToType(row, "TARGET_ID", "", 10);
                         string relationType = Transform.ColumnToType(row, "RELATION_TYPE", "", 10);
                         string targetRelationType = Transform.ColumnToType(row, "TARGET_RELATION_TYPE", "", 10);
                         string oneSidedTarget = Transform.ColumnToType(row, "TARGET_NAME", "", 60);
 
-                        if (thisTarget != thisId && remoteId == thisId)
+                        if (rowId != thisId && remoteId == thisId)
                         {
-                            remoteId = thisTarget;
+                            remoteId = rowId;
                             string swap = relationType;
                             relationType = targetRelationType;
                             targetRelationType = swap;
