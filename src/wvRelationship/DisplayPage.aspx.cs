@@ -604,8 +604,7 @@ namespace IXREMEX.wvRelationship
             {
                 return;
             }
-            string qname = ddlSearchTypes.SelectedValue;
-            Guid queryKey = new Guid(qname);
+            Guid queryKey = new Guid(ddlSearchTypes.SelectedValue);
             ViewState["IQADocKey"] = queryKey;
             string verifyResult = IQA.VerifyQuery(queryKey);
             if(!verifyResult.IsNullOrEmpty())
