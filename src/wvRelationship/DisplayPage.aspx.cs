@@ -466,7 +466,7 @@ namespace IXREMEX.wvRelationship
                 return;
             }
 
-            TimeSpan midnight = new TimeSpan(0, 0, 0); ;
+            TimeSpan midnight = new TimeSpan(0, 0, 0);
             try
             {
                 string sql =
