@@ -440,14 +440,14 @@ namespace IXREMEX.wvRelationship
 
                     string folderName = IQA.ChooseSearchFolder(IQAFolder);
                     ddlSearchTypes.Items.Clear();
-                    ddlSearchTypes.Items.AddRange(UnboxItemProxy(IQA.QueriesInFolder(folderName)));
+                    ddlSearchTypes.Items.AddRange(ComboBoxItems(IQA.QueriesInFolder(folderName)));
                     ShowChosenSearch();
                 }
             }
             RefreshForm();
         }
 
-        private static IEnumerable<RadComboBoxItem> UnboxItemProxy(Dictionary<Guid, string> items)
+        private static IEnumerable<RadComboBoxItem> ComboBoxItems(Dictionary<Guid, string> items)
         {
             List<RadComboBoxItem> rv = new List<RadComboBoxItem>();
 
