@@ -272,7 +272,7 @@ namespace IXREMEX.wvSelector
 
                 // Build our Query Fields list
                 ArrayList columnsList = IQA.GetQueryColumnsDetails(sc_IQAQuery.Text);
-                ArrayList filtersList = new ArrayList();
+                ArrayList navigationItems = new ArrayList();
 
                 // With no query columns, navigation and format settings are both saved empty. That
                 // replaces any previously stored values.
@@ -303,13 +303,13 @@ namespace IXREMEX.wvSelector
                         if (checkbox != null) { item.NewWindow = checkbox.Checked ? "1" : "0"; }
                         var dropdown = FindControl(strIndex + "_URLValue") as DropDownList;
                         if (dropdown != null) { item.ValueType = dropdown.SelectedValue.Trim(); }
-                        filtersList.Add(item);
+                        navigationItems.Add(item);
                     }
                     { // Convert Parameter Settings into String
                         
                         var stbParams = new StringBuilder();
 
-                        foreach (IQA.NavigationSettings result in filtersList)
+                        foreach (IQA.NavigationSettings result in navigationItems)
                         {
                             // Navigation lines are keyed by the column's UniqueName, not its
                             // Order. Saved links therefore follow the column even if the query
@@ -373,11 +373,11 @@ namespace IXREMEX.wvSelector
                             // becomes 0 and picks the first entry.
                             if (formatList.SelectedValue != "99" && formatList.SelectedValue != null)
                             {
-                                int intFormatList = Transform.ToType<int>(formatList.SelectedValue, 0);
+                                int formatIndex = Transform.ToType<int>(formatList.SelectedValue, 0);
                                 // Each DateFormats entry is a ';'-separated string. Part 0 is the
                                 // value shown in the dropdown and part 2 is what gets saved. Part
                                 // 1 is only the display text.
-                                string[] arrFormats = IQA.DateFormats[intFormatList].Split(';');
+                                string[] arrFormats = IQA.DateFormats[formatIndex].Split(';');
                                 formatSettings.AppendFormat("{0}{1}{0}{2}", IQA.ItemsSeparators[0], arrFormats[0], arrFormats[2]);
                             }
                             else if (FindControl(field.Order + "_CustomFormat") != null)
@@ -685,14 +685,14 @@ namespace IXREMEX.wvSelector
                 row.Cells.Add(col);
 
                 // URL Column
-                Func<IQA.NavigationSettings, bool> parser = x => x.UniqueName == column.UniqueName;
+                Func<IQA.NavigationSettings, bool> matchesColumn = x => x.UniqueName == column.UniqueName;
                 // The list can be null only if it was replaced by a parse result. An empty
                 // sequence then gives defaults for every field.
                 IEnumerable<IQA.NavigationSettings> navigationSettings = this._navigationList != null
                     ? this._navigationList.Cast<IQA.NavigationSettings>()
                     : Enumerable.Empty<IQA.NavigationSettings>();
 
-                urlValue = navigationSettings.Where(parser)
+                urlValue = navigationSettings.Where(matchesColumn)
                     .Select(par => par.URL)
                     .DefaultIfEmpty("")
                     .First();
@@ -722,7 +722,7 @@ namespace IXREMEX.wvSelector
                 row.Cells.Add(col);
 
                 // URLParams
-                urlValue = navigationSettings.Where(parser)
+                urlValue = navigationSettings.Where(matchesColumn)
                     .Select(par => par.URLParams)
                     .DefaultIfEmpty("")
                     .First();
@@ -738,7 +738,7 @@ namespace IXREMEX.wvSelector
                 row.Cells.Add(col);
 
                 col = new TableCell();
-                urlValue = navigationSettings.Where(parser)
+                urlValue = navigationSettings.Where(matchesColumn)
                         .Select(par => par.NewWindow)
                         .DefaultIfEmpty("0")
                         .First();
@@ -760,7 +760,7 @@ namespace IXREMEX.wvSelector
                 col = new TableCell();
 
                 // An empty value matches no item in the URL value dropdown.
-                urlValue = navigationSettings.Where(parser)
+                urlValue = navigationSettings.Where(matchesColumn)
                     .Select(par => par.ValueType)
                     .DefaultIfEmpty("")
                     .First();
@@ -834,12 +834,12 @@ namespace IXREMEX.wvSelector
 
             foreach (IQA.QueryColumn column in columnsList)
             {
-                string columnName = column.Order.ToString(CultureInfo.InvariantCulture);
+                string columnIndex = column.Order.ToString(CultureInfo.InvariantCulture);
 
                 // show control only when format option is custom
                 row = new TableRow();
                 row.Cells.AddRange(new [] { 
-                    new TableCell { Text = columnName },
+                    new TableCell { Text = columnIndex },
                     new TableCell { Text = column.Name },
                     new TableCell { Text = column.DataType }
                 });
@@ -888,7 +888,7 @@ namespace IXREMEX.wvSelector
                 
                 // The custom textbox is always created, so the format lookup in PreCommit and
                 // OnPreRender can find it. It is hidden unless type "99" is selected.
-                var textField = new TextBox { ID = columnName + "_CustomFormat", EnableViewState = true };
+                var textField = new TextBox { ID = columnIndex + "_CustomFormat", EnableViewState = true };
                 textField.Style.Add("margin-left", "10px");
                 if (columnType == "99")
                 {

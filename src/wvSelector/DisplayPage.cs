@@ -407,15 +407,15 @@ namespace IXREMEX.wvSelector
 			{
 				// Determine whether we need to autoassign subkeys.
 				var settings = IQA.PopulateCombinedList(IQA.ParseQuerySettingstoArrayList(this.IQASettings), this.IQAQuery, true);
-				bool hasSettings = false;
-				bool hasParams = false;
+				bool hasUserParams = false;
+				bool paramsReady = false;
 				string[] filterParams = null;
 				DataView tableData;
 
 				if (settings == null || settings.Count == 0)
 				{
 					// If no params, don't filter.
-					hasParams = true;
+					paramsReady = true;
 				}
 				else
 				{
@@ -423,11 +423,11 @@ namespace IXREMEX.wvSelector
 					{
 						if (setting.SettingsType == "0")
 						{
-							hasSettings = true;
+							hasUserParams = true;
 							break;
 						}
 					}
-					if (hasSettings)
+					if (hasUserParams)
 					{
 						// On the first load of a query with user-entered parameters, nothing is
 						// fetched. The grid stays empty until the user posts back, for example
@@ -435,18 +435,18 @@ namespace IXREMEX.wvSelector
 						if (this.IsPostBack)
 						{
 							filterParams = this.GetFilterParams(true);
-							hasParams = true;
+							paramsReady = true;
 						}
 					}
 					else
 					{
 						filterParams = this.GetFilterParams(false);
-						hasParams = true;
+						paramsReady = true;
 					}
 				}
 				// The grid's DataSource is left untouched here, so no query runs with unfilled
 				// user parameters.
-				if (!hasParams) { return; }
+				if (!paramsReady) { return; }
 				tableData = IQA.GetTableData(this.IQAQuery, filterParams);
 				if (tableData.Table.Columns.Contains("ACCESSKEYWORDS"))
 				{
@@ -919,18 +919,18 @@ namespace IXREMEX.wvSelector
 				settings = IQA.ParseQuerySettingstoArrayList(IQASettings);
 			}
 			var combinedSettings = IQA.PopulateCombinedList(settings, this.IQAQuery, true);
-			bool hasSettings = false;
+			bool hasUserParams = false;
 			foreach (CombinedSettings setting in combinedSettings)
 			{
 				if (setting.SettingsType == "0")
 				{
-					hasSettings = true;
+					hasUserParams = true;
 					break;
 				}
 			}
 			
 			// If there are no user parameters, bail.
-			if (!hasSettings) {return ""; }
+			if (!hasUserParams) {return ""; }
 			
 			this.panParams.Visible = true;
 			// i counts every setting, not only user-entered ones. Field IDs therefore carry the
