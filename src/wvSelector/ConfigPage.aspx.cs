@@ -239,14 +239,14 @@ namespace IXREMEX.wvSelector
                 else
                 {
                     #region Extract Controls into Parameter Settings
-                    foreach (ListItem p in chkColumns.Items)
+                    foreach (ListItem column in chkColumns.Items)
                     {
-                        if (p.Selected)
+                        if (column.Selected)
                         {
                             // Every selected column is followed by a separator, so the saved
                             // string ends with one. Splitting it on load leaves a trailing empty
                             // entry, which matches no column name.
-                            currentParamString += p.Value + IQA.ItemsSeparators[0];
+                            currentParamString += column.Value + IQA.ItemsSeparators[0];
                         }
                     }
                     #endregion Extract Controls into Parameter Settings
@@ -587,11 +587,11 @@ namespace IXREMEX.wvSelector
 
                 if (arrFilters != null)
                 {
-                    foreach (string t in arrFilters)
+                    foreach (string filter in arrFilters)
                     {
                         // Matching is by UniqueName. Empty entries from the trailing separator
                         // never match.
-                        if (t != column.UniqueName) continue;
+                        if (filter != column.UniqueName) continue;
                         item.Selected = true;
                     }
                 }
@@ -1008,9 +1008,9 @@ namespace IXREMEX.wvSelector
                     case "FORMATTYPE":
                         string[] dateFormats = IQA.DateFormats;
                         ddl.ID = controlIndex.ToString(CultureInfo.InvariantCulture) + "_FormatType";
-                        foreach (string t in dateFormats)
+                        foreach (string dateFormat in dateFormats)
                         {
-                            string[] format = t.Split(';');
+                            string[] format = dateFormat.Split(';');
                             ddl.Items.Add(new ListItem { Value = format[0], Text = format[1] });
                         }
                         ddl.Attributes.Add("onchange",
@@ -1103,13 +1103,13 @@ namespace IXREMEX.wvSelector
             //HiddenField SelectedDocumentKey - a key value pair that is returned from the DocumentSelection popup form.
             if (!string.IsNullOrEmpty(SelectedDocumentKey.Value) && SelectedDocumentKey.Value.Split(_helperSep, StringSplitOptions.None).Length == 2)
             {
-                string DocumentPath = IMIS.GetDocumentPathNamebyKey(SelectedDocumentKey.Value.Split(_helperSep, StringSplitOptions.None)[1]);
-                if (!DocumentPath.IsNullOrEmpty())
+                string documentPath = IMIS.GetDocumentPathNamebyKey(SelectedDocumentKey.Value.Split(_helperSep, StringSplitOptions.None)[1]);
+                if (!documentPath.IsNullOrEmpty())
                 {
                     if (this.FindControl(SelectedDocumentKey.Value.Split(_helperSep, StringSplitOptions.None)[0] + "_URL") != null)
                     {
                         var urlTextbox = (TextBox)this.FindControl(SelectedDocumentKey.Value.Split(_helperSep, StringSplitOptions.None)[0] + "_URL");
-                        urlTextbox.Text = DocumentPath;
+                        urlTextbox.Text = documentPath;
                     }
                 }
 
@@ -1123,15 +1123,15 @@ namespace IXREMEX.wvSelector
 
             // Format controls are indexed by column Order starting at 1. The loop stops at the
             // first Order with no "_FormatType" control.
-            var i2 = 1;
-            while (FindControl(i2 + "_FormatType") != null)
+            var columnOrder = 1;
+            while (FindControl(columnOrder + "_FormatType") != null)
             {
-                var dropdownValue = (DropDownList)FindControl(i2 + "_FormatType");
-                var textBoxValue = (TextBox)FindControl(i2 + "_CustomFormat");
+                var dropdownValue = (DropDownList)FindControl(columnOrder + "_FormatType");
+                var textBoxValue = (TextBox)FindControl(columnOrder + "_CustomFormat");
 
                 if (dropdownValue == null || textBoxValue == null)
                 {
-                    Log.WriteLog(1, "Could not find FormatType or CustomFormat for field {0}", i2);
+                    Log.WriteLog(1, "Could not find FormatType or CustomFormat for field {0}", columnOrder);
                 }
                 else
                 {
@@ -1146,7 +1146,7 @@ namespace IXREMEX.wvSelector
                         textBoxValue.Style.Add("display", "none");
                     }
 
-                    i2++;
+                    columnOrder++;
                 }
             }
         }

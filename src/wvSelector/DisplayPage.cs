@@ -307,10 +307,10 @@ namespace IXREMEX.wvSelector
 				}
 				if (col.Caption == "USEREDIT")
 				{
-					var temp = dataBoundItem[col.ColumnName].Text;
+					var userEdit = dataBoundItem[col.ColumnName].Text;
 					// The grid renders the boolean as the text "False". Any other text leaves the
 					// link in place.
-					if (temp == "False")
+					if (userEdit == "False")
 					{
 						// Find out which one is actually the edit column
 						foreach (DataColumn col2 in ((DataRowView) dataBoundItem.DataItem).Row.Table.Columns)
