@@ -1006,9 +1006,8 @@ namespace IXREMEX.wvSelector
                         }
                         break;
                     case "FORMATTYPE":
-                        string[] dateFormats = IQA.DateFormats;
                         ddl.ID = controlIndex.ToString(CultureInfo.InvariantCulture) + "_FormatType";
-                        foreach (string dateFormat in dateFormats)
+                        foreach (string dateFormat in IQA.DateFormats)
                         {
                             string[] format = dateFormat.Split(';');
                             ddl.Items.Add(new ListItem { Value = format[0], Text = format[1] });
