@@ -1148,8 +1148,8 @@ namespace IXREMEX.wvSelector
                     columnOrder++;
                 }
             }
+            #endregion Format Settings
         }
-        #endregion Format Settings
+        #endregion Events
     }
-    #endregion Events
 }
