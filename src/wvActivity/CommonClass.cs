@@ -24,13 +24,13 @@ namespace IXREMEX.wvActivity
         // Default Constructor
         public CommonClass() : base()
         {
-            McGladrey.Library.Log.WriteLog(Category.Instantiate, "Instantiating new wvActivity with default constructor.");
+            McGladrey.Library.Log.WriteLog(LogLevel.Debug, "Instantiating new wvActivity with default constructor.");
         }
 
         // Constructor taking a content key to initialize this iPart from database
         public CommonClass(Guid contentKey) : base(contentKey)
         {
-            McGladrey.Library.Log.WriteLog(Category.Instantiate, "Instantiating new wvActivity for ContentKey {0}", contentKey);
+            McGladrey.Library.Log.WriteLog(LogLevel.Debug, "Instantiating new wvActivity for ContentKey {0}", contentKey);
         }
 
         // This is the key of our content type.

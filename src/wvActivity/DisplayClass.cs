@@ -250,7 +250,7 @@ namespace IXREMEX.wvActivity
 
          lblLicenseError.Text = lic.UnlicensedMessage();
          lblLicenseError.Visible = true;
-         Log.WriteLog(1, "{0} license check failed (OnInit)", CommonClass.ProductKeyword);
+         Log.WriteLog(LogLevel.Error, "{0} license check failed (OnInit)", CommonClass.ProductKeyword);
 
          MWeb.DisableAllChildControls(wvActivityForm);
          MWeb.DisableAllChildControls(Buttons);
@@ -306,7 +306,7 @@ namespace IXREMEX.wvActivity
          ShowConfigurationInfo();
 
          if (!_isLicensed)
-            Log.WriteLog(1, "{0} license check failed (OnLoad)", CommonClass.ProductKeyword);
+            Log.WriteLog(LogLevel.Error, "{0} license check failed (OnLoad)", CommonClass.ProductKeyword);
 
          if (Page.IsPostBack || !_isLicensed || IsContentDesignMode)
             return;
@@ -317,7 +317,7 @@ namespace IXREMEX.wvActivity
          btnDelete.Attributes.Add("onclick", "return confirm('Are you sure you want to delete this Activity?')");
          var seqn = Transform.ToType(MWeb.GetUrlParam(Request, "pagekey", "0"), 0);
          if (seqn == 0)
-            Log.WriteLog(3, "wvActivity: pagekey missing or not an int");
+            Log.WriteLog(LogLevel.Info, "wvActivity: pagekey missing or not an int");
          ViewState["SEQN"] = seqn;
          ddlActivityTypes.Items.Clear();
          ViewState["ActivityType"] = "";
@@ -463,7 +463,7 @@ order by DESCRIPTION, PROD_TYPE;";
             }
             catch (Exception exception)
             {
-               Log.WriteLog(1, "Error Retrieving Activity Data: {0}", exception.Message);
+               Log.WriteLog(LogLevel.Error, "Error Retrieving Activity Data: {0}", exception.Message);
             }
          }
          else
@@ -540,7 +540,7 @@ order by DESCRIPTION, PROD_TYPE;";
 
 	     if (!validationOkay)
          {
-            Log.WriteLog(4, "wvActivity ValidateFields - {0}", validationMessage);
+            Log.WriteLog(LogLevel.Trace, "wvActivity ValidateFields - {0}", validationMessage);
             lblMessage.Visible = true;
          }
          else
@@ -720,7 +720,7 @@ order by DESCRIPTION, PROD_TYPE;";
          else
             MWeb.PopulateLookup(inputSelect, activityType, promptText);
 
-         Log.WriteLog(5, "....showField lookup for {0} has {1} rows", promptText, inputSelect.Items.Count);
+         Log.WriteLog(LogLevel.Debug, "....showField lookup for {0} has {1} rows", promptText, inputSelect.Items.Count);
 
          if (inputSelect.Items.Count < 2)
          {
@@ -741,7 +741,7 @@ order by DESCRIPTION, PROD_TYPE;";
          string bizId = IMIS.GetSelectedID(Request);
 
          if (!_isLicensed)
-            Log.WriteLog(1, "{0} license check failed (SaveClick)", CommonClass.ProductKeyword);
+            Log.WriteLog(LogLevel.Error, "{0} license check failed (SaveClick)", CommonClass.ProductKeyword);
 
          if (!ValidateFields() || !_isLicensed || IsContentDesignMode)
             return;
@@ -772,7 +772,7 @@ order by DESCRIPTION, PROD_TYPE;";
             }
             catch (Exception exception)
             {
-               Log.WriteLog(1, "Error Inserting Activity: {0}", exception.Message);
+               Log.WriteLog(LogLevel.Error, "Error Inserting Activity: {0}", exception.Message);
                lblMessage.Text = "Error inserting Activity. See logs for details.";
                lblMessage.Visible = true;
             }
@@ -806,7 +806,7 @@ order by DESCRIPTION, PROD_TYPE;";
             }
             catch (Exception exception)
             {
-               Log.WriteLog(1, "Error Updating Activity: {0}{2}Full exception: {1}", exception.Message, exception.ToString(), Environment.NewLine);
+               Log.WriteLog(LogLevel.Error, "Error Updating Activity: {0}{2}Full exception: {1}", exception.Message, exception.ToString(), Environment.NewLine);
                lblMessage.Text = "Error updating Activity. See log for details.";
                lblMessage.Visible = true;
             }
@@ -820,7 +820,7 @@ order by DESCRIPTION, PROD_TYPE;";
          foreach (CError oneError in activity.Errors)
             sb.AppendLineFormat("   Category {0}: {1}", oneError.Category, oneError.Message);
 
-         Log.WriteLog(1, sb.ToString());
+         Log.WriteLog(LogLevel.Error, sb.ToString());
       }
 
       // Save the activity data in the bean
@@ -877,7 +877,7 @@ order by DESCRIPTION, PROD_TYPE;";
       {
          if (!_isLicensed)
          {
-            Log.WriteLog(1, "{0} license check failed (DeleteClick)", CommonClass.ProductKeyword);
+            Log.WriteLog(LogLevel.Error, "{0} license check failed (DeleteClick)", CommonClass.ProductKeyword);
             return;
          }
 
@@ -913,7 +913,7 @@ order by DESCRIPTION, PROD_TYPE;";
          }
          catch (Exception exception)
          {
-            Log.WriteLog(1, "wvActivity: unable to delete: {0}", exception.ToString());
+            Log.WriteLog(LogLevel.Error, "wvActivity: unable to delete: {0}", exception.ToString());
             lblMessage.Text = "Error deleting Activity. See logs for details.";
             lblMessage.Visible = true;
          }

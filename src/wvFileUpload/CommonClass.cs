@@ -20,7 +20,7 @@ namespace IXREMEX.wvFileUpload
         public CommonClass()
             : base()
         {
-            Log.WriteLog(LoggingCategory.Debug, "Instantiating new wvFileUpload with default constructor.");
+            Log.WriteLog(LogLevel.Debug, "Instantiating new wvFileUpload with default constructor.");
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace IXREMEX.wvFileUpload
         public CommonClass(Guid contentKey)
             : base(contentKey)
         {
-            Log.WriteLog(LoggingCategory.Debug, "Instantiating new wvFileUpload for ContentKey {0}", contentKey);
+            Log.WriteLog(LogLevel.Debug, "Instantiating new wvFileUpload for ContentKey {0}", contentKey);
         }
 
         /// <summary>

@@ -158,7 +158,7 @@ namespace IXREMEX.wvFileUpload
                 return;
             lblLicenseError.Text = license.UnlicensedMessage();
             lblLicenseError.Visible = true;
-            Log.WriteLog(1, "{0} license check failed (OnInit)", CommonClass.ProductKeyword);
+            Log.WriteLog(LogLevel.Error, "{0} license check failed (OnInit)", CommonClass.ProductKeyword);
             MWeb.DisableAllChildControls(wvFileUploadForm);
             MWeb.DisableAllChildControls(Buttons);
         }
@@ -212,7 +212,7 @@ namespace IXREMEX.wvFileUpload
             int pageKey = Transform.ToType<int>(MWeb.GetUrlParam(Request, "pagekey", "0"), 0);
             if (pageKey == 0)
             {
-                Log.WriteLog(3, "wvActivity: pagekey missing or not an int");
+                Log.WriteLog(LogLevel.Info, "wvActivity: pagekey missing or not an int");
                 ViewState["SEQN"] = "";
             }
             else
@@ -346,7 +346,7 @@ namespace IXREMEX.wvFileUpload
                                     lnkAttachment.Text = string.Format("{0} (removed or archived)", fileName);
                                     lnkAttachment.NavigateUrl = null;
                                     lnkAttachment.ToolTip = "";
-                                    Log.WriteLog(4, "{0} activity ({1}) physical file is missing: {2}", ActivityType, pageKey, physicalFile);
+                                    Log.WriteLog(LogLevel.Trace, "{0} activity ({1}) physical file is missing: {2}", ActivityType, pageKey, physicalFile);
                                 }
 
                                 lnkAttachment.Visible = true;
@@ -355,7 +355,7 @@ namespace IXREMEX.wvFileUpload
                         }
                         catch (Exception ex)
                         {
-                            Log.WriteLog(1, "Error Retrieving Upload Attachment Data: {0}", ex.Message);
+                            Log.WriteLog(LogLevel.Error, "Error Retrieving Upload Attachment Data: {0}", ex.Message);
                             lblMessage.Visible = true;
                             lblMessage.Text = "Error retrieving File Upload. See log for details.";
                         }
@@ -384,7 +384,7 @@ namespace IXREMEX.wvFileUpload
         private static AccessControl.Level GetUserUploadAccess(string uploadKeywords)
         {
             List<string> userKeywords = IXREMEX.wvSuite.Models.Helper.UserKeywords();
-            Log.WriteLog(4, "FileUpload user keywords ({0}), required keywords ({1})", string.Join(",", userKeywords), uploadKeywords);
+            Log.WriteLog(LogLevel.Trace, "FileUpload user keywords ({0}), required keywords ({1})", string.Join(",", userKeywords), uploadKeywords);
             return AccessControl.KeywordAccess(userKeywords, uploadKeywords, AccessControl.TargetArea.Page);
         }
 
@@ -442,7 +442,7 @@ namespace IXREMEX.wvFileUpload
                 throughDate = IXREMEX.wvSuite.Models.Helper.IboNullDateTime;
             string outIboAuthenticateMessage;
             IiMISUser iiMisUser = IMIS.GetIboConnection(out outIboAuthenticateMessage);
-            Log.WriteLog(3, "iBO login results: {0}", outIboAuthenticateMessage);
+            Log.WriteLog(LogLevel.Info, "iBO login results: {0}", outIboAuthenticateMessage);
             if (isNew)
             {
                 try
@@ -480,7 +480,7 @@ namespace IXREMEX.wvFileUpload
 
                         if (Extensions.IsNullOrEmpty(parentSelector))
                         {
-                            Log.WriteLog(1, "Error inserting Activity: Unable to retrieve parent selector");
+                            Log.WriteLog(LogLevel.Error, "Error inserting Activity: Unable to retrieve parent selector");
                             lblMessage.Visible = true;
                             lblMessage.Text = "Error inserting Activity: Unable to retrieve parent selector";
                             return;
@@ -507,7 +507,7 @@ namespace IXREMEX.wvFileUpload
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLog(1, "Error inserting Activity: {0}", ex.Message);
+                    Log.WriteLog(LogLevel.Error, "Error inserting Activity: {0}", ex.Message);
                     lblMessage.Text = "There was a problem saving your upload. Please try again later.";
                     lblMessage.Visible = true;
                 }
@@ -547,7 +547,7 @@ namespace IXREMEX.wvFileUpload
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLog(1, "Error updating Activity: {0}", ex.Message);
+                    Log.WriteLog(LogLevel.Error, "Error updating Activity: {0}", ex.Message);
                     lblMessage.Visible = true;
                     lblMessage.Text = "Error updating Activity. See log for details.";
                 }
@@ -689,7 +689,7 @@ namespace IXREMEX.wvFileUpload
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLog(1, "Unable to Delete File Upload: {0}", ex.ToString());
+                    Log.WriteLog(LogLevel.Error, "Unable to Delete File Upload: {0}", ex.ToString());
                     lblMessage.Text = "Unable to delete File Upload. See log for details.";
                     lblMessage.Visible = true;
                 }

@@ -21,7 +21,7 @@ namespace IXREMEX.wvHeader
         public CommonClass()
             : base()
         {
-            Log.WriteLog(LoggingCategory.Debug, "Instantiating new wvHeader with default constructor.");
+            Log.WriteLog(LogLevel.Debug, "Instantiating new wvHeader with default constructor.");
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace IXREMEX.wvHeader
         public CommonClass(Guid contentKey)
             : base(contentKey)
         {
-            Log.WriteLog(LoggingCategory.Debug, "Instantiating new wvHeader for ContentKey {0}", contentKey);
+            Log.WriteLog(LogLevel.Debug, "Instantiating new wvHeader for ContentKey {0}", contentKey);
         }
 
         /// <summary>

@@ -21,12 +21,12 @@ namespace IXREMEX.wvMultiInstance_Expanded
     {
         public CommonClass() : base()
         {
-            Log.WriteLog(LoggingCategory.Info, "Instantiating new wvMultiInstance_Expanded with default constructor.");
+            Log.WriteLog(LogLevel.Info, "Instantiating new wvMultiInstance_Expanded with default constructor.");
         }
 
         public CommonClass(Guid contentKey) : base(contentKey)
         {
-            Log.WriteLog(LoggingCategory.Info, "Instantiating new wvMultiInstance_Expanded for ContentKey {0}", contentKey);
+            Log.WriteLog(LogLevel.Info, "Instantiating new wvMultiInstance_Expanded for ContentKey {0}", contentKey);
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog(LoggingCategory.Error, "WV Duplicate page parts, exception {0}", ex);
+                        Log.WriteLog(LogLevel.Error, "WV Duplicate page parts, exception {0}", ex);
                         throw;
                     }
                     break;

@@ -270,7 +270,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             {
                 lblLicenseError.Text = license.UnlicensedMessage();
                 lblLicenseError.Visible = true;
-                Log.WriteLog(Log.Level.Error, "{0} license check failed (OnInit)", CommonClass.ProductKeyword);
+                Log.WriteLog(LogLevel.Error, "{0} license check failed (OnInit)", CommonClass.ProductKeyword);
                 MWeb.DisableAllChildControls(wvFormWrapper);
                 return;
             }
@@ -337,7 +337,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 // for it.
                 if (!IsContentDesignMode && !Request.Url.ToString().Contains("ContentManagement/ContentDesigner/SearchPublishHelper"))
                 {
-                    Log.WriteLog(Log.Level.Warn,"wvMIE: pageKey is 0 or missing for PagePart {0}, URL {1}", PagePart, Request.Url);
+                    Log.WriteLog(LogLevel.Warn,"wvMIE: pageKey is 0 or missing for PagePart {0}, URL {1}", PagePart, Request.Url);
                 }
                 return;
             }
@@ -358,7 +358,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             // An empty field list means nothing is visible to this user, and no form is built.
             if (wvConfig.DisplayFields.Count == 0)
             {
-                Log.WriteLog(Log.Level.Debug, "wvMIE: No fields in pagepart {0} are visible to user {1}. URL {2}", PagePart, weblogin, Request.Url);
+                Log.WriteLog(LogLevel.Debug, "wvMIE: No fields in pagepart {0} are visible to user {1}. URL {2}", PagePart, weblogin, Request.Url);
                 return;
             }
 
@@ -518,7 +518,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                         // The Activity key stored now becomes the starting key for the upload on
                         // save.
                         ViewState[field.FieldName + "_ActivitySeqn"] = sourceTableRow.ColumnToType<int>(field.FieldName, 0);
-                        Log.WriteLog(Log.Level.Trace, "FileUploadValidator @ GQAF ID:{2} - expected {0} actual {1}", sourceTableRow.ColumnToType<int>(field.FieldName, 0), ViewState[field.FieldName + "_ActivitySeqn"], field.FieldName);
+                        Log.WriteLog(LogLevel.Trace, "FileUploadValidator @ GQAF ID:{2} - expected {0} actual {1}", sourceTableRow.ColumnToType<int>(field.FieldName, 0), ViewState[field.FieldName + "_ActivitySeqn"], field.FieldName);
                     }
 
                     // add the row itself:  a DIV containing a PROMPT column and an INPUT column
@@ -609,7 +609,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 else if (table.Rows.Count == 0)
                 {
                     // (2) no rows
-                    Log.WriteLog(Log.Level.Warn, "No data retrieved for ID {0}, pagekey {1}, pagepart {2}", selectedimisid, ThisPageKey, PagePart);
+                    Log.WriteLog(LogLevel.Warn, "No data retrieved for ID {0}, pagekey {1}, pagepart {2}", selectedimisid, ThisPageKey, PagePart);
                 }
                 else
                 {
@@ -620,7 +620,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                     {
                         sb.AppendLineFormat("   SEQN {0}, Selector \"{1}\"", row.ColumnToType<int>("SEQN", -1), row.ColumnToType<string>("SELECTOR_ANY", "<column missing>"));
                     }
-                    Log.WriteLog(Log.Level.Error, sb.ToString());
+                    Log.WriteLog(LogLevel.Error, sb.ToString());
                 }
             }
             return null;
@@ -784,7 +784,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             // license checking
             if (!_isLicensed)
             {
-                Log.WriteLog(Log.Level.Error, "{0} license check failed (SaveClick)", CommonClass.ProductKeyword);
+                Log.WriteLog(LogLevel.Error, "{0} license check failed (SaveClick)", CommonClass.ProductKeyword);
                 return;
             }
 
@@ -794,7 +794,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             // determine that we have what we need
             if (SourceTableKey == 0)
             {
-                Log.WriteLog(Log.Level.Info, "wvMIE.SaveClick: SourceTableKey is 0 or invalid, pagepart {0}, referrer {1}",
+                Log.WriteLog(LogLevel.Info, "wvMIE.SaveClick: SourceTableKey is 0 or invalid, pagepart {0}, referrer {1}",
                              PagePart, Request.UrlReferrer);
                 return;
             }
@@ -837,7 +837,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 // changed page access.
                 var newPageAccess = Helper.CheckPageAccess(_isLicensed, ThisPageKey, PagePart, username);
 
-                Log.WriteLog(Log.Level.Debug, "wvMIE save result:  pagekey={0}, byUser={1}, lookups changed={2}, page access changed={3}", ThisPageKey, webLogin, columnsChanged, newPageAccess != pageAccess);
+                Log.WriteLog(LogLevel.Debug, "wvMIE save result:  pagekey={0}, byUser={1}, lookups changed={2}, page access changed={3}", ThisPageKey, webLogin, columnsChanged, newPageAccess != pageAccess);
 
                 // The cache is refreshed after the save so the next build reads current
                 // configuration.
@@ -854,7 +854,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             }
             catch (Exception ex)
             {
-                Log.WriteLog(Log.Level.Error, "Error updating PagePart {0}: {1}", PagePart, ex);
+                Log.WriteLog(LogLevel.Error, "Error updating PagePart {0}: {1}", PagePart, ex);
                 lblErrorForUser.Text = "There was a problem saving this form.";
                 lblErrorForUser.Visible = true;
             }
@@ -873,7 +873,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             query.AppendLine(UpdateAnyChangedFields(sqlTable, sqlUpdateColumns, cmd, selectedID));
             query.AppendLine(wvConfig.GetCalculationUpdateQuery());
             query.AppendLine(wvConfig.GetPostUpdateProcedure());
-            Log.WriteLog(Log.Level.Debug, "Save SQLUpdate: {0}", query.ToString());
+            Log.WriteLog(LogLevel.Debug, "Save SQLUpdate: {0}", query.ToString());
             cmd.CommandText = query.ToString();
             return cmd;
         }
@@ -902,7 +902,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 // only fields that belong to this pagepart may be updated
                 if (!wvConfig.UniqueFields.ContainsKey(fieldName))
                 {
-                    Log.WriteLog(Log.Level.Warn, "Warning: attempt to update field {0} which is not included in the {1} pagepart.", fieldName, PagePart);
+                    Log.WriteLog(LogLevel.Warn, "Warning: attempt to update field {0} which is not included in the {1} pagepart.", fieldName, PagePart);
                     continue;
                 }
 
@@ -999,7 +999,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                         // This control type redefines seqn to the Attachment row key
                         var uploadSeqn = ViewState[fieldConfig.FieldName + "_ActivitySeqn"].ToType(0);
 
-                        Log.WriteLog(Log.Level.Trace, "FileUploadValidator @ UpdateAnyChangedFields ID: {2} - expected {0} actual {1}",
+                        Log.WriteLog(LogLevel.Trace, "FileUploadValidator @ UpdateAnyChangedFields ID: {2} - expected {0} actual {1}",
                                      ViewState[fieldConfig.FieldName + "_ActivitySeqn"], uploadSeqn, fieldConfig.FieldName);
 
                         // try to save the file to the disk
@@ -1024,7 +1024,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 else
                 {
                     query.AppendFormat("{0} = {0} /* field {0} type {1} control type {2} */", fieldName, fieldConfig.FieldTypeASI, typeOfControl);
-                    Log.WriteLog(Log.Level.Error, "Could not interpret field type and control type on PagePart {0}: field {1} type {2} control type {3}",
+                    Log.WriteLog(LogLevel.Error, "Could not interpret field type and control type on PagePart {0}: field {1} type {2} control type {3}",
                                  PagePart, fieldName, fieldConfig.FieldTypeASI, typeOfControl);
                     // since the parameters need to line up, add this parameter anyway
                     cmd.Parameters.Add(MData.NewSqlParameter(parameterName, SqlDbType.Variant, "", ParameterDirection.Input, false));
@@ -1290,7 +1290,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                         sqlInsert.AppendLineFormat("isnull({0}, '') = '';", fieldName);
                         break;
                     default:
-                        Log.WriteLog(Log.Level.Error, "Unrecognized control type in LogAnyChangedFields: {0} for field {1}", type, kvp);
+                        Log.WriteLog(LogLevel.Error, "Unrecognized control type in LogAnyChangedFields: {0} for field {1}", type, kvp);
                         sqlInsert.AppendLineFormat("-- Could not log field {0} from control type {1}", kvp, ctrl.GetType());
                         break;
                 }
@@ -1558,13 +1558,13 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLog(Log.Level.Error, "Exception in wvMultiInstance_Expanded.DisplayPage.SheetParametersChanged: {0}; Full exception:{2}{1}",
+                    Log.WriteLog(LogLevel.Error, "Exception in wvMultiInstance_Expanded.DisplayPage.SheetParametersChanged: {0}; Full exception:{2}{1}",
                                  ex.Message, ex.ToString(), Environment.NewLine);
                 }
             }
             else
             {
-                Log.WriteLog(Log.Level.Info, "Parameter Sheet not ready: {0}", e.Query.ParameterCollection.Count);
+                Log.WriteLog(LogLevel.Info, "Parameter Sheet not ready: {0}", e.Query.ParameterCollection.Count);
             }
         }
 
@@ -1576,7 +1576,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             // license checking
             if (!_isLicensed)
             {
-                Log.WriteLog(Log.Level.Error, "{0} license check failed (IdLookupClick)", CommonClass.ProductKeyword);
+                Log.WriteLog(LogLevel.Error, "{0} license check failed (IdLookupClick)", CommonClass.ProductKeyword);
                 return;
             }
 
@@ -1616,13 +1616,13 @@ namespace IXREMEX.wvMultiInstance_Expanded
             //// Get LQDoc key from the selected value
             var lqdocKey = new Guid(docKeyString);
             ViewState["IQADocKey"] = lqdocKey;
-            Log.WriteLog(Log.Level.Debug, "Selected Query: {0}", docKeyString);
+            Log.WriteLog(LogLevel.Debug, "Selected Query: {0}", docKeyString);
 
             //// be smart about errors
             var iqaError = IQA.VerifyQuery(lqdocKey);
             if (!iqaError.IsNullOrEmpty())
             {
-                Log.WriteLog(Log.Level.Error, "Error Verifying Query: {0}", iqaError);
+                Log.WriteLog(LogLevel.Error, "Error Verifying Query: {0}", iqaError);
                 return;
             }
 
@@ -1650,7 +1650,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 }
                 else
                 {
-                    Log.WriteLog(Log.Level.Info, "couldn't find ParameterSheet {0} for document {1}", parameterId, document.Name);
+                    Log.WriteLog(LogLevel.Info, "couldn't find ParameterSheet {0} for document {1}", parameterId, document.Name);
                 }
                 ctr++;
             }
@@ -1702,7 +1702,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
                 }
                 return dparams;
             }
-            Log.WriteLog(Log.Level.Error, "Error retrieving parameters for Find ID field {0}", fieldName);
+            Log.WriteLog(LogLevel.Error, "Error retrieving parameters for Find ID field {0}", fieldName);
             return new string[]{};
         }
 
@@ -1731,7 +1731,7 @@ namespace IXREMEX.wvMultiInstance_Expanded
             }
             catch (Exception e)
             {
-                Log.WriteLog(Log.Level.Error, "GetUploadAttachmentData-Error Retrieving Upload Attachment Data: {0}", e.Message);
+                Log.WriteLog(LogLevel.Error, "GetUploadAttachmentData-Error Retrieving Upload Attachment Data: {0}", e.Message);
             }
             return r;
         }

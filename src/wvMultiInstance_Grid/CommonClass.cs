@@ -22,12 +22,12 @@ public class CommonClass : iPartCommonBase
 
 	public CommonClass()
 	{
-		Log.WriteLog(LogLevel.Verbose, "Instantiating new wvMultiInstance_Grid with default constructor.");
+		Log.WriteLog(LogLevel.Debug, "Instantiating new wvMultiInstance_Grid with default constructor.");
 	}
 
 	public CommonClass(Guid contentKey) : base(contentKey)
 	{
-		Log.WriteLog(LogLevel.Verbose, "Instantiating new wvMultiInstance_Grid for ContentKey {0}", contentKey);
+		Log.WriteLog(LogLevel.Debug, "Instantiating new wvMultiInstance_Grid for ContentKey {0}", contentKey);
 	}
 
 	public override Guid ContentTypeKey

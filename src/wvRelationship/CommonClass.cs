@@ -22,7 +22,7 @@ namespace IXREMEX.wvRelationship
         {
             // Logging happens after the base constructor, so the base setup has already run when
             // this entry is written.
-            Log.WriteLog(LogNode.Component, "Instantiating new wvRelationship with default constructor.");
+            Log.WriteLog(LogLevel.Debug, "Instantiating new wvRelationship with default constructor.");
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace IXREMEX.wvRelationship
         public CommonClass(Guid contentKey)
             : base(contentKey)
         {
-            Log.WriteLog(LogNode.Component, "Instantiating new wvRelationship for ContentKey {0}", contentKey);
+            Log.WriteLog(LogLevel.Debug, "Instantiating new wvRelationship for ContentKey {0}", contentKey);
         }
         #endregion
 

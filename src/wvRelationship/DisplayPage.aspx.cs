@@ -140,7 +140,7 @@ namespace IXREMEX.wvRelationship
                 Panel sheetPanel = (Panel)this.FindControl(String.Format("SheetRow{0}", i));
                 if (null == sheetPanel)
                 {
-                    Log.WriteLog(3, "couldn't find panel for query {0}", ddlSearchTypes.SelectedValue);
+                    Log.WriteLog(LogLevel.Info, "couldn't find panel for query {0}", ddlSearchTypes.SelectedValue);
                     continue;
                 }
                 if (ddlSearchTypes.SelectedIndex == i)
@@ -175,7 +175,7 @@ namespace IXREMEX.wvRelationship
             {
                 lblLicenseError.Text = license.UnlicensedMessage();
                 lblLicenseError.Visible = true;
-                Log.WriteLog(1, "{0} license check failed", CommonClass.ProductKeyword);
+                Log.WriteLog(LogLevel.Error, "{0} license check failed", CommonClass.ProductKeyword);
                 MWeb.DisableAllChildControls(wvRelContainer);
                 return;
             }
@@ -187,7 +187,7 @@ namespace IXREMEX.wvRelationship
                 lblLicenseError.Text = "iMIS license validation failed." +
                                        "<br />wvRelationship requires the iMIS Relationships module.";
                 lblLicenseError.Visible = true;
-                Log.WriteLog(1, "{0} license check failed", CommonClass.ProductKeyword);
+                Log.WriteLog(LogLevel.Error, "{0} license check failed", CommonClass.ProductKeyword);
                 MWeb.DisableAllChildControls(wvRelContainer);
                 return;
             }
@@ -242,17 +242,17 @@ namespace IXREMEX.wvRelationship
             }
             catch (Exception ex)
             {
-                Log.WriteLog(1, "Error requesting document {0}. Details:<br />{1}", folderName, ex.ToString());
+                Log.WriteLog(LogLevel.Error, "Error requesting document {0}. Details:<br />{1}", folderName, ex.ToString());
             }
             if (null == folder)
             {
-                Log.WriteLog(1, "Document {0} does not exist or is not accessible.", folderName);
+                Log.WriteLog(LogLevel.Error, "Document {0} does not exist or is not accessible.", folderName);
                 return;
             }
 
             if (folder.DocumentTypeCode != "FOL")
             {
-                Log.WriteLog(1, "Document {0} is not a folder.", folderName);
+                Log.WriteLog(LogLevel.Error, "Document {0} is not a folder.", folderName);
                 return;
             }
 
@@ -351,7 +351,7 @@ namespace IXREMEX.wvRelationship
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLog(1
+                    Log.WriteLog(LogLevel.Error
                         , "Exception in wvRelationship.DisplayPage.sheet_ParametersChanged{2}Details: {0}; Full exception:{2}{1}"
                         , ex.Message
                         , ex.ToString()
@@ -361,7 +361,7 @@ namespace IXREMEX.wvRelationship
             }
             else
             {
-                Log.WriteLog(3, "Parameter Sheet not ready: {0}", e.Query.ParameterCollection.Count);
+                Log.WriteLog(LogLevel.Info, "Parameter Sheet not ready: {0}", e.Query.ParameterCollection.Count);
             }
         }
 
@@ -392,7 +392,7 @@ namespace IXREMEX.wvRelationship
                 int seqn = Transform.ToType(MWeb.GetUrlParam(Request, "pagekey", "0"), 0);
                 if(seqn == 0)
                 {
-                    Log.WriteLog(3, "wvRelationship: pagekey missing or not an int" );
+                    Log.WriteLog(LogLevel.Info, "wvRelationship: pagekey missing or not an int" );
                 }
                 ViewState["SEQN"] = seqn;
                 if (allowPage)
@@ -575,7 +575,7 @@ namespace IXREMEX.wvRelationship
             }
             catch (SqlException sqlDbException)
             {
-                Log.WriteLog(1, "Error Retrieving Relationship Data: {0}", sqlDbException.Message);
+                Log.WriteLog(LogLevel.Error, "Error Retrieving Relationship Data: {0}", sqlDbException.Message);
             }
         }
 
@@ -609,7 +609,7 @@ namespace IXREMEX.wvRelationship
             string verifyResult = IQA.VerifyQuery(queryKey);
             if(!verifyResult.IsNullOrEmpty())
             {
-                Log.WriteLog(1, "Error Verifying Query: {0}", verifyResult);
+                Log.WriteLog(LogLevel.Error, "Error Verifying Query: {0}", verifyResult);
             }
         }
 
@@ -768,7 +768,7 @@ namespace IXREMEX.wvRelationship
             }
             catch (SqlException sqlException)
             {
-                Log.WriteLog(1, "Exception saving Relationship: {0}", sqlException);
+                Log.WriteLog(LogLevel.Error, "Exception saving Relationship: {0}", sqlException);
                 lblMessage.Text = "Exception saving Relationship. See log for details.";
                 lblMessage.Visible = true;
             }
@@ -808,7 +808,7 @@ namespace IXREMEX.wvRelationship
             int seqn = Transform.ToType<int>(ViewState["SEQN"], 0);
             if (seqn == 0)
             {
-                Log.WriteLog(3, "wvRelationship: ViewState[\"SEQN\"] value ({0}) could not be parsed as an int", ViewState["SEQN"]);
+                Log.WriteLog(LogLevel.Info, "wvRelationship: ViewState[\"SEQN\"] value ({0}) could not be parsed as an int", ViewState["SEQN"]);
                 lblMessage.Text = "Relationship not deleted.  Your session may have ended.";
                 lblMessage.Visible = true;
                 return;
@@ -828,7 +828,7 @@ namespace IXREMEX.wvRelationship
             }
             catch (SqlException sqlDbException)
             {
-                Log.WriteLog(1, "Unable to Delete Relationship: {0}", sqlDbException.ToString());
+                Log.WriteLog(LogLevel.Error, "Unable to Delete Relationship: {0}", sqlDbException.ToString());
                 lblMessage.Text = "Unable to delete Relationship. See log for details.";
                 lblMessage.Visible = true;
             }
@@ -916,7 +916,7 @@ namespace IXREMEX.wvRelationship
 
                 return parameters;
             }
-            Log.WriteLog(1, "Error retrieving Find Id Parameters");
+            Log.WriteLog(LogLevel.Error, "Error retrieving Find Id Parameters");
             return new string[0];
         }
 

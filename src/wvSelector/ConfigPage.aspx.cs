@@ -216,7 +216,7 @@ namespace IXREMEX.wvSelector
                 // Check if the values have changed
                 if (storedParamString != currentParamString)
                 {
-                    Log.WriteLog(5, "wvSelector.Config PreCommit: QuerySettings{2}Old:{2}{0}{2}New:{2}{1}", storedParamString, currentParamString, Environment.NewLine);
+                    Log.WriteLog(LogLevel.Debug, "wvSelector.Config PreCommit: QuerySettings{2}Old:{2}{0}{2}New:{2}{1}", storedParamString, currentParamString, Environment.NewLine);
                     dirtyCheck = true;
                     ((CommonClass)this.ContentItem).IQASettings = currentParamString;
                 }
@@ -255,7 +255,7 @@ namespace IXREMEX.wvSelector
                 // Check if the values have changed
                 if (currentParamString != storedParamString)
                 {
-                    Log.WriteLog(5, "wvSelector.Config PreCommit: FilterColumns{2}Old:{2}{0}{2}New:{2}{1}", storedParamString, currentParamString, Environment.NewLine);
+                    Log.WriteLog(LogLevel.Debug, "wvSelector.Config PreCommit: FilterColumns{2}Old:{2}{0}{2}New:{2}{1}", storedParamString, currentParamString, Environment.NewLine);
                     dirtyCheck = true;
                     ((CommonClass)this.ContentItem).FilterColumns = currentParamString;
                 }
@@ -333,7 +333,7 @@ namespace IXREMEX.wvSelector
                 // Check if the values have changed
                 if (storedParamString != currentParamString)
                 {
-                    Log.WriteLog(5, "wvSelector.Config PreCommit: NavSettings{2}Old:{2}{0}{2}New:{2}{1}", storedParamString, currentParamString, Environment.NewLine);
+                    Log.WriteLog(LogLevel.Debug, "wvSelector.Config PreCommit: NavSettings{2}Old:{2}{0}{2}New:{2}{1}", storedParamString, currentParamString, Environment.NewLine);
                     dirtyCheck = true;
                     ((CommonClass)this.ContentItem).NavigationURLs = currentParamString;
                 }
@@ -406,7 +406,7 @@ namespace IXREMEX.wvSelector
                 // Check if the values have changed
                 if (currentParamString != storedParamString)
                 {
-                    Log.WriteLog(5, "wvSelector.Config PreCommit: FormatSettings{2}Old:{2}{0}{2}New:{2}{1}", storedParamString, currentParamString, Environment.NewLine);
+                    Log.WriteLog(LogLevel.Debug, "wvSelector.Config PreCommit: FormatSettings{2}Old:{2}{0}{2}New:{2}{1}", storedParamString, currentParamString, Environment.NewLine);
                     dirtyCheck = true;
                     ((CommonClass)this.ContentItem).ColumnFormats = currentParamString;
                 }
@@ -1083,7 +1083,7 @@ namespace IXREMEX.wvSelector
                 // visibility set.
                 if (dropdownType == null || textBoxValue == null || dropdownValue == null)
                 {
-                    Log.WriteLog(1, "Could not find ValueBox, ValueList or Type for field {0}.", i);
+                    Log.WriteLog(LogLevel.Error, "Could not find ValueBox, ValueList or Type for field {0}.", i);
                 }
                 else if (dropdownType.SelectedValue != "2")
                 {
@@ -1130,7 +1130,7 @@ namespace IXREMEX.wvSelector
 
                 if (dropdownValue == null || textBoxValue == null)
                 {
-                    Log.WriteLog(1, "Could not find FormatType or CustomFormat for field {0}", columnOrder);
+                    Log.WriteLog(LogLevel.Error, "Could not find FormatType or CustomFormat for field {0}", columnOrder);
                 }
                 else
                 {

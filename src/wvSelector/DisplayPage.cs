@@ -475,7 +475,7 @@ namespace IXREMEX.wvSelector
 			{
 				// Failures are only logged, so the grid renders with whatever DataSource it
 				// already had.
-				Log.WriteLog(1, "Error in radDataTable_NeedDataSource {0}", ex);
+				Log.WriteLog(LogLevel.Error, "Error in radDataTable_NeedDataSource {0}", ex);
 			}
 		}
 
@@ -622,7 +622,7 @@ namespace IXREMEX.wvSelector
 			Helper.Init(this.Page);
 
 			MWeb.EnsureJavascript(this.Page, "~/iParts/McGladrey/wvSuite/wvSelector.Display.js");
-			Log.WriteLog(5, "wvSelector OnInit ({0} -> {1})", this.CurrentPageCode, this.ChildPageType);
+			Log.WriteLog(LogLevel.Debug, "wvSelector OnInit ({0} -> {1})", this.CurrentPageCode, this.ChildPageType);
 			// An unlicensed part keeps its content disabled. Later handlers check _isLicensed and
 			// return early.
 			var license = new License(CommonClass.ProductKeyword);
@@ -696,13 +696,13 @@ namespace IXREMEX.wvSelector
 			}
 			catch (Exception ex)
 			{
-				Log.WriteLog(1, "Onload error: {0}", ex);
+				Log.WriteLog(LogLevel.Error, "Onload error: {0}", ex);
 			}
 		}
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
-			Log.WriteLog(5, "wvSelector OnPreRender ({0} -> {1})", this.CurrentPageCode, this.ChildPageType);
+			Log.WriteLog(LogLevel.Debug, "wvSelector OnPreRender ({0} -> {1})", this.CurrentPageCode, this.ChildPageType);
 			this.ShowOrHideAddNew(IMIS.GetLoggedInID(), IMIS.GetSelectedID(this.Request));
 			// Clearing DataSource before Rebind makes the grid raise NeedDataSource again. The
 			// data therefore reflects the filters and add state from this postback.
@@ -719,7 +719,7 @@ namespace IXREMEX.wvSelector
 			if (!this._isLicensed) { return; }
 			base.DataBind();
 			if (!this.IsContentDesignMode) return;  // not in Content Designer, bail out
-			Log.WriteLog(5, "Forcing rebind for design mode");
+			Log.WriteLog(LogLevel.Debug, "Forcing rebind for design mode");
 			this.radDataTable.DataSource = null;
 			this.radDataTable.Rebind();
 		}
@@ -729,7 +729,7 @@ namespace IXREMEX.wvSelector
 		/// </summary>
 		private void RefreshForm()
 		{
-			Log.WriteLog(5, "RefreshForm()");
+			Log.WriteLog(LogLevel.Debug, "RefreshForm()");
 			string errMsg = "";
 			string imisid = IMIS.GetLoggedInID();
 			string selectedimisid = IMIS.GetSelectedID(this.Request);
@@ -768,7 +768,7 @@ namespace IXREMEX.wvSelector
 				}
 				catch (Exception ex)
 				{
-					Log.WriteLog(1, "Exception retrieving contact for wvSelector section title: {0}", ex.Message);
+					Log.WriteLog(LogLevel.Error, "Exception retrieving contact for wvSelector section title: {0}", ex.Message);
 				}
 				// SectionTitle is a format string; {0} becomes the selected contact's name, for
 				// example "Projects for {0}". If the contact lookup fails, {0} becomes empty.
@@ -808,7 +808,7 @@ namespace IXREMEX.wvSelector
 
 			if (!errMsg.IsNullOrEmpty())
 			{
-				Log.WriteLog(1, "Error loading query:  {0}", errMsg);
+				Log.WriteLog(LogLevel.Error, "Error loading query:  {0}", errMsg);
 				this.panError.Visible = true;
 				// Query errors can contain configuration text, so they are HTML-encoded before
 				// display.
@@ -818,7 +818,7 @@ namespace IXREMEX.wvSelector
 			{
 				this.panError.Visible = false;
 			}
-			Log.WriteLog(4, "wvSelector RefreshForm:  CurrentPageCode={0}, targetPage={1}, childPageType={2}, req={3}, new={4}, pageLocked={5}", 
+			Log.WriteLog(LogLevel.Trace, "wvSelector RefreshForm:  CurrentPageCode={0}, targetPage={1}, childPageType={2}, req={3}, new={4}, pageLocked={5}", 
 				this.CurrentPageCode, this.TargetPage, this.ChildPageType, hasUnmetRequirements, isNew, this._pageLocked);
 		}
 
@@ -856,7 +856,7 @@ namespace IXREMEX.wvSelector
 			                && (!this._pageLocked || !this.LockWithParent)
 			                && notMetMaxOpenItem;
 
-			Log.WriteLog(5, "notMetMaxOpenItem: {0}; okToEdit: {1}; MaxItemsText: {2}",
+			Log.WriteLog(LogLevel.Debug, "notMetMaxOpenItem: {0}; okToEdit: {1}; MaxItemsText: {2}",
 						notMetMaxOpenItem, okToEdit, this.MaxItemsText);
 
 			this.panAddNew.Visible = okToEdit;
@@ -1192,11 +1192,11 @@ namespace IXREMEX.wvSelector
 								parameters);
 							newKey = Convert.ToInt32(parReturn.Value);
 						}
-						Log.WriteLog(5, "Return value from CreateInstance({0}) = {1}", UserAssignSelector, resultCode);
+						Log.WriteLog(LogLevel.Debug, "Return value from CreateInstance({0}) = {1}", UserAssignSelector, resultCode);
 					}
 					catch (Exception ex)
 					{
-						Log.WriteLog(1, "Exception adding instance: {0}, {1}, {2}, {3}, {4}, {5}:  {6}", imisid, ChildPageType,
+						Log.WriteLog(LogLevel.Error, "Exception adding instance: {0}, {1}, {2}, {3}, {4}, {5}:  {6}", imisid, ChildPageType,
 							newSelector, parentKey, CurrentPageCode, UserAssignSelector, ex.ToString());
 						// When the insert throws, only the log records it and no message is shown
 						// on the page.
@@ -1233,7 +1233,7 @@ namespace IXREMEX.wvSelector
 								break;
 						}
 						this.lblError.Text = AntiXssEncoder.HtmlEncode(errorMsg, true);
-						Log.WriteLog(1, "Add New Instance error ({1}): {0}", errorMsg, newKey);
+						Log.WriteLog(LogLevel.Error, "Add New Instance error ({1}): {0}", errorMsg, newKey);
 					}
 				}
 			}
@@ -1265,7 +1265,7 @@ namespace IXREMEX.wvSelector
 					this.panError.Visible = true;
 					this.lblError.Text = AntiXssEncoder.HtmlEncode(
 						string.Format("An error occurred while inserting a {0}", System.Web.HttpUtility.HtmlDecode(this.lblNewSelector.Text)), true);
-					Log.WriteLog(1, "wvSelector New Instance error ({1}): {0}", ex, pageKey);
+					Log.WriteLog(LogLevel.Error, "wvSelector New Instance error ({1}): {0}", ex, pageKey);
 				}
 			}
 
@@ -1281,7 +1281,7 @@ namespace IXREMEX.wvSelector
 			{
 				panError.Visible = true;
 				lblError.Text = "An error occurred while inserting a new record.  Unable to retrieve the parent key.";
-				Log.WriteLog(1, "Add New Instance error: {0}", lblError.Text);
+				Log.WriteLog(LogLevel.Error, "Add New Instance error: {0}", lblError.Text);
 			}
 		}
 
@@ -1349,7 +1349,7 @@ namespace IXREMEX.wvSelector
 								break;
 							default:
 								autoAssigned = true;
-								Log.WriteLog(2, "Unexpected autoassign type processing query.");
+								Log.WriteLog(LogLevel.Warn, "Unexpected autoassign type processing query.");
 								break;
 						}
 					}

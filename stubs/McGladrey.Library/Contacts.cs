@@ -116,7 +116,7 @@ namespace McGladrey.Library
         {
             var value = MData.ExecuteScalar("select ParameterValue from dbo.SystemConfig where ParameterName = @name",
                 CommandType.Text, MData.NewSqlParameter("@name", SqlDbType.VarChar, 100, name));
-            if (value == null && logIfMissing) Log.WriteLog(Log.Level.Warn, "System setting {0} is not set.", name);
+            if (value == null && logIfMissing) Log.WriteLog(LogLevel.Warn, "System setting {0} is not set.", name);
             return Transform.ToType(value, "");
         }
 

@@ -57,11 +57,11 @@ namespace McGladrey.Library
             try
             {
                 if (Lookup(tableName).Items.Count == 0)
-                    Log.WriteLog(Log.Level.Warn, "{0} requires lookup {1}, which has no values.", owner, tableName);
+                    Log.WriteLog(LogLevel.Warn, "{0} requires lookup {1}, which has no values.", owner, tableName);
             }
             catch (Exception ex)
             {
-                Log.WriteLog(Log.Level.Error, "{0} could not read lookup {1}: {2}", owner, tableName, ex.Message);
+                Log.WriteLog(LogLevel.Error, "{0} could not read lookup {1}: {2}", owner, tableName, ex.Message);
             }
         }
     }

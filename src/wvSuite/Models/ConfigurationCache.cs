@@ -39,7 +39,7 @@ namespace IXREMEX.wvSuite.Models
                     return WvCache[pagePart.ToUpper()];
                 }
             }
-            Log.WriteLog(LogLevel.EventInfo, "No pagePart found for \"{0}\"", pagePart);
+            Log.WriteLog(LogLevel.Info, "No pagePart found for \"{0}\"", pagePart);
             // An unknown part gives an empty config, not null.
             return new PageConfig();
         }
@@ -61,7 +61,7 @@ namespace IXREMEX.wvSuite.Models
                 {
                     if (dsConfig.Tables.Count != 3)
                     {
-                        Log.WriteLog(LogLevel.FatalError, "Error reading configuration data in LoadWvCache");
+                        Log.WriteLog(LogLevel.Error, "Error reading configuration data in LoadWvCache");
                         // Returns without caching; the shared dictionary is emptied (the callers
                         // hold the lock), so no previous request's settings stay in place.
                         WvCache.Clear();
@@ -82,7 +82,7 @@ namespace IXREMEX.wvSuite.Models
                             // Field rows for parts with no part definition are dropped.
                             if (!partConfigurations.Tables.ContainsKey(pagePart))
                             {
-                                Log.WriteLog(LogLevel.FineDetails, "CCW row found for PagePart {0} but not defined in CCW_PAGEPART",
+                                Log.WriteLog(LogLevel.Debug, "CCW row found for PagePart {0} but not defined in CCW_PAGEPART",
                                    pagePart);
                                 continue;
                             }
@@ -122,7 +122,7 @@ namespace IXREMEX.wvSuite.Models
                     }
                 }
 
-                Log.WriteLog(LogLevel.ErrorInfo, "LoadWVCache: {0} pageParts with {1} fields for ID {2}", newWvCache.Count,
+                Log.WriteLog(LogLevel.Info, "LoadWVCache: {0} pageParts with {1} fields for ID {2}", newWvCache.Count,
                     fieldConfigRowCount, id);
                 GeneralCache.CacheInsert(cacheName, newWvCache);
             }
@@ -165,7 +165,7 @@ namespace IXREMEX.wvSuite.Models
                 {
                     sb.AppendLineFormat("  {0}:{1}", pageConfig.PagePart, pageConfig.PartType.ToString());
                 }
-                Log.WriteLog(LogLevel.FineDetails, sb.ToString());
+                Log.WriteLog(LogLevel.Debug, sb.ToString());
 
                 foreach (var lookupPagePart in lookupPageParts.Items)
                 {
@@ -186,7 +186,7 @@ namespace IXREMEX.wvSuite.Models
                         }
                         else
                         {
-                            Log.WriteLog(LogLevel.ErrorInfo, "Could not find pagepart config for part {0}", pagePart);
+                            Log.WriteLog(LogLevel.Info, "Could not find pagepart config for part {0}", pagePart);
                         }
                     }
                     catch (System.Exception ex)

@@ -35,7 +35,7 @@ namespace IXREMEX.wvSuite.Models
             }
             bool existingAttachment = existingAttribute == "2";
 
-            Log.WriteLog(LogLevel.FineDetails, "FileUploadValidator:  upload.ID {0}, ViewState entry name {1}, ViewState value {2}, As int {3}, existingAttribute {4}",
+            Log.WriteLog(LogLevel.Debug, "FileUploadValidator:  upload.ID {0}, ViewState entry name {1}, ViewState value {2}, As int {3}, existingAttribute {4}",
                 control.ID, activitySeqnEntry, 
                 ViewState[activitySeqnEntry], Transform.ToType(ViewState[activitySeqnEntry], 0), existingAttribute);
 

@@ -189,7 +189,7 @@ namespace IXREMEX.wvSuite.Models
             catch (Exception ex)
             {
                 // Errors are logged and treated as no file, so the form still renders.
-                Log.WriteLog(1, "Error Retrieving Upload Attachment Data: {0}", ex.Message);
+                Log.WriteLog(LogLevel.Error, "Error Retrieving Upload Attachment Data: {0}", ex.Message);
                 return null;
             }
         }

@@ -59,7 +59,7 @@ select SUBSTITUTE 'REGULAR', DESCRIPTION 'PRIVILEGED'
       /// </summary>
       static Helper()
       {
-         Log.WriteLog(LogLevels.Verbose, $"wvSuite starting, version {Details.AssemblyFileVersion} - {Details.AssemblyDescription}");
+         Log.WriteLog(LogLevel.Trace, $"wvSuite starting, version {Details.AssemblyFileVersion} - {Details.AssemblyDescription}");
          EnsureRequiredLookups();
       }
 
@@ -163,7 +163,7 @@ select SUBSTITUTE 'REGULAR', DESCRIPTION 'PRIVILEGED'
          }
          catch (Exception ex)
          {
-            Log.WriteLog(LogLevels.Standard, $"Unable to retrieve Current Logged In User {ex.ToString()}");
+            Log.WriteLog(LogLevel.Warn, $"Unable to retrieve Current Logged In User {ex.ToString()}");
             return new List<string>();
          }
       }
@@ -474,7 +474,7 @@ select isnull(sum(case when upper(gt.SUBSTITUTE) = 'EDIT' then 1 else 0 end), 0)
                CommandType.Text, parms)
             .ToType("");
 
-         Log.WriteLog(LogLevels.Verbose, $"GetSelector {pagePart}[{pageKey}] -> \"{result}\"");
+         Log.WriteLog(LogLevel.Trace, $"GetSelector {pagePart}[{pageKey}] -> \"{result}\"");
          return result;
       }
 
@@ -527,13 +527,13 @@ select isnull(sum(case when upper(gt.SUBSTITUTE) = 'EDIT' then 1 else 0 end), 0)
       /// DEBUG symbol, so their arguments are never evaluated there.
       /// </summary>
       [System.Diagnostics.Conditional("DEBUG")]
-      private static void DumpBuildUrlResult(UriBuilder builder) => Log.WriteLog(LogLevels.Verbose, $"BuildUrl destination {builder.ToString()}");
+      private static void DumpBuildUrlResult(UriBuilder builder) => Log.WriteLog(LogLevel.Trace, $"BuildUrl destination {builder.ToString()}");
 
       /// <summary>
       /// Logs events relevant to page lifecycles.
       /// </summary>
       [System.Diagnostics.Conditional("DEBUG")]
-      internal static void LogPageLifecycleEvents(string location) => Log.WriteLog(LogLevels.Debug, $"*** PLC:  {location}");
+      internal static void LogPageLifecycleEvents(string location) => Log.WriteLog(LogLevel.Debug, $"*** PLC:  {location}");
 
       /// <summary>
       /// Converts a string consisting of a comma-delimited series of
@@ -553,7 +553,7 @@ select isnull(sum(case when upper(gt.SUBSTITUTE) = 'EDIT' then 1 else 0 end), 0)
             if (guid.IsGuid())
                guidList.Add(new Guid(guid));
             else
-               Log.WriteLog(LogLevels.Verbose, $"wvSuite.GuidStringToList: configured value \"{guid}\" could not be interpreted as a Guid.");
+               Log.WriteLog(LogLevel.Trace, $"wvSuite.GuidStringToList: configured value \"{guid}\" could not be interpreted as a Guid.");
          }
 
          return guidList;
@@ -707,7 +707,7 @@ select PROD_TYPE, DESCRIPTION + ' (' + PROD_TYPE + ')' 'DISPLAY'
             }
          }
 
-         Log.WriteLog(LogLevels.Verbose, $"SqlCommand for {commandName}{Environment.NewLine}{described}");
+         Log.WriteLog(LogLevel.Trace, $"SqlCommand for {commandName}{Environment.NewLine}{described}");
       }
    }
 }

@@ -81,7 +81,7 @@ namespace IXREMEX.wvSuite.Models {
             catch (Exception ex) {
                 // Every failure is swallowed here and reported only through the log and a return
                 // value of 0.
-                Log.WriteLog(1, "Error creating/updating Activity: {0}", ex.Message);
+                Log.WriteLog(LogLevel.Error, "Error creating/updating Activity: {0}", ex.Message);
             }
             return newActivity;
         }
@@ -93,7 +93,7 @@ namespace IXREMEX.wvSuite.Models {
         /// </summary>
         public static void LogIboErrors(string entityName, iboBase entity) {
             if (entity.Errors.ErrorCount == 0) {
-                Log.WriteLog(5, "{0}: No iBO errors detected", entityName);
+                Log.WriteLog(LogLevel.Debug, "{0}: No iBO errors detected", entityName);
                 return;
             }
 
@@ -103,7 +103,7 @@ namespace IXREMEX.wvSuite.Models {
                 log.AppendLineFormat("    Number {0}, Category {1}, Method {2}, Location {3}", item.Number, item.Category, item.Method, item.Location);
                 log.AppendLineFormat("    Message {0}", item.Message);
             }
-            Log.WriteLog(1, log.ToString());
+            Log.WriteLog(LogLevel.Error, log.ToString());
         }
 
 

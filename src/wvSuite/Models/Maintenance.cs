@@ -83,11 +83,11 @@ namespace IXREMEX.wvSuite.Models {
                 TimeSpan duration = DateTime.Now.Subtract(maintStart);
                 // only log if something changed, or an error occured
                 if ((retVal > 0) || (rowsAffected != -1)) {
-                    Log.WriteLog(4, "wvSuite maintenance complete, {0} indexes added, {1} rows added, duration {2:g}",
+                    Log.WriteLog(LogLevel.Trace, "wvSuite maintenance complete, {0} indexes added, {1} rows added, duration {2:g}",
                         retVal, rowsAffected, duration);
                 }
             } catch (Exception ex) {
-                Log.WriteLog(1, "wvSuite maintenance failed: {0}", ex.Message);
+                Log.WriteLog(LogLevel.Error, "wvSuite maintenance failed: {0}", ex.Message);
             } finally {
                 // cleanup
                 SqlConnection connection = command.Connection;

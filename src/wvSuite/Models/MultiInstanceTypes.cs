@@ -43,7 +43,7 @@ namespace IXREMEX.wvSuite.Models {
                 };
                 // On a duplicate page part the first row wins and later rows are only logged.
                 if (Tables.ContainsKey(pagepart)) {
-                    Log.WriteLog(2, @"PagePart {0} is associated with more than one iMIS user-defined table, which is not allowed.", pagepart);
+                    Log.WriteLog(LogLevel.Warn, @"PagePart {0} is associated with more than one iMIS user-defined table, which is not allowed.", pagepart);
                 } else {
                     Tables.Add(pagepart, partInfo);
                 }

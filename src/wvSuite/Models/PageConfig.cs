@@ -253,7 +253,7 @@ namespace IXREMEX.wvSuite.Models {
                 log.AppendLineFormat("   Field {0} FieldTypeASI {1} IsUpload {2} Validation Type {3} Validation Table {4}",
                     item.FieldName, item.FieldTypeASI, item.IsUpload, item.ValidationType, item.ValidationTable);
             }
-            Log.WriteLog(5, log.ToString());
+            Log.WriteLog(LogLevel.Debug, log.ToString());
         }
     }
 }

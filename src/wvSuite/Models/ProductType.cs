@@ -35,7 +35,7 @@ namespace IXREMEX.wvSuite.Models {
                     UploadKeywords = row.ColumnToType("ACCESS_KEYWORDS", "", 255);
                 }
             }
-            Log.WriteLog(5, "Loaded activity type ({0}), keywords {1}", activityType, UploadKeywords);
+            Log.WriteLog(LogLevel.Debug, "Loaded activity type ({0}), keywords {1}", activityType, UploadKeywords);
         }
     }
 }
